@@ -4,7 +4,6 @@ using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using SharedCode.DataProviders;
 using SharedCode.Model.SQLite;
 using SharedCode.Pages;
 using SharedCode.Pages.DbSearch;

@@ -1,5 +1,4 @@
 using System;
-using FlightStatusApp.Model.Objects;
 using FlightStatusApp.Model.Validation;
 using Xamarin.Forms;
 

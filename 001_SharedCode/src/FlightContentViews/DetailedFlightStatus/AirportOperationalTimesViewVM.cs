@@ -1,10 +1,7 @@
 using System;
-using FlightStatusApp.Model.Handlers;
 using FlightStatusApp.Model.Validation;
-using FlightStatusApp.Model.FlightData;
 using FlightStatusApp.Model;
 using Xamarin.Forms;
-using FlightStatusApp.Model.Flights;
 
 namespace SharedCode.FlightContentViews.DetailedFlightStatus
 {

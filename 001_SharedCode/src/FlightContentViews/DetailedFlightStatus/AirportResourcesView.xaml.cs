@@ -5,12 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NodaTime;
 
-using SharedCode.Views.DynamicStackView;
-using SharedCode.Views.DynamicStackView.Stackers;
-using SharedCode.Views.DynamicStackView.Stackers.XFStackerExtentions;
-using SharedCode.Controllers.AlertsController;
 using SharedCode.ViewModels.IValueConverters;
-using SharedCode.Notifications;
 using SharedCode.Model;
 using SharedCode.Model.Mfapi;
 using SharedCode.Model.SQLite;

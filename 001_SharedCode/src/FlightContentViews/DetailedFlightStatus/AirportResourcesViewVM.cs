@@ -1,5 +1,4 @@
 using System;
-using SharedCode.Extensions;
 using SharedCode.Model.FlightClasses;
 using FlightStatusApp.Model.Validation;
 

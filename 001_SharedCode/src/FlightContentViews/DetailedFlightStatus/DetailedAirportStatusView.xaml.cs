@@ -3,8 +3,6 @@ using SharedCode.UsingResxLocalization;
 using SharedCode.Views.AppSkin;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using SharedCode.Extensions;
-using Plugin.PushNotification;
 
 namespace SharedCode.FlightContentViews.DetailedFlightStatus
 {

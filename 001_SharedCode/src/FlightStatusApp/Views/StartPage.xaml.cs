@@ -668,7 +668,7 @@ namespace FlightStatusApp.Views
         }
 
         //Hide and Show Detailed flihght view
-        void OnFlightStatusViewExpandsTapped(FlightSummaryView fsv, Flight flight) 
+        void OnFlightStatusViewExpandsTapped(object sender, Flight flight) 
         {
             CheckInterstitialAsManStarted();
             if (DetailedFlightView == null)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using PCLStorage;
 using SQLite;
 using SharedCode.Utilities;
 using Xamarin.Forms;

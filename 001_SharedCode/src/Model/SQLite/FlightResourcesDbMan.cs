@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NodaTime;
-using Plugin.PushNotification;
 using SharedCode.Model.Mfapi;
 using SharedCode.Model.UserData;
 using SQLite;

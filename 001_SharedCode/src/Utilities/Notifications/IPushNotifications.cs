@@ -1,4 +1,3 @@
-using Plugin.PushNotification;
 
 namespace SharedCode.Utilities.Notifications
 {

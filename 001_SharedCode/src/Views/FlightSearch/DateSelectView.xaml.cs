@@ -86,9 +86,9 @@ namespace SharedCode.Views.FlightSearch
             selectedDate.BindingContext = ViewModel;
             // The main card shows the year in parentheses under the day and month. The overlay
             // header uses shorter formats of its own.
-            selectedDate.SetBinding(Label.TextProperty, "SelectedDate", converter: _dateConverter, converterParameter: "{0:ddd dd MMMM}");
+            selectedDate.SetBinding(Label.TextProperty, "SelectedDate", converter: _dateConverter, stringFormat: "{0:ddd dd MMMM}");
             selectedYear.BindingContext = ViewModel;
-            selectedYear.SetBinding(Label.TextProperty, "SelectedDate", converter: _dateConverter, converterParameter: "{0:(yyyy)}");
+            selectedYear.SetBinding(Label.TextProperty, "SelectedDate", converter: _dateConverter, stringFormat: "{0:(yyyy)}");
 
             // Departures is the default mode. The title is set here, but the segment colours wait
             // for the first AppSkinDidChange, since they need _appSkin.
@@ -457,10 +457,11 @@ namespace SharedCode.Views.FlightSearch
             {
                 Calendar = new SfCalendar();
                 Calendar.BindingContext = ViewModel;
-                // These bindings are one-way, from the view model to the calendar.
+                // The limits are one-way, from the view model to the calendar. The selected date is
+                // two-way, so the date the user picks reaches the view model.
                 Calendar.SetBinding(SfCalendar.MinDateProperty, "MinDate", BindingMode.OneWay);
                 Calendar.SetBinding(SfCalendar.MaxDateProperty, "MaxDate", BindingMode.OneWay);
-                Calendar.SetBinding(SfCalendar.SelectedDateProperty, "SelectedDate", BindingMode.OneWay);
+                Calendar.SetBinding(SfCalendar.SelectedDateProperty, "SelectedDate", BindingMode.TwoWay);
                 Calendar.BackgroundColor = _appSkin.BackGroundColour;
             }
 
@@ -488,7 +489,7 @@ namespace SharedCode.Views.FlightSearch
                 };
                 // The header labels share the view model binding, so they follow SelectedDate in
                 // the same way the main card does.
-                dateLabel.SetBinding(Label.TextProperty, "SelectedDate", converter: _dateConverter, converterParameter: "{0:ddd, dd MMM}");
+                dateLabel.SetBinding(Label.TextProperty, "SelectedDate", converter: _dateConverter, stringFormat: "{0:ddd, dd MMM}");
 
                 var yearLabel = new Label
                 {
@@ -498,7 +499,7 @@ namespace SharedCode.Views.FlightSearch
                     FontAttributes = FontAttributes.Bold,
                     HorizontalTextAlignment = TextAlignment.Start
                 };
-                yearLabel.SetBinding(Label.TextProperty, "SelectedDate", converter: _dateConverter, converterParameter: "{0:yyyy}");
+                yearLabel.SetBinding(Label.TextProperty, "SelectedDate", converter: _dateConverter, stringFormat: "{0:yyyy}");
 
                 var datePickHeader = new Frame
                 {
