@@ -3,8 +3,6 @@ using SharedCode.Utilities;
 using SharedCode.Views.FlightSearch;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace FlightStatusApp.Tests
 {
     public class FlightNumberRulesTests

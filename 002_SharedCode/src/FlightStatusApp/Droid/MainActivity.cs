@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content.PM;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
@@ -13,7 +12,7 @@ namespace FlightStatusApp.Droid
     /// Rotation and screen-size changes do not recreate the activity, so OnCreate does not run
     /// again for them.
     /// </summary>
-    [Activity(Label = "@string/app_name", Icon = "@mipmap/ic_launcher", Theme = "@style/MainTheme", ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+    [Activity(Label = "@string/app_name", Icon = "@mipmap/ic_launcher", Theme = "@style/MainTheme", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
         /// <summary>
@@ -30,6 +29,7 @@ namespace FlightStatusApp.Droid
 
             _baseContext = this.BaseContext; // we need this to get localized strings for languages
             base.OnCreate(bundle);
+            CrossCurrentActivity.Current.Init(this, bundle);
 
             global::Xamarin.Forms.Forms.Init(this, bundle);
             LoadApplication(new App());

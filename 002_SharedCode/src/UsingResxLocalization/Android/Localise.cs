@@ -3,8 +3,8 @@ using System.Globalization;
 using UsingResxLocalization.Android;
 using SharedCode.UsingResxLocalization;
 using FlightStatusApp.Droid.Model.Localise;
-using Android.Icu.Util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(UsingResxLocalization.Android.Localise))]
 namespace UsingResxLocalization.Android
 {
 	/// <summary>

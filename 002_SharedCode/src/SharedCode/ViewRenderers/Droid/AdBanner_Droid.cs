@@ -7,6 +7,7 @@ using Android.Gms.Ads;
 using SharedCode.ViewRenderers.Droid;
 
 [assembly: ExportRenderer(typeof(AdBanner), typeof(AdBanner_Droid))]
+[assembly: Xamarin.Forms.Dependency(typeof(AdInterstitial_Droid))]
 namespace SharedCode.ViewRenderers.Droid
 {
     /*
@@ -53,23 +54,23 @@ Smart Banner  _	Width: Screen width. Height: 32dp, 50dp, or 90dp depending on th
                 var x = new AdView(this.Context);
                 switch ((this.Element as AdBanner).Size)
                 {
-                    // Screen maps to the standard 320x50 banner. Unlisted sizes fall to Fluid.
-                    case AdBanner.Sizes.Screen:
+                    // Standardbanner maps to the standard 320x50 banner. Unlisted sizes fall to Fluid.
+                    case AdBanner.Sizes.Standardbanner:
                         x.AdSize = AdSize.Banner;
                         break;
-                    case AdBanner.Sizes.Large:
+                    case AdBanner.Sizes.LargeBanner:
                         x.AdSize = AdSize.LargeBanner;
                         break;
-                    case AdBanner.Sizes.Medium_Rectangle:
+                    case AdBanner.Sizes.MediumRectangle:
                         x.AdSize = AdSize.MediumRectangle;
                         break;
-                    case AdBanner.Sizes.Full:
+                    case AdBanner.Sizes.FullBanner:
                         x.AdSize = AdSize.FullBanner;
                         break;
                     case AdBanner.Sizes.Leaderboard:
                         x.AdSize = AdSize.Leaderboard;
                         break;
-                    case AdBanner.Sizes.Smart:
+                    case AdBanner.Sizes.SmartBannerPortrait:
                         x.AdSize = AdSize.SmartBanner;
                         break;
                     default:

@@ -4,7 +4,6 @@ using Plugin.CurrentActivity;
 using Android.Content;
 using Android.Views;
 using Android.Graphics;
-using RealmApp.Droid.Model.StatusBar;
 using Android.App;
 using Android.OS;
 
