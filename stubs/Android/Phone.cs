@@ -309,6 +309,9 @@ namespace StandIn
                 case Button button:
                     shown = button.Text;
                     break;
+                case ProgressBar progressBar:
+                    shown = (int)(progressBar.Progress * 100) + "%";
+                    break;
             }
             if (!string.IsNullOrWhiteSpace(shown))
             {

@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using FlightStatusApp.Droid;
@@ -13,18 +17,22 @@ namespace FlightStatusApp.Tests
 {
     /// <summary>
     /// The app, started once for the tests in the "app" collection as a tap on its icon starts
-    /// it, on a HOME of its own.
+    /// it, on a HOME of its own, with the local servers behind its three settings.
     /// </summary>
-    public sealed class TheApp
+    public sealed class TheApp : IDisposable
     {
         public TheApp()
         {
+            Servers = new LocalServers();
+            LocalServers.PointSettingsAt(Servers.BaseUrl, Environment.SetEnvironmentVariable);
             Environment.SetEnvironmentVariable("HOME", NewHome());
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
             Phone.Loop.Start();
             Activity = Phone.Launch(typeof(MainActivity).Assembly);
         }
+
+        public static LocalServers Servers { get; private set; }
 
         public Android.App.Activity Activity { get; }
 
@@ -42,6 +50,11 @@ namespace FlightStatusApp.Tests
                 Thread.Sleep(50);
             }
         }
+
+        public void Dispose()
+        {
+            Servers.Dispose();
+        }
     }
 
     [CollectionDefinition("app")]
@@ -50,53 +63,136 @@ namespace FlightStatusApp.Tests
     }
 
     /// <summary>
-    /// The start command, stubs/AndroidHost, run as a child process: the app in a process of its
-    /// own, e.g. after a restart or with another device language.
+    /// A child process that records what it prints, one line at a time.
     /// </summary>
-    public sealed class Host : IDisposable
+    public abstract class ChildProcess : IDisposable
     {
-        readonly Process _process;
-        readonly StringBuilder _output = new StringBuilder();
+        readonly List<string> _lines = new List<string>();
 
-        public Host(string home, string lang = "en_US.UTF-8")
+        protected ChildProcess(string program, Action<ProcessStartInfo> setUp)
         {
-            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "AndroidHost.dll"))
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, program))
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 UseShellExecute = false
             };
-            start.Environment["HOME"] = home;
-            start.Environment["LANG"] = lang;
-            _process = Process.Start(start);
-            _process.OutputDataReceived += (s, e) => { lock (_output) _output.AppendLine(e.Data); };
-            _process.BeginOutputReadLine();
+            setUp(start);
+            Process = Process.Start(start);
+            Process.OutputDataReceived += (s, e) => { lock (_lines) _lines.Add(e.Data); };
+            Process.BeginOutputReadLine();
+        }
+
+        protected Process Process { get; }
+
+        public string[] Lines
+        {
+            get { lock (_lines) return _lines.ToArray(); }
         }
 
         public string Output
         {
-            get { lock (_output) return _output.ToString(); }
+            get { return string.Join("\n", Lines); }
         }
 
         public void WaitFor(string text, int seconds = 60)
         {
+            WaitUntil(() => Output.Contains(text), "\"" + text + "\"", seconds);
+        }
+
+        public void WaitUntil(Func<bool> condition, string what, int seconds = 60)
+        {
             var stopwatch = Stopwatch.StartNew();
-            while (!Output.Contains(text))
+            while (!condition())
             {
-                Assert.True(stopwatch.Elapsed.TotalSeconds < seconds, "no \"" + text + "\" in:\n" + Output);
+                Assert.True(stopwatch.Elapsed.TotalSeconds < seconds, "no " + what + " in:\n" + Output);
                 Thread.Sleep(100);
             }
+        }
+
+        public virtual void Dispose()
+        {
+            if (!Process.HasExited)
+            {
+                Process.Kill();
+            }
+        }
+    }
+
+    /// <summary>
+    /// stubs/Servers on a free loopback port: the app's three servers.
+    /// </summary>
+    public sealed class LocalServers : ChildProcess
+    {
+        public LocalServers(int pace = 0) : this(FreePort(), pace)
+        {
+        }
+
+        LocalServers(int port, int pace) : base("Servers.dll", start => start.Arguments += " " + port + " " + pace)
+        {
+            BaseUrl = "http://127.0.0.1:" + port;
+            WaitFor("listening");
+        }
+
+        public string BaseUrl { get; }
+
+        public string[] Requests
+        {
+            get { return Lines.Where(l => l != null && l.StartsWith("GET ")).ToArray(); }
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Sets the app's three settings to the servers at baseUrl.
+        /// </summary>
+        public static void PointSettingsAt(string baseUrl, Action<string, string> set)
+        {
+            set("MFAPI_BASE_URL", baseUrl);
+            set("IMAGESTORE_BASE_URL", baseUrl);
+            set("RESOURCES_API_BASE_URL", baseUrl + "/mfapi/resources/v2");
+        }
+    }
+
+    /// <summary>
+    /// The start command, stubs/AndroidHost, run as a child process: the app in a process of its
+    /// own, e.g. after a restart or with another device language.
+    /// </summary>
+    public sealed class Host : ChildProcess
+    {
+        public Host(string home, string lang = "en_US.UTF-8", string servers = null) : base("AndroidHost.dll", start =>
+        {
+            start.Environment["HOME"] = home;
+            start.Environment["LANG"] = lang;
+            LocalServers.PointSettingsAt(servers ?? TheApp.Servers.BaseUrl, (name, value) => start.Environment[name] = value);
+        })
+        {
+        }
+
+        /// <summary>
+        /// The texts on screen, as the host last printed them.
+        /// </summary>
+        public string Screen
+        {
+            get { return Output.Split("-----").Last(); }
         }
 
         /// <summary>
         /// Ends the input: the app leaves the screen and the process ends.
         /// </summary>
-        public void Dispose()
+        public override void Dispose()
         {
-            _process.StandardInput.Close();
-            if (!_process.WaitForExit(30000))
+            Process.StandardInput.Close();
+            if (!Process.WaitForExit(30000))
             {
-                _process.Kill();
+                base.Dispose();
             }
         }
     }

@@ -20,7 +20,7 @@ namespace SharedCode.Model.Mfapi {
     /// epoch seconds of its last download.
     /// </summary>
     public abstract class AzureImageMan {
-        const string BASE_URL = "https://imagestore.example";
+        static readonly string BASE_URL = System.Environment.GetEnvironmentVariable("IMAGESTORE_BASE_URL") ?? "https://imagestore.example";
 
         protected const string LOCAL_FOLDER_NAME = "folderName";
         protected const string AZURE_CONTAINER = "azureContainer";

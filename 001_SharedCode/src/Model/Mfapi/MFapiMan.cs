@@ -11,7 +11,7 @@ using SharedCode.Utilities.Notifications;
 namespace SharedCode.Model.Mfapi {
 	public class MFapiMan {
 
-        private const string BASE_URL = "https://statusservice.example";
+        private static readonly string BASE_URL = System.Environment.GetEnvironmentVariable("MFAPI_BASE_URL") ?? "https://statusservice.example";
 
         private int _key;
         private string _appType;

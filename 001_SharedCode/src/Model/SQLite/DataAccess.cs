@@ -16,7 +16,7 @@ namespace SharedCode.Model.SQLite
     {
         /** Variables for updating **/
         private long SecondsBeforeMfapiupdate = 2419200L;
-        private string BaseUrl = "https://resources-api.example/mfapi/resources/v2";
+        private string BaseUrl = System.Environment.GetEnvironmentVariable("RESOURCES_API_BASE_URL") ?? "https://resources-api.example/mfapi/resources/v2";
         // The maximum times the app can download
         private int MaxNumDownloadTries = 3;
         private int NumDownloadTries;
@@ -161,21 +161,26 @@ namespace SharedCode.Model.SQLite
 
             // The server response must be a JSON object. lastUpdated is optional, and it is kept
             // only when it is positive, so a missing value keeps the previous epoch.
-            dynamic lastUpdatedJSON = JsonConvert.DeserializeObject(data);
-            if (lastUpdatedJSON.lastUpdated != null)
+            // The tables finish on worker threads at the same time; the lock keeps their writes
+            // to the shared Properties dictionary from being lost.
+            lock (FlightResourcesDbMan.CollisionLock)
             {
-                // Update last time table was updated
-                dynamic lastUpdatedEpoch = lastUpdatedJSON.lastUpdated;
-                long lastUpdated = (long)(lastUpdatedEpoch);
-                if (lastUpdated > 0)
+                dynamic lastUpdatedJSON = JsonConvert.DeserializeObject(data);
+                if (lastUpdatedJSON.lastUpdated != null)
                 {
-                    SetLastUpdated(lastUpdated);
+                    // Update last time table was updated
+                    dynamic lastUpdatedEpoch = lastUpdatedJSON.lastUpdated;
+                    long lastUpdated = (long)(lastUpdatedEpoch);
+                    if (lastUpdated > 0)
+                    {
+                        SetLastUpdated(lastUpdated);
+                    }
                 }
-            }
 
-            // lastChecked is only written after a successful update. Until then, every call to
-            // CheckForUpdates keeps hitting the network.
-            SetLastChecked(Epoch.EpochForNow());
+                // lastChecked is only written after a successful update. Until then, every call to
+                // CheckForUpdates keeps hitting the network.
+                SetLastChecked(Epoch.EpochForNow());
+            }
             DataAccessUpdateComplete?.Invoke(this, true);
         }
 

@@ -1,0 +1,100 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using SharedCode.Model.Mfapi;
+using SharedCode.Model.SQLite;
+using SQLite;
+using StandIn;
+using Xamarin.Forms;
+using Xunit;
+
+namespace FlightStatusApp.Tests
+{
+    [Collection("app")]
+    public class ReferenceDataTests
+    {
+        static SQLiteConnection Database(string home)
+        {
+            return new SQLiteConnection(Path.Combine(home, "Documents", "MFFlights.db3"));
+        }
+
+        static string[] Updates(LocalServers servers)
+        {
+            return servers.Requests.Where(r => r.Contains("/mfapi/resources/v2/")).ToArray();
+        }
+
+        [Fact]
+        public void TheFirstStartFillsTheDatabaseBehindItsProgressAndTheNextStartAsksNothing()
+        {
+            string home = TheApp.NewHome();
+            using (var servers = new LocalServers(pace: 20))
+            {
+                using (var host = new Host(home, servers: servers.BaseUrl))
+                {
+                    host.WaitFor("Updating database!");
+                    host.WaitUntil(() => host.Lines.Any(l => l != null && l.EndsWith("%") && l != "0%" && l != "100%"), "progress");
+                    host.WaitUntil(() => host.Screen.Contains("Track new flight") && !host.Screen.Contains("Updating database!"), "the start page alone");
+                }
+                Assert.Equal(3, Updates(servers).Length);
+                Assert.All(Updates(servers), r => Assert.Matches("/update/0\\?.*language=en$", r));
+                using (var db = Database(home))
+                {
+                    Assert.Equal(12, db.Table<Airport>().Count());
+                    Assert.Equal(10, db.Table<Airline>().Count());
+                    Assert.Equal(8, db.Table<Equipment>().Count());
+                }
+
+                using (var host = new Host(home, servers: servers.BaseUrl))
+                {
+                    host.WaitFor("Track new flight");
+                    Thread.Sleep(2000);
+                    Assert.DoesNotContain("Updating database!", host.Output);
+                }
+                Assert.Equal(3, Updates(servers).Length);
+            }
+        }
+
+        [Fact]
+        public void ANewDeviceLanguageBringsTheTablesAgainInThatLanguage()
+        {
+            string home = TheApp.NewHome();
+            using (var host = new Host(home))
+            {
+                host.WaitFor("Track new flight");
+            }
+            int before = Updates(TheApp.Servers).Length;
+            using (var host = new Host(home, "de_DE.UTF-8"))
+            {
+                host.WaitUntil(() => Updates(TheApp.Servers).Skip(before).Count(r => r.EndsWith("language=de")) == 3, "three updates in German");
+                host.WaitUntil(() => host.Screen.Contains("Verfolgen einen Flug") && !host.Screen.Contains("Datenbank"), "the start page alone");
+            }
+            using (var db = Database(home))
+            {
+                Assert.Equal("Flughafen London-Heathrow", db.Table<Airport>().Single(a => a.Iata == "LHR").Name);
+            }
+        }
+
+        [Fact]
+        public void AFailedDownloadEndsTheUpdateWithoutLeavingTheOverlayUp()
+        {
+            using (var host = new Host(TheApp.NewHome(), servers: "http://127.0.0.1:" + LocalServers.FreePort()))
+            {
+                host.WaitFor("Updating database!");
+                host.WaitUntil(() => host.Screen.Contains("Track new flight") && !host.Screen.Contains("Updating database!"), "the start page alone");
+            }
+        }
+
+        [Fact]
+        public void AnAirlineLogoIsFetchedOnceThenServedFromItsCache()
+        {
+            TheApp.WaitUntil(() => FlightResourcesDbMan.SharedInstance.Airlines.GetAirlineWithCode("BAW") != null);
+            Airline airline = FlightResourcesDbMan.SharedInstance.Airlines.GetAirlineWithCode("BAW");
+            var first = (FileImageSource)MFapiAirlineLogoMan.SharedInstance.GetImageSourceForAirlineAsync(airline, null).Result;
+            var second = (FileImageSource)MFapiAirlineLogoMan.SharedInstance.GetImageSourceForAirlineAsync(airline, null).Result;
+
+            Assert.True(File.Exists(first.File));
+            Assert.Equal(first.File, second.File);
+            Assert.Single(TheApp.Servers.Requests, r => r == "GET /airlines/png/BAW.png");
+        }
+    }
+}
