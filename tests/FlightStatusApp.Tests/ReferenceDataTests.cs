@@ -27,7 +27,7 @@ namespace FlightStatusApp.Tests
         public void TheFirstStartFillsTheDatabaseBehindItsProgressAndTheNextStartAsksNothing()
         {
             string home = TheApp.NewHome();
-            using (var servers = new LocalServers(pace: 20))
+            using (var servers = new LocalServers(pace: 150))
             {
                 using (var host = new Host(home, servers: servers.BaseUrl))
                 {
