@@ -231,6 +231,23 @@ namespace Xamarin.Forms.Platform.Android
             navigation.CurrentPage.SendAppearing();
         }
 
+        /// <summary>
+        /// The views of a list's rows, made and laid out one under the other as the list shows
+        /// them.
+        /// </summary>
+        public static IEnumerable<View> Rows(ListView list)
+        {
+            double y = 0;
+            foreach (var cell in list.TemplatedItems.OfType<ViewCell>().ToList())
+            {
+                Enable(cell);
+                var height = cell.View.Measure(list.Width, double.PositiveInfinity, MeasureFlags.IncludeMargins).Request.Height;
+                cell.View.Layout(new Rectangle(0, y, list.Width, height));
+                y += height;
+                yield return cell.View;
+            }
+        }
+
         static void Enable(Element element)
         {
             var visual = element as VisualElement;

@@ -15,6 +15,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 
 namespace StandIn
 {
@@ -259,6 +260,86 @@ namespace StandIn
         }
 
         /// <summary>
+        /// The page on screen: the top of the main page's navigation and modal stacks.
+        /// </summary>
+        public static Page CurrentPage
+        {
+            get
+            {
+                var page = Xamarin.Forms.Application.Current?.MainPage;
+                while (page is IPageContainer<Page> container && container.CurrentPage != null)
+                {
+                    page = container.CurrentPage;
+                }
+                return page?.Navigation.ModalStack.LastOrDefault() ?? page;
+            }
+        }
+
+        /// <summary>
+        /// The elements of the page on screen that a user sees, in the order they are declared:
+        /// visible, not transparent, and at least partly within the screen.
+        /// </summary>
+        public static IEnumerable<Element> ShownElements()
+        {
+            var page = CurrentPage;
+            return page == null ? Enumerable.Empty<Element>() : Shown(page, Point.Zero);
+        }
+
+        static IEnumerable<Element> Shown(Element element, Point origin)
+        {
+            if (element is VisualElement visual)
+            {
+                if (!visual.IsVisible || visual.Opacity == 0 || visual.Width < 0)
+                {
+                    yield break;
+                }
+                origin = new Point(origin.X + visual.X + visual.TranslationX, origin.Y + visual.Y + visual.TranslationY);
+                if (origin.X >= ScreenSize.Width || origin.Y >= ScreenSize.Height || origin.X + visual.Width <= 0 || origin.Y + visual.Height <= 0)
+                {
+                    yield break;
+                }
+                if (visual is ScrollView scroll)
+                {
+                    origin = new Point(origin.X - scroll.ScrollX, origin.Y - scroll.ScrollY);
+                }
+            }
+            yield return element;
+            IEnumerable<Element> children = element is ListView list ? HeadlessPlatform.Rows(list) : ((IElementController)element).LogicalChildren;
+            foreach (var child in children.ToList())
+            {
+                foreach (var shown in Shown(child, origin))
+                {
+                    yield return shown;
+                }
+            }
+        }
+
+        static Size ScreenSize
+        {
+            get { return Device.Info.ScaledScreenSize; }
+        }
+
+        /// <summary>
+        /// The text an element shows itself, if any.
+        /// </summary>
+        public static string TextOf(Element element)
+        {
+            switch (element)
+            {
+                case Label label:
+                    return label.FormattedText?.ToString() ?? label.Text;
+                case Entry entry:
+                    return string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.Text;
+                case Button button:
+                    return button.Text;
+                case ProgressBar progressBar:
+                    return (int)(progressBar.Progress * 100) + "%";
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
         /// The texts a user sees, top to bottom: the page on screen, then any dialogs.
         /// </summary>
         public static string VisibleText()
@@ -266,18 +347,9 @@ namespace StandIn
             return Loop.Invoke(() =>
             {
                 var text = new StringBuilder();
-                var page = Xamarin.Forms.Application.Current?.MainPage;
-                while (page is IPageContainer<Page> container && container.CurrentPage != null)
+                foreach (var shown in ShownElements().Select(TextOf).Where(t => !string.IsNullOrWhiteSpace(t)))
                 {
-                    page = container.CurrentPage;
-                }
-                if (page?.Navigation.ModalStack.Count > 0)
-                {
-                    page = page.Navigation.ModalStack.Last();
-                }
-                if (page != null)
-                {
-                    AppendVisibleText(page, text);
+                    text.AppendLine(shown.Trim());
                 }
                 foreach (var dialog in Dialogs)
                 {
@@ -289,38 +361,6 @@ namespace StandIn
                 }
                 return text.ToString();
             });
-        }
-
-        static void AppendVisibleText(Element element, StringBuilder text)
-        {
-            if (element is VisualElement visual && (!visual.IsVisible || visual.Opacity == 0))
-            {
-                return;
-            }
-            string shown = null;
-            switch (element)
-            {
-                case Label label:
-                    shown = label.FormattedText?.ToString() ?? label.Text;
-                    break;
-                case Entry entry:
-                    shown = string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.Text;
-                    break;
-                case Button button:
-                    shown = button.Text;
-                    break;
-                case ProgressBar progressBar:
-                    shown = (int)(progressBar.Progress * 100) + "%";
-                    break;
-            }
-            if (!string.IsNullOrWhiteSpace(shown))
-            {
-                text.AppendLine(shown.Trim());
-            }
-            foreach (var child in ((IElementController)element).LogicalChildren)
-            {
-                AppendVisibleText(child, text);
-            }
         }
     }
 }

@@ -41,12 +41,12 @@ namespace FlightStatusApp.Tests
             return Directory.CreateTempSubdirectory("flightstatus-").FullName;
         }
 
-        public static void WaitUntil(Func<bool> condition, int seconds = 30)
+        public static void WaitUntil(Func<bool> condition, int seconds = 30, string what = "")
         {
             var stopwatch = Stopwatch.StartNew();
             while (!Phone.Loop.Invoke(condition))
             {
-                Assert.True(stopwatch.Elapsed.TotalSeconds < seconds, "timed out");
+                Assert.True(stopwatch.Elapsed.TotalSeconds < seconds, "timed out waiting for " + what + " on:\n" + Phone.VisibleText());
                 Thread.Sleep(50);
             }
         }

@@ -1,0 +1,216 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using SharedCode.FlightContentViews;
+using SharedCode.Model.SQLite;
+using SharedCode.Pages.DbSearch;
+using SharedCode.Views.FlightSearch;
+using StandIn;
+using Syncfusion.SfCalendar.XForms;
+using Xamarin.Forms;
+using Xunit;
+
+namespace FlightStatusApp.Tests
+{
+    [Collection("app")]
+    public class SearchTests
+    {
+        const string FlightNumberPlaceholder = "e.g. AA100, or 100 and select airline";
+        const string AirportPlaceholder = "Airport, city, country or code";
+
+        /// <summary>
+        /// Opens the search view and goes back to its first step: a closed search view comes
+        /// back where it was left.
+        /// </summary>
+        static void OpenSearch()
+        {
+            User.Tap("Track new flight");
+            User.WaitToSee("Search for Flight");
+            Thread.Sleep(600);
+            for (int taps = 0; !User.Sees("1.   Please select search method:") && taps < 5; taps++)
+            {
+                if (User.Sees("Back"))
+                {
+                    User.Tap("Back");
+                }
+                Thread.Sleep(600);
+            }
+        }
+
+        static void SearchFlightNumber(string flightNumber)
+        {
+            OpenSearch();
+            User.Tap("Flight Number");
+            User.Type(FlightNumberPlaceholder, flightNumber);
+            User.WaitToSee("British Airways");
+            User.Tap("Next");
+        }
+
+        /// <summary>
+        /// Picks an airport on the search page that the route's airport box opens.
+        /// </summary>
+        static void PickAirport(string box, string search, string row)
+        {
+            User.Tap(User.Named<RouteSelectView>(box));
+            TheApp.WaitUntil(() => Phone.CurrentPage is DbSearchPage);
+            DismissFavouritesHint();
+            User.Type(AirportPlaceholder, search);
+            User.Tap(row);
+        }
+
+        /// <summary>
+        /// The search page's hint about favourites shows until it is acknowledged once.
+        /// </summary>
+        static void DismissFavouritesHint()
+        {
+            for (int wait = 0; wait < 20 && Phone.Dialogs.Count == 0; wait++)
+            {
+                Thread.Sleep(100);
+            }
+            if (Phone.Dialogs.Count > 0)
+            {
+                User.Press("Ok, got it");
+            }
+        }
+
+        [Fact]
+        public void AFlightFoundByNumberIsSavedUnderTheChosenCodeShare()
+        {
+            SearchFlightNumber("BA117");
+            User.Tap("Flight search");
+            User.WaitToSee("Track flights");
+            User.Tap(User.Named<FlightSelectView>("ShowHideDetails"));
+            User.Tap("American Airlines");
+            User.WaitToSee("6135)");
+            User.Tap("JFK");
+            User.Tap("Track flights");
+
+            TheApp.WaitUntil(() => !User.Sees("Search for Flight") && User.Sees("(AA 6135)"));
+            Assert.Contains(TheApp.Servers.Requests, r => r.Contains("/flight/status/BAW/117/dep/"));
+        }
+
+        [Fact]
+        public void ARouteSearchRefusesTheSameAirportTwiceAndFindsTheRoutesFlights()
+        {
+            OpenSearch();
+            User.Tap("Route");
+            PickAirport("departureAirport", "London", "LHR - London Heathrow Airport");
+            PickAirport("destinationAirport", "Heathrow", "LHR - London Heathrow Airport");
+            User.WaitToSee("Departure and arrival airport can not be the same");
+
+            PickAirport("destinationAirport", "JFK", "JFK - John F. Kennedy International Airport");
+            User.Tap("Next");
+            User.Tap("Flight search");
+            User.WaitToSee("Track flights");
+            User.WaitToSee("117)");
+            Assert.Contains(TheApp.Servers.Requests, r => r.Contains("/route/status/EGLL/KJFK/dep/"));
+            User.Tap("Close");
+        }
+
+        [Fact]
+        public void TheDatePickedOnTheCalendarIsTheSearchDate()
+        {
+            SearchFlightNumber("BA117");
+            User.Tap("Departure date");
+            var calendar = Phone.Loop.Invoke(() => Phone.ShownElements().OfType<SfCalendar>().Single());
+            DateTime picked = DateTime.UtcNow.Date.AddDays(3);
+            Phone.Loop.Invoke(() => calendar.SelectedDate = picked);
+            User.Tap("OK");
+            User.Tap("Flight search");
+            User.WaitToSee("Track flights");
+            Assert.Contains(TheApp.Servers.Requests, r => r.Contains($"/flight/status/BAW/117/dep/{picked.Year}/{picked.Month}/{picked.Day}?"));
+            User.Tap("Close");
+        }
+
+        [Fact]
+        public void ABadFlightNumberShowsTheFormatErrorUntilItIsMended()
+        {
+            const string error = "Incorrect flight number format! Please re-enter using the format AA100 or just the number and select the airline below.";
+            OpenSearch();
+            User.Tap("Flight Number");
+            User.Type(FlightNumberPlaceholder, "BA1#");
+            User.WaitToSee(error);
+            User.Type(FlightNumberPlaceholder, "BA117");
+            TheApp.WaitUntil(() => !User.Sees(error));
+            User.Tap("Close");
+        }
+
+        [Fact]
+        public void NoMatchShowsTheAlertAndOkReturnsToTheFlightNumber()
+        {
+            SearchFlightNumber("BA999");
+            User.Tap("Flight search");
+            User.WaitToSee("No flights found");
+            User.Press("OK");
+            User.WaitToSee("2.   Please enter the flight number.");
+            Assert.Empty(Phone.Dialogs);
+            User.Tap("Close");
+        }
+
+        [Fact]
+        public void FavouritesAreAddedListedFirstKeptAndRemoved()
+        {
+            OpenSearch();
+            User.Tap("Route");
+            User.Tap(User.Named<RouteSelectView>("departureAirport"));
+            TheApp.WaitUntil(() => Phone.CurrentPage is DbSearchPage);
+            DismissFavouritesHint();
+            User.Type(AirportPlaceholder, "Gatwick");
+            User.ChooseContextAction("LGW - London Gatwick Airport", "Add");
+            User.Type(AirportPlaceholder, "");
+            User.WaitToSee("LGW - London Gatwick Airport");
+            Assert.False(User.Sees("LHR - London Heathrow Airport"));
+
+            Phone.Leave();
+            Phone.Return();
+            Assert.Contains("DbSearchPageFavouriteAirports", File.ReadAllText(PropertiesFile()));
+            Assert.Contains("[2]", File.ReadAllText(PropertiesFile()));
+
+            User.ChooseContextAction("LGW - London Gatwick Airport", "Remove");
+            User.Type(AirportPlaceholder, "");
+            TheApp.WaitUntil(() => !User.Sees("LGW - London Gatwick Airport"));
+            User.Tap(BackButton());
+        }
+
+        static View BackButton()
+        {
+            return Phone.Loop.Invoke(() => ((Grid)((ContentView)Phone.CurrentPage.FindByName<View>("navBar")).Content).Children[0]);
+        }
+
+        static string PropertiesFile()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PropertyStore.forms");
+        }
+
+        [Fact]
+        public void AnAircraftTypeIsFoundOnTheSearchPageWhenACallerOpensIt()
+        {
+            object picked = null;
+            Phone.Loop.Invoke(() => Phone.CurrentPage.Navigation.PushAsync(new DbSearchPage(DbSearchType.EquipmentSearch, o => picked = o)));
+            DismissFavouritesHint();
+            User.Type("Name, manufacturer or code", "A380");
+            User.Tap(FirstAircraftRow());
+            TheApp.WaitUntil(() => picked != null);
+            Assert.Equal("A388", ((Equipment)picked).Icao);
+        }
+
+        static string FirstAircraftRow()
+        {
+            TheApp.WaitUntil(() => Phone.ShownElements().OfType<Label>().Any(l => l.Text != null && l.Text.Contains("A380")));
+            return Phone.Loop.Invoke(() => Phone.ShownElements().OfType<Label>().First(l => l.Text != null && l.Text.Contains("A380")).Text);
+        }
+
+        [Fact]
+        public void SearchesRankTheDatabasesRows()
+        {
+            TheApp.WaitUntil(() => FlightResourcesDbMan.SharedInstance.Airports.GetAirportWithIATA("LHR") != null);
+            var db = FlightResourcesDbMan.SharedInstance;
+            Assert.Equal("LGW", db.Airports.GetAirportsMatchingSearchField("Gatwick London").First().Iata);
+            Assert.Equal("JFK", db.Airports.GetAirportsMatchingSearchField("KJFK").Single().Iata);
+            Assert.Empty(db.Airports.GetAirportsMatchingSearchField("xy"));
+            Assert.Equal("BAW", db.Airlines.GetAirlinesMatchingSearchField("British").First().Icao);
+            Assert.Equal("B744", db.Equipment.GetEquipmentsMatchingSearchField("747").First().Icao);
+        }
+    }
+}
