@@ -2,6 +2,8 @@
 // API, answered by one local program bound to 127.0.0.1 on the port given as its argument, from
 // the small data set in data/. Each request is printed as it comes in. A second argument paces
 // the answers: that many milliseconds between chunks of 512 bytes, as a slow network would.
+// GET /clock?offset=SECONDS moves the status API's clock that far from the real time, so a test
+// can see flights depart and land.
 using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -34,6 +36,7 @@ namespace Servers
         readonly JsonArray _equipment;
         readonly Schedule _schedule;
         readonly List<JsonObject> _notifications = new List<JsonObject>();
+        TimeSpan _clockOffset;
 
         public Answers(string data, int pace)
         {
@@ -68,6 +71,11 @@ namespace Servers
                 else if (path.Length == 6 && path[0] == "mfapi" && path[1] == "resources" && path[3] != "" && path[4] == "update")
                 {
                     SendJson(context, Resources(path[3], long.Parse(path[5]), request.QueryString["language"] ?? "en"));
+                }
+                else if (path.Length == 1 && path[0] == "clock")
+                {
+                    _clockOffset = TimeSpan.FromSeconds(long.Parse(request.QueryString["offset"]));
+                    SendJson(context, new JsonObject { ["now"] = (DateTimeOffset.UtcNow + _clockOffset).ToUnixTimeSeconds() });
                 }
                 else if (path.Length >= 7 && path[0] == "mfapi" && path[1] == "MFTracker" && path[3] != "")
                 {
@@ -166,7 +174,7 @@ namespace Servers
         /// </summary>
         JsonNode Status(string[] path, System.Collections.Specialized.NameValueCollection query)
         {
-            var now = DateTimeOffset.UtcNow;
+            var now = DateTimeOffset.UtcNow + _clockOffset;
             IEnumerable<JsonObject> statuses;
             if (path[0] == "flight" && path[1] == "status" && path.Length == 3)
             {

@@ -23,7 +23,7 @@ namespace FlightStatusApp.Tests
         /// Opens the search view and goes back to its first step: a closed search view comes
         /// back where it was left.
         /// </summary>
-        static void OpenSearch()
+        internal static void OpenSearch()
         {
             User.Tap("Track new flight");
             User.WaitToSee("Search for Flight");
@@ -38,13 +38,24 @@ namespace FlightStatusApp.Tests
             }
         }
 
-        static void SearchFlightNumber(string flightNumber)
+        internal static void SearchFlightNumber(string flightNumber, string airline = "British Airways")
         {
             OpenSearch();
             User.Tap("Flight Number");
             User.Type(FlightNumberPlaceholder, flightNumber);
-            User.WaitToSee("British Airways");
+            User.WaitToSee(airline);
             User.Tap("Next");
+        }
+
+        /// <summary>
+        /// Picks date on the date step's calendar.
+        /// </summary>
+        internal static void PickDate(DateTime date)
+        {
+            User.Tap("Departure date");
+            var calendar = Phone.Loop.Invoke(() => Phone.ShownElements().OfType<SfCalendar>().Single());
+            Phone.Loop.Invoke(() => calendar.SelectedDate = date);
+            User.Tap("OK");
         }
 
         /// <summary>
@@ -112,11 +123,8 @@ namespace FlightStatusApp.Tests
         public void TheDatePickedOnTheCalendarIsTheSearchDate()
         {
             SearchFlightNumber("BA117");
-            User.Tap("Departure date");
-            var calendar = Phone.Loop.Invoke(() => Phone.ShownElements().OfType<SfCalendar>().Single());
             DateTime picked = DateTime.UtcNow.Date.AddDays(3);
-            Phone.Loop.Invoke(() => calendar.SelectedDate = picked);
-            User.Tap("OK");
+            PickDate(picked);
             User.Tap("Flight search");
             User.WaitToSee("Track flights");
             Assert.Contains(TheApp.Servers.Requests, r => r.Contains($"/flight/status/BAW/117/dep/{picked.Year}/{picked.Month}/{picked.Day}?"));

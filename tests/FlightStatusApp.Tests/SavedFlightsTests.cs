@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using Newtonsoft.Json;
+using SharedCode.FlightContentViews;
+using SharedCode.Model.FlightClasses;
+using SharedCode.Model.Mfapi;
+using SharedCode.Model.UserData;
+using SharedCode.Views;
+using StandIn;
+using Xamarin.Forms;
+using Xunit;
+
+namespace FlightStatusApp.Tests
+{
+    [Collection("app")]
+    public class SavedFlightsTests
+    {
+        static readonly HttpClient Http = new HttpClient();
+
+        static void SaveFlight(string flightNumber, string airline, DateTime date)
+        {
+            SearchTests.SearchFlightNumber(flightNumber, airline);
+            SearchTests.PickDate(date);
+            User.Tap("Flight search");
+            User.WaitToSee("Track flights");
+            User.Tap(Phone.Loop.Invoke(() => Phone.ShownElements().OfType<FlightSelectView>().First()));
+            User.Tap("Track flights");
+            TheApp.WaitUntil(() => !User.Sees("Search for Flight"));
+        }
+
+        static FlightSummaryView Row(string flightId)
+        {
+            TheApp.WaitUntil(() => Phone.ShownElements().OfType<FlightSummaryView>().Any(v => v.Flight.MfapiFlightID == flightId), 30, flightId);
+            return Phone.Loop.Invoke(() => Phone.ShownElements().OfType<FlightSummaryView>().First(v => v.Flight.MfapiFlightID == flightId));
+        }
+
+        static void SetServerClock(DateTimeOffset serverNow)
+        {
+            long offset = (long)(serverNow - DateTimeOffset.UtcNow).TotalSeconds;
+            Http.GetStringAsync($"{TheApp.Servers.BaseUrl}/clock?offset={offset}").Wait();
+        }
+
+        static int StatusRequests(string flightId)
+        {
+            return TheApp.Servers.Requests.Count(r => r.Contains("/flight/status/" + flightId + "?"));
+        }
+
+        static MFFlight StatusFromServer(string airline, string number, DateTime date)
+        {
+            string json = Http.GetStringAsync($"{TheApp.Servers.BaseUrl}/mfapi/MFTracker/v1/FlightStatusDroid/flight/status/{airline}/{number}/dep/{date.Year}/{date.Month}/{date.Day}?language=en").Result;
+            return JsonConvert.DeserializeObject<MFStatusResponseRoot>(json).flightStatuses.Single();
+        }
+
+        /// <summary>
+        /// A flight as the status API gives it, through the app's own processing.
+        /// </summary>
+        static Flight FlightFromServer(string airline, string number, DateTime date)
+        {
+            return new MFapiResponseProcessor().CreateNewFlightWithStatus(StatusFromServer(airline, number, date));
+        }
+
+        static DateTimeOffset Departure(DateTime date)
+        {
+            return new DateTimeOffset(date.AddHours(11).AddMinutes(40), TimeZoneInfo.FindSystemTimeZoneById("Europe/London").GetUtcOffset(date));
+        }
+
+        [Fact]
+        public void OnlyANewerStatusMergesIntoAFlight()
+        {
+            DateTime date = DateTime.UtcNow.Date.AddDays(-2);
+            try
+            {
+                SetServerClock(Departure(date).AddHours(-1));
+                var flight = FlightFromServer("BAW", "117", date);
+                SetServerClock(Departure(date).AddHours(1));
+                var newer = StatusFromServer("BAW", "117", date);
+                var asOld = JsonConvert.DeserializeObject<MFFlight>(JsonConvert.SerializeObject(newer));
+                asOld.lastStatusUpdate = (long)(flight.LastStatusUpdateUTC.Value - DateTime.UnixEpoch).TotalSeconds;
+
+                var processor = new MFapiResponseProcessor();
+                Assert.False(processor.UpdateFlightWithNewStatus(flight, asOld));
+                Assert.Equal(FlightStatus.Scheduled, flight.LatestStatus);
+                Assert.True(processor.UpdateFlightWithNewStatus(flight, newer));
+                Assert.Equal(FlightStatus.Active, flight.LatestStatus);
+                Assert.Equal("B42", flight.DepartureGate);
+            }
+            finally
+            {
+                SetServerClock(DateTimeOffset.UtcNow);
+            }
+        }
+
+        [Fact]
+        public void TheSelectedFlightsCardAndDetailsFollowItsStatusWhileTheAppRuns()
+        {
+            DateTime date = DateTime.UtcNow.Date.AddDays(-2);
+            var departure = Departure(date);
+            string flightId = "BAW117-" + date.ToString("yyyyMMdd");
+            try
+            {
+                SetServerClock(departure.AddHours(-1));
+                SaveFlight("BA117", "British Airways", date);
+                User.Tap(Row(flightId));
+                User.WaitToSee("Scheduled");
+                User.Tap(User.Named<FlightStatusView>("ExpandsFrame"));
+                TheApp.WaitUntil(() => Phone.ShownElements().OfType<SharedCode.FlightContentViews.DetailedFlightStatus.DetailedFlightStatusView>().Any());
+                User.WaitToSee("Gate departure");
+
+                Phone.Leave();
+                SetServerClock(departure.AddHours(1));
+                int asked = StatusRequests(flightId);
+                Thread.Sleep(4000);
+                Assert.Equal(asked, StatusRequests(flightId));
+
+                Phone.Return();
+                User.WaitToSee("En route", 15);
+                User.WaitToSee("Actual");
+                User.Tap("Close");
+                TheApp.WaitUntil(() => !Phone.ShownElements().OfType<SharedCode.FlightContentViews.DetailedFlightStatus.DetailedFlightStatusView>().Any());
+
+                SetServerClock(departure.AddHours(12));
+                User.Tap(Row(flightId));
+                User.WaitToSee("Arrived", 15);
+            }
+            finally
+            {
+                SetServerClock(DateTimeOffset.UtcNow);
+            }
+        }
+
+        [Fact]
+        public void AFlightIsDeletedOnTheSecondTapOfItsCallOutInDeletionMode()
+        {
+            DateTime date = DateTime.UtcNow.Date.AddDays(1);
+            string flightId = "DLH400-" + date.ToString("yyyyMMdd");
+            SaveFlight("LH400", "Lufthansa", date);
+            var row = Row(flightId);
+
+            var bin = Phone.Loop.Invoke(() => ((Grid)((NavBar)Phone.CurrentPage.FindByName("navBar")).Content).Children[2]);
+            User.Tap(bin);
+            var callOut = Phone.Loop.Invoke(() => row.FindByName<View>("CallOutLayout"));
+            User.Tap(callOut);
+            Thread.Sleep(600);
+            Assert.Contains(row, Phone.Loop.Invoke(() => Phone.ShownElements().ToList()));
+            User.Tap(callOut);
+
+            TheApp.WaitUntil(() => !Phone.ShownElements().Contains(row));
+            Assert.DoesNotContain(LocalDataStorage.SharedInstance.AllFlightsAsync().Result, f => f.MfapiFlightID == flightId);
+            User.Tap(bin);
+        }
+
+        [Fact]
+        public void AfterSleepAndARestartTheFlightsAreBackButThoseOverTwoWeeksOldArePurged()
+        {
+            DateTime today = DateTime.UtcNow.Date;
+            var old = FlightFromServer("DLH", "903", today.AddDays(-7));
+            old.DepartureDateUTC = today.AddDays(-15);
+            var recent = FlightFromServer("KLM", "1001", today);
+            LocalDataStorage.SharedInstance.AddFlights(new List<Flight> { old, recent });
+            Phone.Leave();
+            try
+            {
+                using (var host = new Host(Environment.GetEnvironmentVariable("HOME")))
+                {
+                    host.WaitFor("1001)");
+                    Assert.DoesNotContain("903)", host.Output);
+                }
+                string saved = File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "localStorageData", "flights.json"));
+                Assert.Contains(recent.MfapiFlightID, saved);
+                Assert.DoesNotContain(old.MfapiFlightID, saved);
+            }
+            finally
+            {
+                Phone.Return();
+            }
+        }
+
+        [Fact]
+        public void TripsAreKeptForTheirCaller()
+        {
+            var trip = Trip.NewTrip();
+            LocalDataStorage.SharedInstance.AddTrip(trip);
+            TheApp.WaitUntil(() => File.ReadAllText(TripsFile()).Contains(trip.UUID));
+            Assert.Contains(LocalDataStorage.SharedInstance.AllTripsAsync().Result, t => t.UUID == trip.UUID);
+
+            LocalDataStorage.SharedInstance.DeleteTrip(trip);
+            TheApp.WaitUntil(() => !File.ReadAllText(TripsFile()).Contains(trip.UUID));
+            Assert.DoesNotContain(LocalDataStorage.SharedInstance.AllTripsAsync().Result, t => t.UUID == trip.UUID);
+        }
+
+        static string TripsFile()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "localStorageData", "trips.json");
+        }
+    }
+}
