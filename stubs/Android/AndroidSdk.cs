@@ -442,13 +442,13 @@ namespace Android.App
         public void Show()
         {
             IsShowing = true;
-            Phone.Dialogs.Add((AlertDialog)this);
+            lock (Phone.Dialogs) Phone.Dialogs.Add((AlertDialog)this);
         }
 
         public void Dismiss()
         {
             IsShowing = false;
-            Phone.Dialogs.Remove((AlertDialog)this);
+            lock (Phone.Dialogs) Phone.Dialogs.Remove((AlertDialog)this);
         }
     }
 

@@ -1,6 +1,6 @@
 // Stand-in for the parts of Google Play services (Mobile Ads, availability check) that the Android
 // head calls. Ads are not rebuilt: a load reports a blank ad, or a failure while
-// StandIn.Phone.AdsAvailable is false, later on the main loop, never from inside LoadAd.
+// StandIn.Phone.AdsAvailable is false, a second later on the main loop, never from inside LoadAd.
 using System;
 using StandIn;
 
@@ -72,11 +72,12 @@ namespace Android.Gms.Ads
         public const int ErrorCodeNoFill = 3;
 
         /// <summary>
-        /// Reports the load's outcome to whichever listener is set once the main loop gets to it.
+        /// Reports the load's outcome to whichever listener is set, on the main loop, after the
+        /// second a request to the ad service takes.
         /// </summary>
         public static void Load(Func<AdListener> listener, Action loaded)
         {
-            Phone.Loop.Post(() =>
+            Phone.Loop.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
                 if (Phone.AdsAvailable)
                 {
@@ -87,6 +88,7 @@ namespace Android.Gms.Ads
                 {
                     listener()?.OnAdFailedToLoad(ErrorCodeNoFill);
                 }
+                return false;
             });
         }
     }
@@ -118,11 +120,11 @@ namespace Android.Gms.Ads
         public string AdUnitId { get; set; }
         public AdListener AdListener { get; set; }
         public bool IsLoaded { get; private set; }
-        public int ShowCount { get; private set; }
 
         public void LoadAd(AdRequest request)
         {
             IsLoaded = false;
+            Phone.InterstitialLoads++;
             AdService.Load(() => AdListener, () => IsLoaded = true);
         }
 
@@ -136,7 +138,7 @@ namespace Android.Gms.Ads
                 return;
             }
             IsLoaded = false;
-            ShowCount++;
+            Phone.InterstitialsShown++;
             AdListener?.OnAdOpened();
             Phone.Loop.Post(() => AdListener?.OnAdClosed());
         }

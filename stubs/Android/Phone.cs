@@ -153,6 +153,11 @@ namespace StandIn
         /// </summary>
         public static List<AlertDialog> Dialogs { get; } = new List<AlertDialog>();
 
+        public static AlertDialog[] DialogsShown()
+        {
+            lock (Dialogs) return Dialogs.ToArray();
+        }
+
         /// <summary>
         /// The intents the app started activities with.
         /// </summary>
@@ -162,6 +167,12 @@ namespace StandIn
         /// Whether the ad service has ads to give; false makes every ad load fail.
         /// </summary>
         public static bool AdsAvailable { get; set; } = true;
+
+        /// <summary>
+        /// How many interstitial ads were asked for, and how many were shown.
+        /// </summary>
+        public static int InterstitialLoads { get; set; }
+        public static int InterstitialsShown { get; set; }
 
         public static Activity Activity { get; private set; }
 
@@ -351,7 +362,7 @@ namespace StandIn
                 {
                     text.AppendLine(shown.Trim());
                 }
-                foreach (var dialog in Dialogs)
+                foreach (var dialog in DialogsShown())
                 {
                     text.AppendLine(dialog.Title);
                     foreach (var view in ((Android.Views.ViewGroup)dialog.View).Children.OfType<Android.Widget.TextView>())

@@ -75,11 +75,11 @@ namespace FlightStatusApp.Tests
         /// </summary>
         static void DismissFavouritesHint()
         {
-            for (int wait = 0; wait < 20 && Phone.Dialogs.Count == 0; wait++)
+            for (int wait = 0; wait < 20 && !User.SeesDialog("Favourites"); wait++)
             {
                 Thread.Sleep(100);
             }
-            if (Phone.Dialogs.Count > 0)
+            if (User.SeesDialog("Favourites"))
             {
                 User.Press("Ok, got it");
             }
@@ -152,7 +152,7 @@ namespace FlightStatusApp.Tests
             User.WaitToSee("No flights found");
             User.Press("OK");
             User.WaitToSee("2.   Please enter the flight number.");
-            Assert.Empty(Phone.Dialogs);
+            Assert.False(User.SeesDialog("No flights found"));
             User.Tap("Close");
         }
 

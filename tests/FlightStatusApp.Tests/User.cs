@@ -142,12 +142,18 @@ namespace FlightStatusApp.Tests
         /// </summary>
         public static void Press(string text)
         {
-            TheApp.WaitUntil(() => Phone.Dialogs.Count > 0);
-            Phone.Loop.Invoke(() =>
-            {
-                var layout = (LinearLayout)Phone.Dialogs.Last().View;
-                layout.Children.OfType<Android.Widget.Button>().Single(b => b.Text == text).PerformClick();
-            });
+            TheApp.WaitUntil(() => DialogButton(text) != null, 30, text);
+            Phone.Loop.Invoke(() => DialogButton(text).PerformClick());
+        }
+
+        static Android.Widget.Button DialogButton(string text)
+        {
+            return Phone.DialogsShown().SelectMany(d => ((LinearLayout)d.View).Children.OfType<Android.Widget.Button>()).LastOrDefault(b => b.Text == text);
+        }
+
+        public static bool SeesDialog(string title)
+        {
+            return Phone.DialogsShown().Any(d => d.Title == title);
         }
     }
 }
