@@ -58,7 +58,7 @@ namespace FlightStatusApp.Tests
         /// <summary>
         /// A flight as the status API gives it, through the app's own processing.
         /// </summary>
-        static Flight FlightFromServer(string airline, string number, DateTime date)
+        internal static Flight FlightFromServer(string airline, string number, DateTime date)
         {
             return new MFapiResponseProcessor().CreateNewFlightWithStatus(StatusFromServer(airline, number, date));
         }
