@@ -232,6 +232,21 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
+        /// Scrolls as asked, within the content, and reports the scroll finished.
+        /// </summary>
+        static void Scroll(ScrollView scrollView, ScrollToRequestedEventArgs request)
+        {
+            var controller = (IScrollViewController)scrollView;
+            Point target = request.Mode == ScrollToMode.Element
+                ? controller.GetScrollPositionForElement((VisualElement)request.Element, request.Position)
+                : new Point(request.ScrollX, request.ScrollY);
+            double maxX = Math.Max(0, scrollView.ContentSize.Width - scrollView.Width);
+            double maxY = Math.Max(0, scrollView.ContentSize.Height - scrollView.Height);
+            controller.SetScrolledPosition(Math.Min(Math.Max(0, target.X), maxX), Math.Min(Math.Max(0, target.Y), maxY));
+            controller.SendScrollFinished();
+        }
+
+        /// <summary>
         /// The views of a list's rows, made and laid out one under the other as the list shows
         /// them.
         /// </summary>
@@ -254,6 +269,10 @@ namespace Xamarin.Forms.Platform.Android
             if (visual != null && !visual.IsPlatformEnabled)
             {
                 visual.IsPlatformEnabled = true;
+                if (visual is ScrollView scrollView)
+                {
+                    ((IScrollViewController)scrollView).ScrollToRequested += (s, e) => Scroll(scrollView, e);
+                }
                 var rendererType = Registrar.Registered.GetHandlerTypeForObject(element);
                 if (rendererType != null && typeof(IHeadlessRenderer).IsAssignableFrom(rendererType) && GetRenderer(element) == null)
                 {

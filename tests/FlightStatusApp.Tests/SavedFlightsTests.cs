@@ -21,9 +21,9 @@ namespace FlightStatusApp.Tests
     {
         static readonly HttpClient Http = new HttpClient();
 
-        static void SaveFlight(string flightNumber, string airline, DateTime date)
+        internal static void SaveFlight(string flightNumber, DateTime date)
         {
-            SearchTests.SearchFlightNumber(flightNumber, airline);
+            SearchTests.SearchFlightNumber(flightNumber);
             SearchTests.PickDate(date);
             User.Tap("Flight search");
             User.WaitToSee("Track flights");
@@ -32,10 +32,16 @@ namespace FlightStatusApp.Tests
             TheApp.WaitUntil(() => !User.Sees("Search for Flight"));
         }
 
+        /// <summary>
+        /// The flight's row on the start page, scrolled into view.
+        /// </summary>
         static FlightSummaryView Row(string flightId)
         {
-            TheApp.WaitUntil(() => Phone.ShownElements().OfType<FlightSummaryView>().Any(v => v.Flight.MfapiFlightID == flightId), 30, flightId);
-            return Phone.Loop.Invoke(() => Phone.ShownElements().OfType<FlightSummaryView>().First(v => v.Flight.MfapiFlightID == flightId));
+            FlightSummaryView row = null;
+            TheApp.WaitUntil(() => (row = Phone.CurrentPage.FindByName<StackLayout>("flightList").Children.OfType<FlightSummaryView>().FirstOrDefault(v => v.Flight.MfapiFlightID == flightId)) != null, 30, flightId);
+            Phone.Loop.Invoke(() => Phone.CurrentPage.FindByName<ScrollView>("scrollView").ScrollToAsync(row, ScrollToPosition.Start, false));
+            TheApp.WaitUntil(() => Phone.ShownElements().Contains(row), 30, flightId);
+            return row;
         }
 
         static void SetServerClock(DateTimeOffset serverNow)
@@ -103,7 +109,7 @@ namespace FlightStatusApp.Tests
             try
             {
                 SetServerClock(departure.AddHours(-1));
-                SaveFlight("BA117", "British Airways", date);
+                SaveFlight("BA117", date);
                 User.Tap(Row(flightId));
                 User.WaitToSee("Scheduled");
                 User.Tap(User.Named<FlightStatusView>("ExpandsFrame"));
@@ -137,7 +143,7 @@ namespace FlightStatusApp.Tests
         {
             DateTime date = DateTime.UtcNow.Date.AddDays(1);
             string flightId = "DLH400-" + date.ToString("yyyyMMdd");
-            SaveFlight("LH400", "Lufthansa", date);
+            SaveFlight("LH400", date);
             var row = Row(flightId);
 
             var bin = Phone.Loop.Invoke(() => ((Grid)((NavBar)Phone.CurrentPage.FindByName("navBar")).Content).Children[2]);

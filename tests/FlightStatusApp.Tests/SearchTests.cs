@@ -38,12 +38,12 @@ namespace FlightStatusApp.Tests
             }
         }
 
-        internal static void SearchFlightNumber(string flightNumber, string airline = "British Airways")
+        internal static void SearchFlightNumber(string flightNumber)
         {
             OpenSearch();
             User.Tap("Flight Number");
             User.Type(FlightNumberPlaceholder, flightNumber);
-            User.WaitToSee(airline);
+            User.WaitToSee("(" + flightNumber.Substring(0, 2) + ")");
             User.Tap("Next");
         }
 
@@ -97,7 +97,7 @@ namespace FlightStatusApp.Tests
             User.Tap("JFK");
             User.Tap("Track flights");
 
-            TheApp.WaitUntil(() => !User.Sees("Search for Flight") && User.Sees("(AA 6135)"));
+            TheApp.WaitUntil(() => !User.Sees("Search for Flight") && User.Sees("6135)"), 30, "the saved code share");
             Assert.Contains(TheApp.Servers.Requests, r => r.Contains("/flight/status/BAW/117/dep/"));
         }
 

@@ -25,7 +25,7 @@ namespace FlightStatusApp.Tests
 
         static T Shown<T>(Func<T, bool> match) where T : Element
         {
-            return Phone.ShownElements().OfType<T>().FirstOrDefault(match);
+            return Phone.ShownElements().OfType<T>().LastOrDefault(match);
         }
 
         /// <summary>
