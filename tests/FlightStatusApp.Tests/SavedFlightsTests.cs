@@ -26,7 +26,7 @@ namespace FlightStatusApp.Tests
             SearchTests.SearchFlightNumber(flightNumber);
             SearchTests.PickDate(date);
             User.Tap("Flight search");
-            User.WaitToSee("Track flights");
+            TheApp.WaitUntil(() => Phone.ShownElements().OfType<FlightSelectView>().Any(), 30, "the results");
             User.Tap(Phone.Loop.Invoke(() => Phone.ShownElements().OfType<FlightSelectView>().First()));
             User.Tap("Track flights");
             TheApp.WaitUntil(() => !User.Sees("Search for Flight"));

@@ -90,7 +90,6 @@ namespace FlightStatusApp.Tests
         {
             SearchFlightNumber("BA117");
             User.Tap("Flight search");
-            User.WaitToSee("Track flights");
             User.Tap(User.Named<FlightSelectView>("ShowHideDetails"));
             User.Tap("American Airlines");
             User.WaitToSee("6135)");
@@ -126,8 +125,8 @@ namespace FlightStatusApp.Tests
             DateTime picked = DateTime.UtcNow.Date.AddDays(3);
             PickDate(picked);
             User.Tap("Flight search");
+            TheApp.WaitUntil(() => TheApp.Servers.Requests.Any(r => r.Contains($"/flight/status/BAW/117/dep/{picked.Year}/{picked.Month}/{picked.Day}?")), 30, "the search for the picked date");
             User.WaitToSee("Track flights");
-            Assert.Contains(TheApp.Servers.Requests, r => r.Contains($"/flight/status/BAW/117/dep/{picked.Year}/{picked.Month}/{picked.Day}?"));
             User.Tap("Close");
         }
 
