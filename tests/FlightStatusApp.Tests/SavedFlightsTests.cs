@@ -25,7 +25,7 @@ namespace FlightStatusApp.Tests
         {
             SearchTests.SearchFlightNumber(flightNumber);
             SearchTests.PickDate(date);
-            User.Tap("Flight search");
+            SearchTests.Search();
             TheApp.WaitUntil(() => Phone.ShownElements().OfType<FlightSelectView>().Any(), 30, "the results");
             User.Tap(Phone.Loop.Invoke(() => Phone.ShownElements().OfType<FlightSelectView>().First()));
             User.Tap("Track flights");

@@ -48,6 +48,17 @@ namespace FlightStatusApp.Tests
         }
 
         /// <summary>
+        /// Starts the search and waits until it is asked of the server: from then on, the results
+        /// on screen are this search's.
+        /// </summary>
+        internal static void Search()
+        {
+            int asked = TheApp.Servers.Requests.Length;
+            User.Tap("Flight search");
+            TheApp.WaitUntil(() => TheApp.Servers.Requests.Length > asked, 30, "the search");
+        }
+
+        /// <summary>
         /// Picks date on the date step's calendar.
         /// </summary>
         internal static void PickDate(DateTime date)
@@ -89,7 +100,7 @@ namespace FlightStatusApp.Tests
         public void AFlightFoundByNumberIsSavedUnderTheChosenCodeShare()
         {
             SearchFlightNumber("BA117");
-            User.Tap("Flight search");
+            Search();
             User.Tap(User.Named<FlightSelectView>("ShowHideDetails"));
             User.Tap("American Airlines");
             User.WaitToSee("6135)");
@@ -111,7 +122,7 @@ namespace FlightStatusApp.Tests
 
             PickAirport("destinationAirport", "JFK", "JFK - John F. Kennedy International Airport");
             User.Tap("Next");
-            User.Tap("Flight search");
+            Search();
             User.WaitToSee("Track flights");
             User.WaitToSee("117)");
             Assert.Contains(TheApp.Servers.Requests, r => r.Contains("/route/status/EGLL/KJFK/dep/"));
@@ -124,7 +135,7 @@ namespace FlightStatusApp.Tests
             SearchFlightNumber("BA117");
             DateTime picked = DateTime.UtcNow.Date.AddDays(3);
             PickDate(picked);
-            User.Tap("Flight search");
+            Search();
             TheApp.WaitUntil(() => TheApp.Servers.Requests.Any(r => r.Contains($"/flight/status/BAW/117/dep/{picked.Year}/{picked.Month}/{picked.Day}?")), 30, "the search for the picked date");
             User.WaitToSee("Track flights");
             User.Tap("Close");
@@ -147,7 +158,7 @@ namespace FlightStatusApp.Tests
         public void NoMatchShowsTheAlertAndOkReturnsToTheFlightNumber()
         {
             SearchFlightNumber("BA999");
-            User.Tap("Flight search");
+            Search();
             User.WaitToSee("No flights found");
             User.Press("OK");
             User.WaitToSee("2.   Please enter the flight number.");

@@ -133,8 +133,9 @@ namespace FlightStatusApp.Tests
         /// </summary>
         public static View Named<T>(string name) where T : Element
         {
-            TheApp.WaitUntil(() => Shown<T>(e => true) != null);
-            return Phone.Loop.Invoke(() => Shown<T>(e => true).FindByName<View>(name));
+            View named = null;
+            TheApp.WaitUntil(() => (named = Shown<T>(e => true)?.FindByName<View>(name)) != null, 30, name);
+            return named;
         }
 
         /// <summary>
