@@ -38,7 +38,7 @@ namespace FlightStatusApp.Tests
         static FlightSummaryView Row(string flightId)
         {
             FlightSummaryView row = null;
-            TheApp.WaitUntil(() => (row = Phone.CurrentPage.FindByName<StackLayout>("flightList").Children.OfType<FlightSummaryView>().FirstOrDefault(v => v.Flight.MfapiFlightID == flightId)) != null, 30, flightId);
+            TheApp.WaitUntil(() => (row = Phone.CurrentPage.FindByName<StackLayout>("flightList").Children.OfType<FlightSummaryView>().FirstOrDefault(v => v.Flight?.MfapiFlightID == flightId)) != null, 30, flightId);
             Phone.Loop.Invoke(() => Phone.CurrentPage.FindByName<ScrollView>("scrollView").ScrollToAsync(row, ScrollToPosition.Start, false));
             TheApp.WaitUntil(() => Phone.ShownElements().Contains(row), 30, flightId);
             return row;
@@ -182,6 +182,30 @@ namespace FlightStatusApp.Tests
             finally
             {
                 Phone.Return();
+            }
+        }
+
+        [Fact]
+        public void TheCardShowsTheFlightInProgressOrNextAfterAStart()
+        {
+            DateTime today = DateTime.UtcNow.Date;
+            var flights = new List<Flight>
+            {
+                FlightFromServer("DLH", "400", today.AddDays(-3)),
+                FlightFromServer("KLM", "1001", today.AddDays(1)),
+                FlightFromServer("UAE", "1", today.AddDays(5))
+            };
+            string home = TheApp.NewHome();
+            using (var host = new Host(home))
+            {
+                host.WaitUntil(() => host.Screen.Contains("Track new flight") && !host.Screen.Contains("Updating database!"), "the database");
+            }
+            File.WriteAllText(Path.Combine(home, ".local", "share", "localStorageData", "flights.json"), JsonConvert.SerializeObject(flights));
+            using (var host = new Host(home))
+            {
+                host.WaitFor("(KL 1001)");
+                Assert.DoesNotContain("(LH 400)", host.Output);
+                Assert.DoesNotContain("(EK 1)", host.Output);
             }
         }
 

@@ -68,6 +68,7 @@ namespace FlightStatusApp.Tests
     public abstract class ChildProcess : IDisposable
     {
         readonly List<string> _lines = new List<string>();
+        readonly List<string> _errors = new List<string>();
 
         protected ChildProcess(string program, Action<ProcessStartInfo> setUp)
         {
@@ -75,12 +76,15 @@ namespace FlightStatusApp.Tests
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
                 UseShellExecute = false
             };
             setUp(start);
             Process = Process.Start(start);
             Process.OutputDataReceived += (s, e) => { lock (_lines) _lines.Add(e.Data); };
+            Process.ErrorDataReceived += (s, e) => { lock (_errors) _errors.Add(e.Data); };
             Process.BeginOutputReadLine();
+            Process.BeginErrorReadLine();
         }
 
         protected Process Process { get; }
@@ -105,7 +109,7 @@ namespace FlightStatusApp.Tests
             var stopwatch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(stopwatch.Elapsed.TotalSeconds < seconds, "no " + what + " in:\n" + Output);
+                Assert.True(stopwatch.Elapsed.TotalSeconds < seconds, "no " + what + " in:\n" + Output + "\nerrors:\n" + string.Join("\n", _errors));
                 Thread.Sleep(100);
             }
         }
