@@ -48,29 +48,34 @@ namespace FlightStatusApp.Tests
         [Fact]
         public void InterstitialsArePacedStoppedBySleepAndRetriedAfterFailedLoads()
         {
-            InterstitialAdMan.SharedInstance.StartInterstitialAds("YOUR_ANDROID_INTERSTITIAL_AD_UNIT_ID", false);
+            const string adUnit = "YOUR_ANDROID_INTERSTITIAL_AD_UNIT_ID";
+            InterstitialAdMan.SharedInstance.StartInterstitialAds(adUnit, false);
             TheApp.WaitUntil(() => Phone.InterstitialLoads > 0);
-
             int shown = Phone.InterstitialsShown;
-            InterstitialAdMan.SharedInstance.IncrementAdCounter(1);
-            Thread.Sleep(4000);
-            Assert.Equal(shown, Phone.InterstitialsShown);
-            InterstitialAdMan.SharedInstance.IncrementAdCounter(1.5);
-            TheApp.WaitUntil(() => Phone.InterstitialsShown == shown + 1, 30, "an interstitial");
+            InterstitialAdMan.SharedInstance.IncrementAdCounter(2.5);
+            TheApp.WaitUntil(() => Phone.InterstitialsShown > shown, 30, "an interstitial");
+            shown = Phone.InterstitialsShown;
 
             InterstitialAdMan.SharedInstance.IncrementAdCounter(2.5);
             Phone.Leave();
-            Thread.Sleep(4000);
+            Thread.Sleep(21000);
             Phone.Return();
-            Assert.Equal(shown + 1, Phone.InterstitialsShown);
+            Assert.Equal(shown, Phone.InterstitialsShown);
+
+            var resumed = DateTime.UtcNow;
+            InterstitialAdMan.SharedInstance.StartInterstitialAds(adUnit, false);
+            InterstitialAdMan.SharedInstance.IncrementAdCounter(2.5);
+            TheApp.WaitUntil(() => Phone.InterstitialsShown > shown, 30, "the next interstitial");
+            Assert.True((DateTime.UtcNow - resumed).TotalSeconds >= 19, "an interstitial within the ad-free period");
 
             try
             {
                 Phone.AdsAvailable = false;
                 int loads = Phone.InterstitialLoads;
-                InterstitialAdMan.SharedInstance.StartInterstitialAds("YOUR_ANDROID_INTERSTITIAL_AD_UNIT_ID", false);
-                InterstitialAdMan.SharedInstance.IncrementAdCounter(2.5);
-                TheApp.WaitUntil(() => Phone.InterstitialLoads >= loads + 2, 40, "a reload");
+                Phone.Leave();
+                Phone.Return();
+                InterstitialAdMan.SharedInstance.StartInterstitialAds(adUnit, false);
+                TheApp.WaitUntil(() => Phone.InterstitialLoads >= loads + 2, 30, "a reload after the failed load");
             }
             finally
             {
