@@ -964,12 +964,17 @@ namespace SharedCode.Pages.DbSearch
         /// </summary>
         private void ProcessDbResults(List<object> dbObjects)
         {
-            ListViewSource.Clear();
-            
-            foreach (var dbObject in dbObjects)
+            // Searches run on worker threads, but the list view is bound to this collection, so
+            // it is changed on the main thread only.
+            Device.BeginInvokeOnMainThread(() =>
             {
-                ListViewSource.Add(dbObject);
-            }
+                ListViewSource.Clear();
+
+                foreach (var dbObject in dbObjects)
+                {
+                    ListViewSource.Add(dbObject);
+                }
+            });
         }
 
         #endregion
