@@ -214,14 +214,14 @@ namespace Xamarin.Forms.Platform.Android
             var navigation = page as NavigationPage;
             if (navigation != null)
             {
-                navigation.Pushed += (s, e) => Appear(navigation, e.Page);
-                navigation.Popped += (s, e) => { e.Page.SendDisappearing(); Appear(navigation, null); };
+                navigation.Pushed += (s, e) => Appear(navigation);
+                navigation.Popped += (s, e) => { e.Page.SendDisappearing(); Appear(navigation); };
             }
             page.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
             page.SendAppearing();
         }
 
-        static void Appear(NavigationPage navigation, Page pushed)
+        static void Appear(NavigationPage navigation)
         {
             foreach (var page in navigation.Navigation.NavigationStack.Where(p => p != navigation.CurrentPage))
             {
