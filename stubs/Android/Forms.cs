@@ -523,9 +523,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             get
             {
-                string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
-                Directory.CreateDirectory(folder);
-                return Path.Combine(folder, "PropertyStore.forms");
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PropertyStore.forms");
             }
         }
 

@@ -45,9 +45,7 @@ namespace PCLStorage
         {
             get
             {
-                string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
-                Directory.CreateDirectory(path);
-                return new FileSystemFolder(path);
+                return new FileSystemFolder(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create));
             }
         }
     }

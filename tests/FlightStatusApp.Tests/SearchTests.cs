@@ -196,7 +196,7 @@ namespace FlightStatusApp.Tests
             return Phone.Loop.Invoke(() => ((Grid)((ContentView)Phone.CurrentPage.FindByName<View>("navBar")).Content).Children[0]);
         }
 
-        static string PropertiesFile()
+        internal static string PropertiesFile()
         {
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PropertyStore.forms");
         }

@@ -93,8 +93,7 @@ namespace FlightStatusApp.Tests
 
                 Phone.Leave();
                 Phone.Return();
-                string properties = File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PropertyStore.forms"));
-                Assert.Contains("Asia/Tokyo", properties);
+                Assert.Contains("Asia/Tokyo", File.ReadAllText(SearchTests.PropertiesFile()));
             }
             finally
             {

@@ -23,6 +23,11 @@ namespace FlightStatusApp.Tests
             TheApp.WaitUntil(() => Sees(text), seconds, text);
         }
 
+        static Element ShowingText(string text)
+        {
+            return Shown<Element>(e => Phone.TextOf(e)?.Trim() == text);
+        }
+
         static T Shown<T>(Func<T, bool> match) where T : Element
         {
             return Phone.ShownElements().OfType<T>().LastOrDefault(match);
@@ -35,7 +40,7 @@ namespace FlightStatusApp.Tests
         {
             TheApp.WaitUntil(() =>
             {
-                Element element = Shown<Element>(e => Phone.TextOf(e)?.Trim() == text);
+                Element element = ShowingText(text);
                 if (element != null)
                 {
                     Tap(element);
@@ -119,7 +124,7 @@ namespace FlightStatusApp.Tests
             WaitToSee(row);
             Phone.Loop.Invoke(() =>
             {
-                Element element = Shown<Element>(e => Phone.TextOf(e)?.Trim() == row);
+                Element element = ShowingText(row);
                 while (!(element is Cell))
                 {
                     element = element.Parent;
