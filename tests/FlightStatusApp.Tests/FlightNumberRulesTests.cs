@@ -14,6 +14,8 @@ namespace FlightStatusApp.Tests
         [InlineData("EZY8123A", true)]
         [InlineData("12345", false)]
         [InlineData("B#117", false)]
+        [InlineData("#BA117", false)]
+        [InlineData("BA12345", false)]
         [InlineData("", false)]
         public void FlightCodesAreCheckedAgainstTheFormat(string code, bool valid)
         {

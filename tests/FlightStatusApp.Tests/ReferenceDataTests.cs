@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -71,6 +73,51 @@ namespace FlightStatusApp.Tests
             using (var db = Database(home))
             {
                 Assert.Equal("Flughafen London-Heathrow", db.Table<Airport>().Single(a => a.Iata == "LHR").Name);
+            }
+        }
+
+        [Fact]
+        public void ARefreshOfChangedTablesKeepsEveryRowBehindAProgressFromZeroToOne()
+        {
+            var db = FlightResourcesDbMan.SharedInstance;
+            TheApp.WaitUntil(() => db.Airports.GetAirportWithIATA("LHR") != null);
+            var owner = new object();
+            var progress = new List<double>();
+            bool done = false;
+            Phone.Loop.Invoke(() =>
+            {
+                db.AddDataBaseUpdateProgressHandler(owner, p => progress.Add(p));
+                db.AddDataBaseUpdateCompleteHandler(owner, _ => done = true);
+                // The last check was 29 days ago, and the data set has changed since.
+                foreach (string table in new[] { "AirportsDataAccess", "AirlinesDataAccess", "EquipmentsDataAccess" })
+                {
+                    Application.Current.Properties[table + ".LastUpdated"] = 1L;
+                    Application.Current.Properties[table + ".LastChecked"] = DateTimeOffset.UtcNow.AddDays(-29).ToUnixTimeSeconds();
+                }
+            });
+            int asked = Updates(TheApp.Servers).Length;
+            Phone.Leave();
+            Phone.Return();
+            try
+            {
+                TheApp.WaitUntil(() => done, 30, "the refresh");
+            }
+            finally
+            {
+                Phone.Loop.Invoke(() =>
+                {
+                    db.RemoveDataBaseUpdateProgressHandler(owner);
+                    db.RemoveDataBaseUpdateCompleteHandler(owner);
+                });
+            }
+            Assert.Equal(3, Updates(TheApp.Servers).Skip(asked).Count(r => r.Contains("/update/1?")));
+            Assert.Contains(progress, p => p > 0.5);
+            Assert.All(progress, p => Assert.InRange(p, 0.0, 1.0));
+            using (var database = Database(Environment.GetEnvironmentVariable("HOME")))
+            {
+                Assert.Equal(12, database.Table<Airport>().Count());
+                Assert.Equal(10, database.Table<Airline>().Count());
+                Assert.Equal(8, database.Table<Equipment>().Count());
             }
         }
 

@@ -26,8 +26,9 @@ namespace FlightStatusApp.Tests
             SearchTests.SearchFlightNumber(flightNumber);
             SearchTests.PickDate(date);
             SearchTests.Search();
-            TheApp.WaitUntil(() => Phone.ShownElements().OfType<FlightSelectView>().Any(), 30, "the results");
-            User.Tap(Phone.Loop.Invoke(() => Phone.ShownElements().OfType<FlightSelectView>().First()));
+            FlightSelectView result = null;
+            TheApp.WaitUntil(() => (result = Phone.ShownElements().OfType<FlightSelectView>().FirstOrDefault()) != null, 30, "the results");
+            User.Tap(result);
             User.Tap("Track flights");
             TheApp.WaitUntil(() => !User.Sees("Search for Flight"));
         }
@@ -42,6 +43,16 @@ namespace FlightStatusApp.Tests
             Phone.Loop.Invoke(() => Phone.CurrentPage.FindByName<ScrollView>("scrollView").ScrollToAsync(row, ScrollToPosition.Start, false));
             TheApp.WaitUntil(() => Phone.ShownElements().Contains(row), 30, flightId);
             return row;
+        }
+
+        /// <summary>
+        /// Selects the flight's row and opens its details.
+        /// </summary>
+        internal static void OpenDetails(string flightId)
+        {
+            User.Tap(Row(flightId));
+            User.Tap(User.Named<FlightStatusView>("ExpandsFrame"));
+            TheApp.WaitUntil(() => Phone.ShownElements().OfType<SharedCode.FlightContentViews.DetailedFlightStatus.DetailedFlightStatusView>().Any());
         }
 
         static void SetServerClock(DateTimeOffset serverNow)
@@ -195,17 +206,27 @@ namespace FlightStatusApp.Tests
                 FlightFromServer("KLM", "1001", today.AddDays(1)),
                 FlightFromServer("UAE", "1", today.AddDays(5))
             };
+            // A flight whose arrival is not known yet, and a card whose status is an hour old.
+            flights[0].ArrivalDateUTC = null;
+            flights[1].LastStatusUpdateUTC = DateTime.UtcNow.AddHours(-1);
             string home = TheApp.NewHome();
             using (var host = new Host(home))
             {
                 host.WaitUntil(() => host.Screen.Contains("Track new flight") && !host.Screen.Contains("Updating database!"), "the database");
             }
             File.WriteAllText(Path.Combine(home, ".local", "share", "localStorageData", "flights.json"), JsonConvert.SerializeObject(flights));
-            using (var host = new Host(home))
+            // The card's status is asked for at once, of a server whose answer is not JSON: a
+            // failed answer, after which the app goes on.
+            using (var statusServer = new NotJsonServer())
+            using (var host = new Host(home, statusServer: statusServer.BaseUrl))
             {
                 host.WaitFor("(KL 1001)");
                 Assert.DoesNotContain("(LH 400)", host.Output);
                 Assert.DoesNotContain("(EK 1)", host.Output);
+                host.WaitUntil(() => statusServer.Requests.Any(r => r.Contains("/flight/status/" + flights[1].MfapiFlightID + "?")), "the card's status request");
+                Thread.Sleep(1000);
+                Assert.False(host.HasExited);
+                Assert.Equal("", host.Errors);
             }
         }
 

@@ -27,14 +27,17 @@ namespace FlightStatusApp.Tests
         {
             User.Tap("Track new flight");
             User.WaitToSee("Search for Flight");
-            Thread.Sleep(600);
-            for (int taps = 0; !User.Sees("1.   Please select search method:") && taps < 5; taps++)
+            for (int taps = 0; taps < 5; taps++)
             {
+                User.WaitForSlides();
+                if (User.Sees("1.   Please select search method:"))
+                {
+                    break;
+                }
                 if (User.Sees("Back"))
                 {
                     User.Tap("Back");
                 }
-                Thread.Sleep(600);
             }
         }
 
@@ -42,7 +45,7 @@ namespace FlightStatusApp.Tests
         {
             OpenSearch();
             User.Tap("Flight Number");
-            User.Type(FlightNumberPlaceholder, flightNumber);
+            User.Type(FlightNumberPlaceholder, flightNumber, pressReturn: false);
             User.WaitToSee("(" + flightNumber.Substring(0, 2) + ")");
             User.Tap("Next");
         }
@@ -101,6 +104,7 @@ namespace FlightStatusApp.Tests
         {
             SearchFlightNumber("BA117");
             Search();
+
             User.Tap(User.Named<FlightSelectView>("ShowHideDetails"));
             User.Tap("American Airlines");
             User.WaitToSee("6135)");
@@ -121,11 +125,19 @@ namespace FlightStatusApp.Tests
             User.WaitToSee("Departure and arrival airport can not be the same");
 
             PickAirport("destinationAirport", "JFK", "JFK - John F. Kennedy International Airport");
+            var airlineView = (AirlineView)User.Named<RouteSelectView>("airlineView");
+            User.Tap(airlineView);
+            TheApp.WaitUntil(() => Phone.CurrentPage is DbSearchPage);
+            DismissFavouritesHint();
+            User.Type("Airline name or code", "British");
+            User.Tap("BA - British Airways");
+            TheApp.WaitUntil(() => airlineView.Airline?.Icao == "BAW", 30, "the picked airline");
+            Assert.Equal("JFK", Phone.Loop.Invoke(() => ((AirportView)User.Named<RouteSelectView>("destinationAirport")).Airport.Iata));
             User.Tap("Next");
             Search();
             User.WaitToSee("Track flights");
             User.WaitToSee("117)");
-            Assert.Contains(TheApp.Servers.Requests, r => r.Contains("/route/status/EGLL/KJFK/dep/"));
+            Assert.Contains(TheApp.Servers.Requests, r => r.Contains("/route/status/EGLL/KJFK/dep/") && r.EndsWith("&filterAirlineICAO=BAW"));
             User.Tap("Close");
         }
 
@@ -147,10 +159,23 @@ namespace FlightStatusApp.Tests
             const string error = "Incorrect flight number format! Please re-enter using the format AA100 or just the number and select the airline below.";
             OpenSearch();
             User.Tap("Flight Number");
-            User.Type(FlightNumberPlaceholder, "BA1#");
+            User.Type(FlightNumberPlaceholder, "BA1#", pressReturn: false);
             User.WaitToSee(error);
-            User.Type(FlightNumberPlaceholder, "BA117");
+            User.WaitForSlides();
+            var view = Phone.Loop.Invoke(() => Phone.ShownElements().OfType<FlightNumberSelectView>().Single());
+            var entry = (Entry)User.Named<FlightNumberSelectView>("flightNumber");
+            Phone.Loop.Invoke(() => entry.Text = "BA117");
             TheApp.WaitUntil(() => !User.Sees(error));
+            TheApp.WaitUntil(() => view.IsValid);
+
+            // A code of no airline, or an emptied entry, leaves no valid flight number.
+            Phone.Loop.Invoke(() => entry.Text = "ZZ117");
+            User.WaitToSee("Error - airline code not recognised");
+            TheApp.WaitUntil(() => !view.IsValid, 30, "the unknown airline code");
+            Phone.Loop.Invoke(() => entry.Text = "BA117");
+            TheApp.WaitUntil(() => view.IsValid);
+            Phone.Loop.Invoke(() => entry.Text = "");
+            TheApp.WaitUntil(() => !view.IsValid, 30, "the emptied entry");
             User.Tap("Close");
         }
 
@@ -163,6 +188,30 @@ namespace FlightStatusApp.Tests
             User.Press("OK");
             User.WaitToSee("2.   Please enter the flight number.");
             Assert.False(User.SeesDialog("No flights found"));
+            User.Tap("Close");
+        }
+
+        [Fact]
+        public void ASearchThatFailsShowsTheAlertAndReturnsToItsStep()
+        {
+            SearchFlightNumber("BA117");
+            TheApp.WithoutServers(() =>
+            {
+                User.Tap("Flight search");
+                User.WaitToSee("No flights found");
+                User.Press("OK");
+                User.WaitToSee("2.   Please enter the flight number.");
+
+                OpenSearch();
+                User.Tap("Route");
+                PickAirport("departureAirport", "London", "LHR - London Heathrow Airport");
+                PickAirport("destinationAirport", "JFK", "JFK - John F. Kennedy International Airport");
+                User.Tap("Next");
+                User.Tap("Flight search");
+                User.WaitToSee("No flights found");
+                User.Press("OK");
+                User.WaitToSee("2.   Please select the departure and arrival airports.");
+            });
             User.Tap("Close");
         }
 

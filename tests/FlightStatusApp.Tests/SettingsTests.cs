@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using NodaTime;
 using SharedCode.Utilities;
 using SharedCode.ViewModels.IValueConverters;
@@ -91,6 +92,13 @@ namespace FlightStatusApp.Tests
                 });
                 TheApp.WaitUntil(() => Phone.VisibleText().Contains("20:40"), 30, "the departure in Tokyo's time");
 
+                // The details opened now show the gate times and the airport's clock on the
+                // 24-hour clock too.
+                SavedFlightsTests.OpenDetails("BAW117-" + date.ToString("yyyyMMdd"));
+                User.WaitToSee("20:40, " + date.ToString("dd-MM-yy"));
+                TheApp.WaitUntil(() => Phone.VisibleText().Split('\n').Any(line => Regex.IsMatch(line.Trim(), @"^\d\d:\d\d:\d\d$")), 30, "the airport's clock");
+                User.Tap("Close");
+
                 Phone.Leave();
                 Phone.Return();
                 Assert.Contains("Asia/Tokyo", File.ReadAllText(SearchTests.PropertiesFile()));
@@ -123,6 +131,8 @@ namespace FlightStatusApp.Tests
             Assert.Equal("GMT Standard Time", TimeZoneMapper.IanaToWindows("Europe/London").Id);
             Assert.Equal("Tokyo Standard Time", TimeZoneMapper.IanaToWindows("Asia/Tokyo").Id);
             Assert.Equal(TimeSpan.FromHours(4), TimeZoneMapper.IanaToWindows("Europe/Saratov").BaseUtcOffset);
+            Assert.Equal(TimeSpan.FromHours(-9), TimeZoneMapper.IanaToWindows("America/Nome").BaseUtcOffset);
+            Assert.Equal(TimeSpan.FromHours(5), TimeZoneMapper.IanaToWindows("Asia/Atyrau").BaseUtcOffset);
             Assert.Null(TimeZoneMapper.IanaToWindows("Mars/Olympus_Mons"));
         }
     }

@@ -41,6 +41,26 @@ namespace FlightStatusApp.Tests
             return Directory.CreateTempSubdirectory("flightstatus-").FullName;
         }
 
+        /// <summary>
+        /// Runs action while the servers are down, as without a network, then starts them again
+        /// on their port.
+        /// </summary>
+        public static void WithoutServers(Action action)
+        {
+            int port = new Uri(Servers.BaseUrl).Port;
+            string[] earlier = Servers.Lines;
+            Servers.Dispose();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Servers = new LocalServers(port, 0);
+                Servers.KeepEarlier(earlier);
+            }
+        }
+
         public static void WaitUntil(Func<bool> condition, int seconds = 30, string what = "")
         {
             var stopwatch = Stopwatch.StartNew();
@@ -89,6 +109,14 @@ namespace FlightStatusApp.Tests
 
         protected Process Process { get; }
 
+        /// <summary>
+        /// Puts lines printed by an earlier process before this one's.
+        /// </summary>
+        public void KeepEarlier(string[] lines)
+        {
+            lock (_lines) _lines.InsertRange(0, lines);
+        }
+
         public string[] Lines
         {
             get { lock (_lines) return _lines.ToArray(); }
@@ -97,6 +125,16 @@ namespace FlightStatusApp.Tests
         public string Output
         {
             get { return string.Join("\n", Lines); }
+        }
+
+        public string Errors
+        {
+            get { lock (_errors) return string.Join("\n", _errors.Where(e => !string.IsNullOrEmpty(e))); }
+        }
+
+        public bool HasExited
+        {
+            get { return Process.HasExited; }
         }
 
         public void WaitFor(string text, int seconds = 60)
@@ -132,7 +170,7 @@ namespace FlightStatusApp.Tests
         {
         }
 
-        LocalServers(int port, int pace) : base("Servers.dll", start => start.Arguments += " " + port + " " + pace)
+        internal LocalServers(int port, int pace) : base("Servers.dll", start => start.Arguments += " " + port + " " + pace)
         {
             BaseUrl = "http://127.0.0.1:" + port;
             WaitFor("listening");
@@ -171,11 +209,15 @@ namespace FlightStatusApp.Tests
     /// </summary>
     public sealed class Host : ChildProcess
     {
-        public Host(string home, string lang = "en_US.UTF-8", string servers = null) : base("AndroidHost.dll", start =>
+        public Host(string home, string lang = "en_US.UTF-8", string servers = null, string statusServer = null) : base("AndroidHost.dll", start =>
         {
             start.Environment["HOME"] = home;
             start.Environment["LANG"] = lang;
             LocalServers.PointSettingsAt(servers ?? TheApp.Servers.BaseUrl, (name, value) => start.Environment[name] = value);
+            if (statusServer != null)
+            {
+                start.Environment["MFAPI_BASE_URL"] = statusServer;
+            }
         })
         {
         }
@@ -198,6 +240,52 @@ namespace FlightStatusApp.Tests
             {
                 base.Dispose();
             }
+        }
+    }
+
+    /// <summary>
+    /// A server on a free loopback port that answers every request with a page that is not JSON.
+    /// </summary>
+    public sealed class NotJsonServer : IDisposable
+    {
+        readonly HttpListener _listener = new HttpListener();
+        readonly List<string> _requests = new List<string>();
+
+        public NotJsonServer()
+        {
+            BaseUrl = "http://127.0.0.1:" + LocalServers.FreePort();
+            _listener.Prefixes.Add(BaseUrl + "/");
+            _listener.Start();
+            new Thread(() =>
+            {
+                while (_listener.IsListening)
+                {
+                    try
+                    {
+                        var context = _listener.GetContext();
+                        lock (_requests) _requests.Add(context.Request.RawUrl);
+                        byte[] body = Encoding.UTF8.GetBytes("<html><body>Service unavailable</body></html>");
+                        context.Response.ContentLength64 = body.Length;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public string BaseUrl { get; }
+
+        public string[] Requests
+        {
+            get { lock (_requests) return _requests.ToArray(); }
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using LinearLayout = Android.Widget.LinearLayout;
 using StandIn;
 using Xamarin.Forms;
@@ -38,6 +39,7 @@ namespace FlightStatusApp.Tests
         /// </summary>
         public static void Tap(string text)
         {
+            WaitForSlides();
             TheApp.WaitUntil(() =>
             {
                 Element element = ShowingText(text);
@@ -54,6 +56,10 @@ namespace FlightStatusApp.Tests
         /// </summary>
         public static void Tap(Element element)
         {
+            if (!Phone.Loop.IsMainThread)
+            {
+                WaitForSlides();
+            }
             TheApp.WaitUntil(() => Phone.ShownElements().Contains(element), 30, "the view to tap");
             Phone.Loop.Invoke(() =>
             {
@@ -81,6 +87,21 @@ namespace FlightStatusApp.Tests
             });
         }
 
+        /// <summary>
+        /// Waits until no view slides any more, as a user waits for the screen to settle, e.g.
+        /// after the search moved to another step.
+        /// </summary>
+        public static void WaitForSlides()
+        {
+            TheApp.WaitUntil(() => !Sliding(Phone.CurrentPage), 30, "the slides");
+            Thread.Sleep(100);
+        }
+
+        static bool Sliding(Element element)
+        {
+            return element != null && ((element as VisualElement)?.AnimationIsRunning("LayoutTo") == true || ((IElementController)element).LogicalChildren.Any(Sliding));
+        }
+
         static bool IsWithin(Element element, Element ancestor)
         {
             for (var e = element; e != null; e = e.Parent)
@@ -94,9 +115,10 @@ namespace FlightStatusApp.Tests
         }
 
         /// <summary>
-        /// Types text into the entry or search bar that shows placeholder, then presses return.
+        /// Types text into the entry or search bar that shows placeholder, then presses return
+        /// unless told not to.
         /// </summary>
-        public static void Type(string placeholder, string text)
+        public static void Type(string placeholder, string text, bool pressReturn = true)
         {
             TheApp.WaitUntil(() =>
             {
@@ -104,8 +126,11 @@ namespace FlightStatusApp.Tests
                 if (input != null)
                 {
                     input.Text = text;
-                    (input as Entry)?.SendCompleted();
-                    (input as ISearchBarController)?.OnSearchButtonPressed();
+                    if (pressReturn)
+                    {
+                        (input as Entry)?.SendCompleted();
+                        (input as ISearchBarController)?.OnSearchButtonPressed();
+                    }
                 }
                 return input != null;
             }, 30, placeholder);
@@ -148,6 +173,7 @@ namespace FlightStatusApp.Tests
         /// </summary>
         public static void Press(string text)
         {
+            WaitForSlides();
             TheApp.WaitUntil(() => DialogButton(text) != null, 30, text);
             Phone.Loop.Invoke(() => DialogButton(text).PerformClick());
         }

@@ -341,9 +341,9 @@ namespace SharedCode.FlightContentViews
 		}
 
 		/// <summary>
-		/// Tapping does nothing when CanSelectNewAirline is false. A chosen airline is applied
-		/// through SetAirline, and only then is OnAirlineChanged raised, so the host sees the view
-		/// already updated. A null selection leaves both the view and the host untouched.
+		/// Tapping does nothing when CanSelectNewAirline is false. A chosen airline is stored
+		/// and shown through Airline, and only then is OnAirlineChanged raised, so the host sees the
+		/// view already updated. A null selection leaves both the view and the host untouched.
 		/// </summary>
 		protected async void OnTapped(object sender, EventArgs args)
 		{
@@ -359,7 +359,7 @@ namespace SharedCode.FlightContentViews
 					if (selectedObject != null)
 					{
 						var newAirline = (Airline)selectedObject;
-						SetAirline(newAirline);
+						Airline = newAirline;
 						OnAirlineChanged?.Invoke(this, newAirline);
 					}
 				};

@@ -247,7 +247,7 @@ namespace SharedCode.FlightContentViews
                 {
                     if (selectedObject != null) {
                         Airport airport = (Airport) selectedObject;
-                        SetAirport(airport);
+                        Airport = airport;
 
                         EventHandler<Airport> handler = OnAirportChanged;
                         handler?.Invoke(this, airport);

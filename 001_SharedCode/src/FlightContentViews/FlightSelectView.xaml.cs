@@ -98,8 +98,8 @@ namespace SharedCode.FlightContentViews
             {
                 _enableCodeSharesSelection = value;
                 // Rebuilds the code-share rows for the current flight whenever this flag changes;
-                // with no flight set, the rows are left as they are and only the button visibility
-                // is recalculated.
+                // with no flight set, the rows are cleared and only the button visibility is
+                // recalculated.
                 SetCodeShares(_flight);
             }
         }
@@ -426,8 +426,8 @@ namespace SharedCode.FlightContentViews
                 SetTimeZoneBindings();
 
                 ViewModel.DepartureDate = flight.DepartureDateUTC;
-                // ArrivalDateUTC must have a value here; .Value on an empty nullable throws.
-                ViewModel.ArrivalDate = flight.ArrivalDateUTC.Value;
+                // An arrival not yet known shows no time.
+                ViewModel.ArrivalDate = flight.ArrivalDateUTC ?? DateTime.MinValue;
 
                 SetSelectionImage();
 
@@ -492,13 +492,13 @@ namespace SharedCode.FlightContentViews
         private void SetCodeShares(Flight flight)
         {
 
+            // The old rows are cleared for every flight, so none of them stays with a flight
+            // that has no code-share list.
+            codeSharesView.Children.Clear();
+
             if (flight != null && flight.CodeShares != null)
             {
                 var codeShares = flight.CodeShares;
-
-                // Clears the old rows only when the new flight has a code-share list; otherwise
-                // the existing rows stay.
-                codeSharesView.Children.Clear();
 
                 foreach (var codeShare in codeShares)
                 {

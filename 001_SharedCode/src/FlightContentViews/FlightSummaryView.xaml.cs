@@ -211,13 +211,13 @@ namespace SharedCode.FlightContentViews
         #region methods
 
         /// <summary>
-        /// A null skin is ignored. The skin is stored last, so the SetBackground call at the top
-        /// uses the skin held before this call.
+        /// A null skin is ignored. The skin is stored first, so the background is set from it.
         /// </summary>
         public void AppSkinDidChange(IAppSkin appSkin)
         {
             if (appSkin != null)
             {
+                _appSkin = appSkin;
                 SetBackground();
                 AirlineName.TextColor = appSkin.GeneralTextColour;
                 AirlineCodeLabel.TextColor = appSkin.GeneralTextColour;
@@ -245,7 +245,6 @@ namespace SharedCode.FlightContentViews
                 arrTimeLabel.FontSize = appSkin.InfoDetailTextFontSize;
 
                 CalOutLabel.FontSize = appSkin.InfoDetailTextFontSize;
-                _appSkin = appSkin;
             }
         }
 
@@ -382,11 +381,24 @@ namespace SharedCode.FlightContentViews
                 Airline airline = flight.Airline;
                 if (airline != null )
                 {
-                    // Name, code and number are only set when the airline is known. With a null
-                    // airline they keep the values of the flight shown before.
-                    ViewModel.AirlineLogo = await MFapiAirlineLogoMan.SharedInstance.GetImageSourceForAirlineAsync(airline, null);
+                    // Name, code and number are set once the logo is found, unless another flight
+                    // was set meanwhile; that flight's own call shows it.
+                    ImageSource logo = await MFapiAirlineLogoMan.SharedInstance.GetImageSourceForAirlineAsync(airline, null);
+                    if (_flight != flight)
+                    {
+                        return;
+                    }
+                    ViewModel.AirlineLogo = logo;
                     ViewModel.AirlineName = airline.Name;
                     ViewModel.AirlineCode = flight.Airline.Code;
+                    ViewModel.FlightNumber = flight.FlightNumber;
+                }
+                else
+                {
+                    // A flight with no airline shows no airline of the flight shown before.
+                    ViewModel.AirlineLogo = null;
+                    ViewModel.AirlineName = null;
+                    ViewModel.AirlineCode = null;
                     ViewModel.FlightNumber = flight.FlightNumber;
                 }
 
@@ -428,7 +440,8 @@ namespace SharedCode.FlightContentViews
                 SetTimeZoneBindings();
 
                 ViewModel.DepartureDate = flight.DepartureDateUTC;
-                ViewModel.ArrivalDate = flight.ArrivalDateUTC.Value;
+                // An arrival not yet known shows no time.
+                ViewModel.ArrivalDate = flight.ArrivalDateUTC ?? DateTime.MinValue;
 
                 ViewModel.CallOutImageFilename = "aircraft";
 
@@ -534,13 +547,13 @@ namespace SharedCode.FlightContentViews
         }
 
         /// <summary>
-        /// A zone change from the app replaces the per-airport zones on both ends, even for a null
-        /// zone.
+        /// A zone chosen in the app replaces the per-airport zones on both ends; clearing it goes
+        /// back to each airport's own zone.
         /// </summary>
         public void AppTimeZoneDiDChange(DateTimeZone timeZone)
         {
-            OriginTZ = timeZone;            
-            DestinationTZ = timeZone;
+            OriginTZ = timeZone ?? _flight?.Origin.TimeZone;
+            DestinationTZ = timeZone ?? _flight?.Destination.TimeZone;
             SetTimeZoneBindings();
         }
 

@@ -22,7 +22,8 @@ namespace SharedCode.Utilities
             }
 
             //accepts a number of up to 4 digits, or an airline code optionally followed by a number of up to 4 digits and a suffix letter
-            const string pattern = @"^(?i)[0-9]{1,4}$|([a-z]{1,2}|[a-z][0-9]|[0-9][a-z])[a-z]?$|([a-z][a-z]|[a-z][0-9]|[0-9][a-z])[a-z]?[0-9]{1,4}[a-z]?$";
+            // Each alternative is anchored at both ends, so the whole code must match.
+            const string pattern = @"^(?i)[0-9]{1,4}$|^([a-z]{1,2}|[a-z][0-9]|[0-9][a-z])[a-z]?$|^([a-z][a-z]|[a-z][0-9]|[0-9][a-z])[a-z]?[0-9]{1,4}[a-z]?$";
             try
             {
                 // A 250 ms timeout bounds the match time. A timeout counts as invalid.

@@ -134,8 +134,8 @@ namespace SharedCode.Utilities {
         }
 
         /// <summary>
-        /// Returns null when no Windows zone lists any alias or canonical form of the id as its
-        /// first tzdb id.
+        /// Returns null when no Windows zone lists any alias or canonical form of the id among its
+        /// tzdb ids.
         /// </summary>
         private static string IanaIdToWindowsId (string ianaZoneId) {
             // Handle known non-matching Etc ids.
@@ -156,9 +156,9 @@ namespace SharedCode.Utilities {
                 regionNames.Concat(new[] { tzdbDateTimeZoneSource.CanonicalIdMap[ianaZoneId], ianaZoneId }) :
                 regionNames;
 
-            // Only the first tzdb id of each map entry is compared, so a zone listed only in a
-            // later position is not found.
-            var mapZone = tzdbDateTimeZoneSource.WindowsMapping.MapZones.FirstOrDefault(mz => possibleZones.Contains(mz.TzdbIds[0]));
+            // Every tzdb id of each map entry is compared, so a zone listed after another one in
+            // its entry, such as America/Nome, is found too.
+            var mapZone = tzdbDateTimeZoneSource.WindowsMapping.MapZones.FirstOrDefault(mz => mz.TzdbIds.Any(id => possibleZones.Contains(id)));
             if (mapZone == null) {
                 return null;
             }

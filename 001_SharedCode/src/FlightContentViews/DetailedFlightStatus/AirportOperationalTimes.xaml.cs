@@ -65,12 +65,15 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
             SetLanguage();
             //need to register for app skin callbacks do this last to avoid setting the font sizes while in initializer
             AppSkinMan.SharedInstance.RegisterForAppSkinChangeNotifications(this);
+            // Registering reports the current clock format at once, and every change after it.
+            AppDateTimeFormatManager.SharedInstance.RegisterForDateTimeFormatChangeNotifications(this);
         }
 		#endregion
 		// This uses c# destructor syntax
 		~AirportOperationalTimes()
 		{
 			AppSkinMan.SharedInstance.RemoveFromAppSkinChangeNotifications(this);
+			AppDateTimeFormatManager.SharedInstance.RemoveFromDateTimeFormatChangeNotifications(this);
 		}
 
 		#region IAppSkinManager implementation

@@ -48,14 +48,17 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
             // reachable.
             weakThis = new WeakReference(this);
             AppSkinMan.SharedInstance.RegisterForAppSkinChangeNotifications(this);
+            // Registering reports the current clock format at once, and every change after it.
+            AppDateTimeFormatManager.SharedInstance.RegisterForDateTimeFormatChangeNotifications(this);
         }
 
         /// <summary>
-        /// Unregisters from skin notifications when the view is finalised.
+        /// Unregisters from skin and clock format notifications when the view is finalised.
         /// </summary>
         ~AirportResourcesView()
         {
             AppSkinMan.SharedInstance.RemoveFromAppSkinChangeNotifications(this);
+            AppDateTimeFormatManager.SharedInstance.RemoveFromDateTimeFormatChangeNotifications(this);
         }
         #endregion
 
@@ -217,6 +220,11 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
             if (_flight != null)
                 _flight.SetDelegate(this);
             _isDepartures = isDepartures;
+            // A null flight only detaches the previous one; the labels keep their last content.
+            if (_flight == null)
+            {
+                return;
+            }
             // The airport is the origin for departures and the destination for arrivals, and it
             // supplies the time zone abbreviations shown under the clock.
             Airport = (_isDepartures ? _flight.Origin : _flight.Destination);
@@ -241,12 +249,15 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
 
             // Every 100 ms the view model's CurrentTime is set to the current UTC time. The
             // binding set in SetTimeZoneBindings converts it into AirportTZ and formats it, which
-            // gives the live clock.
+            // gives the live clock. The timer holds the view only weakly and stops once the view
+            // has been collected.
+            WeakReference weakView = weakThis;
             Device.StartTimer(TimeSpan.FromMilliseconds(100), () =>
             {
-                if (weakThis.Target != null)
-                    ViewModel.CurrentTime = DateTime.UtcNow;
-                return weakThis != null;
+                AirportResourcesView view = (AirportResourcesView)weakView.Target;
+                if (view != null)
+                    view.ViewModel.CurrentTime = DateTime.UtcNow;
+                return view != null;
             });
             // Terminal, gate and baggage are filled in only after the flight and time zone are in
             // place, because UpdateView reads both.
@@ -366,12 +377,13 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
 
         #region IAppTimeZone Conformance
         /// <summary>
-        /// Switching the app time zone replaces AirportTZ and refreshes the zone label. The clock
-        /// binding keeps its previous zone until SetTimeZoneBindings runs again.
+        /// Switching the app time zone replaces AirportTZ and refreshes the zone label; clearing it
+        /// goes back to the airport's own zone. The clock binding keeps its previous zone until
+        /// SetTimeZoneBindings runs again.
         /// </summary>
         public void AppTimeZoneDiDChange(DateTimeZone timeZone)
         {
-            AirportTZ = timeZone;
+            AirportTZ = timeZone ?? Airport?.TimeZone;
             UpdateView();
         }
 

@@ -899,38 +899,18 @@ namespace FlightStatusApp.Views
             Rectangle detailedFSVRect = DetailedFlightStatusViewAdOnScreen();
 
             List<Task> tasks = new List<Task>();
-            tasks.Add(Task.Run(
-                () =>
-                {
-                    ((VisualElement)adBanner).LayoutTo(adRect, 500, Easing.SinInOut);
-                }));
-            tasks.Add(Task.Run(
-                () =>
-                {
-                    ((VisualElement)FlightStatusView).LayoutTo(flightStatusViewRect, 500, Easing.SinInOut);
-                }));
-            tasks.Add(Task.Run(
-                () =>
-                {
-                    ((VisualElement)mainStack).LayoutTo(mainStackRect, 500, Easing.SinInOut);
-                }));
+            tasks.Add(((VisualElement)adBanner).LayoutTo(adRect, 500, Easing.SinInOut));
+            tasks.Add(((VisualElement)FlightStatusView).LayoutTo(flightStatusViewRect, 500, Easing.SinInOut));
+            tasks.Add(((VisualElement)mainStack).LayoutTo(mainStackRect, 500, Easing.SinInOut));
             // Hidden or absent search and detail views are not animated. LayoutView positions them
             // when needed.
             if (flightSearchView != null && flightSearchView.IsVisible)
             {
-                tasks.Add(Task.Run(
-                    () =>
-                    {
-                        ((VisualElement)flightSearchView).LayoutTo(fsvRect, 500, Easing.SinInOut);
-                    }));
+                tasks.Add(((VisualElement)flightSearchView).LayoutTo(fsvRect, 500, Easing.SinInOut));
             }
             if (DetailedFlightView != null && DetailedFlightView.IsVisible)
             {
-                tasks.Add(Task.Run(
-                    () =>
-                    {
-                        ((VisualElement)DetailedFlightView).LayoutTo(detailedFSVRect, 250, Easing.SinInOut);
-                    }));
+                tasks.Add(((VisualElement)DetailedFlightView).LayoutTo(detailedFSVRect, 250, Easing.SinInOut));
             }
             await Task.WhenAll(tasks.ToArray());
 
@@ -1006,36 +986,16 @@ namespace FlightStatusApp.Views
             Rectangle detailedFSVRect = DetailedFlightStatusViewAdOffScreen();
 
             List<Task> tasks = new List<Task>();
-            tasks.Add(Task.Run(
-                () =>
-                {
-                    ((VisualElement)adBanner).LayoutTo(adRect, 250, Easing.SinInOut);
-                }));
-            tasks.Add(Task.Run(
-                () =>
-                {
-                    ((VisualElement)FlightStatusView).LayoutTo(flightStatusViewRect, 250, Easing.SinInOut);
-                }));
-            tasks.Add(Task.Run(
-                () =>
-                {
-                    ((VisualElement)mainStack).LayoutTo(mainStackRect, 250, Easing.SinInOut);
-                }));
+            tasks.Add(((VisualElement)adBanner).LayoutTo(adRect, 250, Easing.SinInOut));
+            tasks.Add(((VisualElement)FlightStatusView).LayoutTo(flightStatusViewRect, 250, Easing.SinInOut));
+            tasks.Add(((VisualElement)mainStack).LayoutTo(mainStackRect, 250, Easing.SinInOut));
             if (flightSearchView != null && flightSearchView.IsVisible)
             {
-                tasks.Add(Task.Run(
-                    () =>
-                    {
-                        flightSearchView.LayoutTo(fsvRect, 250, Easing.SinInOut);
-                    }));
+                tasks.Add(flightSearchView.LayoutTo(fsvRect, 250, Easing.SinInOut));
             }
             if (DetailedFlightView != null && DetailedFlightView.IsVisible)
             {
-                tasks.Add(Task.Run(
-                    () =>
-                    {
-                        ((VisualElement)DetailedFlightView).LayoutTo(detailedFSVRect, 250, Easing.SinInOut);
-                    }));
+                tasks.Add(((VisualElement)DetailedFlightView).LayoutTo(detailedFSVRect, 250, Easing.SinInOut));
             }
             await Task.WhenAll(tasks.ToArray());
 

@@ -213,13 +213,10 @@ namespace SharedCode.Model.AppController
 
 		void OnNextStatusTimerFired (object sender, ElapsedEventArgs e)
 		{
-            // The timer is one-shot here: it is stopped and dropped before the request, and the
-            // callback starts a new one.
-            if (NextStatusTimer != null)
-            {
-                NextStatusTimer.Stop();
-                NextStatusTimer = null;
-            }
+            // The timer is one-shot here: it is stopped before the request and stays
+            // NextStatusTimer meanwhile, so the callback starts a new one only if neither sleep nor
+            // another flight has stopped or replaced it.
+            ((System.Timers.Timer)sender).Stop();
 
             if (MfAPIman == null && !string.IsNullOrWhiteSpace(_appType))
             {
@@ -231,6 +228,8 @@ namespace SharedCode.Model.AppController
                 return;
             }
 
+            // The answer is for this flight, even if it is deleted or another is chosen meanwhile.
+            Flight flight = _currentFlight;
             Action<bool, MFStatusResponseRoot> responseCallback = async (bool success, MFStatusResponseRoot mfapiResopnse) =>
             {
                 if (success && mfapiResopnse != null)
@@ -240,7 +239,7 @@ namespace SharedCode.Model.AppController
                     // current flight is applied.
                     foreach (MFFlight mf in mfapiResopnse.flightStatuses)
                     {
-                        if (mf.flightID == _currentFlight.MfapiFlightID)
+                        if (mf.flightID == flight.MfapiFlightID)
                         {
                             mfFlight = mf;
                             break;
@@ -249,7 +248,7 @@ namespace SharedCode.Model.AppController
                     if (mfFlight != null)
                     {
                         var processor = new MFapiResponseProcessor();
-                        var wasUpdated = processor.UpdateFlightWithNewStatus(_currentFlight, mfFlight);
+                        var wasUpdated = processor.UpdateFlightWithNewStatus(flight, mfFlight);
                         if (wasUpdated)
                         {
                             InterstitialAdMan.SharedInstance.IncrementAdCounter(0.5);
@@ -269,7 +268,7 @@ namespace SharedCode.Model.AppController
 
                 // Rescheduling happens even when the request failed, so a failed fetch retries
                 // after five minutes.
-                if (AnotherStatusUpdateRequired())
+                if (NextStatusTimer == sender && AnotherStatusUpdateRequired())
                 {
                     NextStatusTimer = new System.Timers.Timer(5 * 60 * 1000); // five minutes
                     NextStatusTimer.Elapsed += OnNextStatusTimerFired;
@@ -277,7 +276,7 @@ namespace SharedCode.Model.AppController
                 }
             };
 
-            MfAPIman.GetFlightStatusByFlightId(responseCallback, _currentFlight.MfapiFlightID, _languageCode);
+            MfAPIman.GetFlightStatusByFlightId(responseCallback, flight.MfapiFlightID, _languageCode);
         }
 					
 		#endregion

@@ -291,9 +291,12 @@ namespace SharedCode.Model.Mfapi {
             }
 
             string result = args.Result;
-            // Deserialization runs outside any try block here. Whatever Json.NET does on a
-            // malformed body happens inside the completion event.
-            MFStatusResponseRoot response = !string.IsNullOrEmpty(result) ? JsonConvert.DeserializeObject<MFStatusResponseRoot>(result) : null;
+            // A malformed body counts as a failure, as in the async calls.
+            MFStatusResponseRoot response = null;
+            try {
+                response = !string.IsNullOrEmpty(result) ? JsonConvert.DeserializeObject<MFStatusResponseRoot>(result) : null;
+            } catch (Exception ex) {
+            }
 
             if (response != null) {
                 if (eventHandler != null) {
@@ -328,7 +331,11 @@ namespace SharedCode.Model.Mfapi {
             }
 
             string result = args.Result;
-            MFNotificationsResponseRoot response = !string.IsNullOrEmpty(result) ? JsonConvert.DeserializeObject<MFNotificationsResponseRoot>(result) : null;
+            MFNotificationsResponseRoot response = null;
+            try {
+                response = !string.IsNullOrEmpty(result) ? JsonConvert.DeserializeObject<MFNotificationsResponseRoot>(result) : null;
+            } catch (Exception ex) {
+            }
 
             if (response != null) {
                 if (eventHandler != null) {

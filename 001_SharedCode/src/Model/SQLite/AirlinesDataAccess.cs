@@ -61,7 +61,6 @@ namespace SharedCode.Model.SQLite
             List<Airline> jsonAirlines = airlinesJsonResponse.airlines;
             List<Airline> matchingAirlines = jsonAirlines.Where(a => existingAirlineIDs.Contains(a.AirlineID)).ToList();
             List<Airline> newAirlines = jsonAirlines.Except(matchingAirlines).ToList();
-            jsonAirlines.Remove(jsonAirlines.First());
             List<Airline> airlinesToDelete = existingAirlines.Except(jsonAirlines).ToList();
 
             try {

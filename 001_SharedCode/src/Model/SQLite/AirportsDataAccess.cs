@@ -83,9 +83,6 @@ namespace SharedCode.Model.SQLite
             // airports whose IDs are not yet stored.
             List<Airport> newAirportsToInsert = allDownloadedAirports.Except(airportsAlreadyInDb).ToList();
 
-            // Remove the header (first) item from the downloaded airports.
-            allDownloadedAirports.Remove(allDownloadedAirports.First());
-
             // if some airports where deleted
             List<Airport> airportsThatNeedDelete = existingAirports.Except(allDownloadedAirports).ToList();
 

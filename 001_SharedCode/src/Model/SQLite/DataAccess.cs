@@ -291,7 +291,7 @@ namespace SharedCode.Model.SQLite
 
             // No case sensitivity
             searchTerms = searchTerms.ConvertAll(x => x.ToUpper());
-            objKeyWords = objKeyWords.ConvertAll(x => x.ToUpper());
+            objKeyWords = objKeyWords.ConvertAll(x => x?.ToUpper());
 
 			double score = 0;
 

@@ -53,10 +53,6 @@ namespace SharedCode.Model.SQLite {
 			List<Equipment> downloadedEquipments = response.equipments;
 			List<Equipment> equipmentsToUpdate = downloadedEquipments.Where(a => existingEquipmentIDs.Contains(a.EquipmentID)).ToList();
 			List<Equipment> equipmentsToInsert = downloadedEquipments.Except(equipmentsToUpdate).ToList();
-			// The first downloaded record is taken out here, after the insert and update lists are
-			// built, so it takes part in those lists but not in the comparison that picks rows to
-			// delete.
-			downloadedEquipments.Remove(downloadedEquipments.First());
 			List<Equipment> equipmentsToDelete = previousEquipments.Except(downloadedEquipments).ToList();
 
 			try {

@@ -310,8 +310,9 @@ namespace SharedCode.Model.SQLite {
 
             DataTableUpdateStarted(table);
 
-            // first half was for downloading, second for inserting
-            progress = progress + 0.5;
+            // first half was for downloading, second for inserting: an insert at 0.6 is stored as
+            // 0.8.
+            progress = progress / 2.0 + 0.5;
 
             lock (CollisionLock)
             {

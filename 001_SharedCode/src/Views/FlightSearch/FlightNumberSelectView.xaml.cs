@@ -227,8 +227,11 @@ namespace SharedCode.Views.FlightSearch
             // case, so it does not change again and the cycle stops.
             flightNumber.Text = flightNumber.Text.ToUpper();
 
-            // The parse and the airline lookup run on a worker task, so typing is not held up
-            // while the database is queried.
+            // The text is read here, on the UI thread. The parse and the airline lookup run on a
+            // worker task, so typing is not held up while the database is queried, and the result
+            // is taken back to the main thread, where it is kept only if the text is unchanged, so
+            // a slower lookup for older text never wins.
+            string text = flightNumber.Text;
             Task.Run(() => {
 
                 FlightNumberValidator validator = new FlightNumberValidator();
@@ -236,13 +239,10 @@ namespace SharedCode.Views.FlightSearch
                 string airlineCode = null;
                 string flightNumber = null;
 
-                if(string.IsNullOrWhiteSpace(this.flightNumber.Text) == false)
+                if(string.IsNullOrWhiteSpace(text) == false)
                 {
-                    airlineCode = validator.AirlineCodeFromFlightCode(this.flightNumber.Text);
-                    flightNumber = validator.FlightNumberFromFlightCode(this.flightNumber.Text);
-                    // FlightNumber keeps only the numeric part. For "BA123" the airline code is
-                    // "BA" and the number is "123".
-                    FlightNumber = flightNumber;
+                    airlineCode = validator.AirlineCodeFromFlightCode(text);
+                    flightNumber = validator.FlightNumberFromFlightCode(text);
 
                     // If there is no airline code, as with digits only, nothing is looked up and
                     // the current Airline is kept. The user then picks one in airlineView.
@@ -253,29 +253,43 @@ namespace SharedCode.Views.FlightSearch
                     }
                 }
 
-                if (airline != null)
-                {
-                    Airline = airline;
-                    airlineView.Airline = airline;
+                Device.BeginInvokeOnMainThread(() => {
 
-                    // An unsupported airline is still stored and shown, so the user sees which
-                    // airline matched. IsValid stays false because Icao is empty.
-                    if (string.IsNullOrWhiteSpace(Airline.Icao) == true)
+                    if (text != this.flightNumber.Text)
                     {
-                        airlineView.SetUnsupportedAirlineError();
+                        return;
                     }
-                }
-                else if (airline == null && string.IsNullOrWhiteSpace(airlineCode) == false)
-                {
-                    airlineView.SetUnrecognisedAirlineCodeError();
-                }
 
-                // The parent is told after every edit, valid or not, so it can re-check the whole
-                // search form.
-                if(MainFlightSearchView != null)
-                {
-                    MainFlightSearchView.ContentViewDidChange(this); 
-                }
+                    // FlightNumber keeps only the numeric part, and none once the entry is
+                    // cleared. For "BA123" the airline code is "BA" and the number is "123".
+                    FlightNumber = flightNumber;
+
+                    if (airline != null)
+                    {
+                        Airline = airline;
+                        airlineView.Airline = airline;
+
+                        // An unsupported airline is still stored and shown, so the user sees which
+                        // airline matched. IsValid stays false because Icao is empty.
+                        if (string.IsNullOrWhiteSpace(Airline.Icao) == true)
+                        {
+                            airlineView.SetUnsupportedAirlineError();
+                        }
+                    }
+                    else if (airline == null && string.IsNullOrWhiteSpace(airlineCode) == false)
+                    {
+                        // A code that matches no airline leaves no airline chosen.
+                        Airline = null;
+                        airlineView.SetUnrecognisedAirlineCodeError();
+                    }
+
+                    // The parent is told after every edit, valid or not, so it can re-check the
+                    // whole search form.
+                    if(MainFlightSearchView != null)
+                    {
+                        MainFlightSearchView.ContentViewDidChange(this); 
+                    }
+                });
             });
         }
 

@@ -406,9 +406,7 @@ namespace SharedCode.Views.FlightSearch
             // place.
             currentViewRect.X = -currentViewRect.Width;
 
-            tasks.Add(Task.Run(() =>{
-                currentView.LayoutTo(currentViewRect, 500, Easing.SinInOut); 
-            }));
+            tasks.Add(currentView.LayoutTo(currentViewRect, 500, Easing.SinInOut));
 
             Rectangle currentBoxRect = currentFrame.Bounds;
 
@@ -420,9 +418,7 @@ namespace SharedCode.Views.FlightSearch
                 currentBoxRect.Y += currentBoxRect.Height / 2;
                 currentBoxRect.Size = new Size(0, 0);
 
-                tasks.Add(Task.Run(() => {
-                    currentBox.LayoutTo(currentBoxRect, 500, Easing.Linear);
-                }));
+                tasks.Add(currentBox.LayoutTo(currentBoxRect, 500, Easing.Linear));
             }
 
             Rectangle newViewRect = contentLayout.Bounds;
@@ -439,10 +435,7 @@ namespace SharedCode.Views.FlightSearch
             // screen.
             newView.Layout(updateViewRect);
 
-            tasks.Add(Task.Run(() =>
-            {
-                newView.LayoutTo(newViewRect, 500, Easing.SinInOut);
-            }));
+            tasks.Add(newView.LayoutTo(newViewRect, 500, Easing.SinInOut));
 
             Rectangle nextBoxRect = nextFrame != null ? nextFrame.Bounds : new Rectangle();
 
@@ -458,9 +451,7 @@ namespace SharedCode.Views.FlightSearch
                 // and awaited, so that its 500 ms growth starts from that point.
                 await nextBox.LayoutTo(nextBoxUpdateRect, 10, Easing.Linear);
 
-                tasks.Add(Task.Run(() => {
-                    nextBox.LayoutTo(nextBoxRect, 500, Easing.Linear);
-                }));
+                tasks.Add(nextBox.LayoutTo(nextBoxRect, 500, Easing.Linear));
             }
 
             // Wait for animation to complete.
@@ -514,25 +505,18 @@ namespace SharedCode.Views.FlightSearch
 
             Rectangle currentViewRect = currentView.Bounds;
 
-            tasks.Add(Task.Run(() =>
-            {
-                // The outgoing target x is set inside the task, so the value stored below as
-                // layout bounds depends on that task having run.
-                currentViewRect.X = contentLayout.Width;
-                currentView.LayoutTo(currentViewRect, 500, Easing.SinInOut);
-            }));
+            // The outgoing panel slides one width to the right.
+            currentViewRect.X = contentLayout.Width;
+            tasks.Add(currentView.LayoutTo(currentViewRect, 500, Easing.SinInOut));
 
             Rectangle currentBoxRect = currentFrame.Bounds;
 
             if (nextFrame != null)
             {
-                tasks.Add(Task.Run(() =>
-                {
-                    currentBoxRect.X += currentBoxRect.Width / 2;
-                    currentBoxRect.Y += currentBoxRect.Height / 2;
-                    currentBoxRect.Size = new Size(0, 0);
-                    currentBox.LayoutTo(currentBoxRect, 500, Easing.Linear);
-                }));
+                currentBoxRect.X += currentBoxRect.Width / 2;
+                currentBoxRect.Y += currentBoxRect.Height / 2;
+                currentBoxRect.Size = new Size(0, 0);
+                tasks.Add(currentBox.LayoutTo(currentBoxRect, 500, Easing.Linear));
             }
 
             Rectangle newViewRect = contentLayout.Bounds;
@@ -548,10 +532,7 @@ namespace SharedCode.Views.FlightSearch
             newViewRect.Y = 0;
             newViewRect.Width -= contentLayout.Padding.Left + contentLayout.Padding.Right;
 
-            tasks.Add(Task.Run(() =>
-            {
-                newView.LayoutTo(newViewRect, 500, Easing.SinInOut);
-            }));
+            tasks.Add(newView.LayoutTo(newViewRect, 500, Easing.SinInOut));
 
             Rectangle nextBoxRect = nextFrame != null ? nextFrame.Bounds : new Rectangle();
 
@@ -565,10 +546,7 @@ namespace SharedCode.Views.FlightSearch
 
                 await nextBox.LayoutTo(nextBoxUpdateRect, 10, Easing.Linear);
 
-                tasks.Add(Task.Run(() =>
-                {
-                    nextBox.LayoutTo(nextBoxRect, 500, Easing.Linear);
-                }));
+                tasks.Add(nextBox.LayoutTo(nextBoxRect, 500, Easing.Linear));
             }
 
             // Wait for animation to complete.
@@ -808,8 +786,8 @@ namespace SharedCode.Views.FlightSearch
                 // Completion handler for flight status requets.
                 Action<bool, MFStatusResponseRoot> handler = async (bool success, MFStatusResponseRoot mfapiResopnse) =>
                 {
-                    // The activity indicator is stopped only inside this branch, so it is stopped
-                    // when a response arrives with success.
+                    // A failed request shows the not-found alert too, and the activity indicator
+                    // is stopped whatever the answer.
                     if (success && mfapiResopnse != null)
                     {
                         MFapiResponseProcessor processor = new MFapiResponseProcessor();
@@ -827,10 +805,14 @@ namespace SharedCode.Views.FlightSearch
                         {
                             FlightNotFoundError();
                         }
-
-                        // Stop activity indicator.
-                        await StopActivityIndicator();
                     }
+                    else
+                    {
+                        FlightNotFoundError();
+                    }
+
+                    // Stop activity indicator.
+                    await StopActivityIndicator();
                 };
 
                 // The request is sent before the indicator starts and before the slide to the
@@ -861,7 +843,8 @@ namespace SharedCode.Views.FlightSearch
                 Action<bool, MFStatusResponseRoot> handler = async (bool success, MFStatusResponseRoot mfapiResopnse) =>
                 {
                     MFapiResponseProcessor processor = new MFapiResponseProcessor();
-                    List<Flight> flights = mfapiResopnse.flightStatuses.Select(f => processor.CreateNewFlightWithStatus(f)).ToList();
+                    // A failed request has no response, and shows the not-found alert.
+                    List<Flight> flights = success && mfapiResopnse != null ? mfapiResopnse.flightStatuses.Select(f => processor.CreateNewFlightWithStatus(f)).ToList() : null;
 
                     if (flights != null && flights.Count > 0)
                     {
@@ -989,9 +972,9 @@ namespace SharedCode.Views.FlightSearch
         /// </summary>
         private async Task StopActivityIndicator()
         {
-            // Clears _activity and _activityStack, so a second call before a new
-            // StartActivityIndicator finds _activity null.
-            _activity.Stop();
+            // Clears _activity and _activityStack, so a second call, e.g. when the answer comes
+            // after the user cancelled, finds _activity null and has nothing to stop.
+            _activity?.Stop();
 
             await contentOverlay.FadeTo(0, 250, Easing.Linear);
 

@@ -325,7 +325,7 @@ namespace SharedCode.Views.FlightSearch
                 }
                 foreach (View view in childrenToBeMoved)
                 {
-                    flightDetailsStack.Children.Remove(view);
+                    ResultsStack.Children.Remove(view);
                     flightDetailsStack.Children.Add(view);
                 }
 
