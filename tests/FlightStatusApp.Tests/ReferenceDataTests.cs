@@ -129,6 +129,14 @@ namespace FlightStatusApp.Tests
                 host.WaitFor("Updating database!");
                 host.WaitUntil(() => host.Screen.Contains("Track new flight") && !host.Screen.Contains("Updating database!"), "the start page alone");
             }
+
+            // So does an answer that is not JSON.
+            using (var servers = new NotJsonServer())
+            using (var host = new Host(TheApp.NewHome(), servers: servers.BaseUrl))
+            {
+                host.WaitFor("Updating database!");
+                host.WaitUntil(() => host.Screen.Contains("Track new flight") && !host.Screen.Contains("Updating database!"), "the start page alone");
+            }
         }
 
         [Fact]
@@ -142,6 +150,16 @@ namespace FlightStatusApp.Tests
             Assert.True(File.Exists(first.File));
             Assert.Equal(first.File, second.File);
             Assert.Single(TheApp.Servers.Requests, r => r == "GET /airlines/png/BAW.png");
+
+            // A logo that can't be fetched is reported as none.
+            Airline notFetched = new[] { "JAL", "DAL", "IBE", "EIN", "AFR" }.Select(code => FlightResourcesDbMan.SharedInstance.Airlines.GetAirlineWithCode(code))
+                .First(a => !TheApp.Servers.Requests.Contains("GET /airlines/png/" + a.LogoPng));
+            bool reported = false;
+            TheApp.WithoutServers(() =>
+            {
+                MFapiAirlineLogoMan.SharedInstance.GetImageSourceForAirline(notFetched, source => reported = source == null);
+                TheApp.WaitUntil(() => reported, 30, "the logo's answer");
+            });
         }
     }
 }

@@ -215,6 +215,10 @@ namespace FlightStatusApp.Tests
                 host.WaitUntil(() => host.Screen.Contains("Track new flight") && !host.Screen.Contains("Updating database!"), "the database");
             }
             File.WriteAllText(Path.Combine(home, ".local", "share", "localStorageData", "flights.json"), JsonConvert.SerializeObject(flights));
+            // A trips file and a logo index cut short, as by a crash while they were written.
+            File.WriteAllText(Path.Combine(home, ".local", "share", "localStorageData", "trips.json"), "[{\"UUID\":");
+            Directory.CreateDirectory(Path.Combine(home, ".local", "share", "airlineLogosPNG"));
+            File.WriteAllText(Path.Combine(home, ".local", "share", "airlineLogosPNG", "airlineLogos.json"), "{\"KLM.png\":");
             // The card's status is asked for at once, of a server whose answer is not JSON: a
             // failed answer, after which the app goes on.
             using (var statusServer = new NotJsonServer())

@@ -122,6 +122,9 @@ namespace FlightStatusApp.Tests
             converter.ConversionTimeZone = DateTimeZoneProviders.Tzdb["Asia/Tokyo"];
             Assert.Equal(new DateTime(2026, 12, 13, 20, 40, 0), converter.Convert(utc, typeof(string), null, null));
             Assert.Equal(DateTime.MinValue, converter.Convert("11:40", typeof(string), null, null));
+            var back = (DateTime)converter.ConvertBack(utc.ToLocalTime(), typeof(DateTime), null, null);
+            Assert.Equal(DateTimeKind.Utc, back.Kind);
+            Assert.Equal(utc, back);
             Assert.Null(converter.Convert(DateTime.MinValue, typeof(string), null, null));
         }
 

@@ -566,7 +566,7 @@ namespace SharedCode.FlightContentViews {
             // so no abbreviation is chosen for a missing time.
             ZonedDateTime zDT = new ZonedDateTime();
 
-            if (ViewModel.Time != DateTime.MinValue) {
+            if (ViewModel.Time != DateTime.MinValue && AirportTZ != null) {
                 // Convert into the airport time zone.
                 zDT = Instant.FromDateTimeUtc(ViewModel.Time).InZone(AirportTZ);
             }

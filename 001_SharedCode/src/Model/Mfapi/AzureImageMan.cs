@@ -51,7 +51,7 @@ namespace SharedCode.Model.Mfapi {
 
         /// <summary>
         /// The handler is called after the semaphore is released and is always called, even with
-        /// null. A null storageData returns null without calling it.
+        /// null, also when the download fails. A null storageData returns null without calling it.
         /// </summary>
         protected async Task<ImageSource> GetImageSourceAsync(string fileName, Action<ImageSource> eventHandler, Dictionary<string, object> storageData) {
 
@@ -104,8 +104,8 @@ namespace SharedCode.Model.Mfapi {
                     }
 
                     if (updateFile) {
-                        // If a refresh download fails, this returns null even though an older
-                        // local copy still exists on disk.
+                        // If a refresh download fails, the older local copy is used.
+                        wrappedImage = ImageSource.FromFile(localFilePath);
                         byte[] azureData = await GetImageDataFromAzureAsync((string)storageData[AZURE_FOLDER_PATH], fileName, localFilePath, storageData);
 
                         if (azureData != null) {
@@ -121,6 +121,8 @@ namespace SharedCode.Model.Mfapi {
                         wrappedImage = ImageSource.FromFile(localFilePath);
                     }
                 }
+            } catch (Exception) {
+                // A failed download leaves the image it found so far, if any.
             } finally {
                 semaphoreSlim.Release();
             }
@@ -161,8 +163,7 @@ namespace SharedCode.Model.Mfapi {
 
                 using (WebClient webClient = new WebClient())
                 {
-                    // Network errors are thrown from here and not caught in this class, so they
-                    // reach the caller of GetImageSourceAsync.
+                    // Network errors are thrown from here and caught by GetImageSourceAsync.
                     data = await webClient.DownloadDataTaskAsync(theUri);
                 }
 
@@ -214,8 +215,8 @@ namespace SharedCode.Model.Mfapi {
         }
 
         /// <summary>
-        /// Always returns a dictionary. A missing or empty index file gives an empty map, so
-        /// callers can index it without a null check.
+        /// Always returns a dictionary. A missing, empty or corrupt index file gives an empty map,
+        /// so callers can index it without a null check.
         /// </summary>
         protected async Task<Dictionary<string, long>> LoadJsonDataAsync(string folderName, string jsonFileName) {
             await semaphoreSlim.WaitAsync();
@@ -240,7 +241,11 @@ namespace SharedCode.Model.Mfapi {
                     string text = null;
                     if (fileExists) {
                         text = await PCLHelper.ReadAllTextAsync(jsonFileName, folder);
-                        imagesLastUpdated = !string.IsNullOrEmpty(text) ? JsonConvert.DeserializeObject<Dictionary<string, long>>(text) : null;
+                        try {
+                            imagesLastUpdated = !string.IsNullOrEmpty(text) ? JsonConvert.DeserializeObject<Dictionary<string, long>>(text) : null;
+                        } catch (JsonException) {
+                            // A corrupt index gives an empty map too.
+                        }
                     }
                 }
             } finally {

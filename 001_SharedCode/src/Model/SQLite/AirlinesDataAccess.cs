@@ -44,7 +44,12 @@ namespace SharedCode.Model.SQLite
 
         protected override bool DidDownloadNewData(string downloadedData)
         {
-            MFAirlinesJsonResponse airlinesJsonResponse = !string.IsNullOrEmpty(downloadedData) ? JsonConvert.DeserializeObject<MFAirlinesJsonResponse>(downloadedData) : null;
+            MFAirlinesJsonResponse airlinesJsonResponse = null;
+            try {
+                airlinesJsonResponse = !string.IsNullOrEmpty(downloadedData) ? JsonConvert.DeserializeObject<MFAirlinesJsonResponse>(downloadedData) : null;
+            } catch (JsonException) {
+                return false;
+            }
             // Empty, null or unparsable responses count as no new data.
             if (airlinesJsonResponse == null || airlinesJsonResponse.airlines == null) {
                 return false;

@@ -51,11 +51,18 @@ namespace SharedCode.Model.SQLite
             MFAirportsJsonResponse airportsResponse = null;
             if (!string.IsNullOrEmpty(downloadedData))
             {
-                airportsResponse = JsonConvert.DeserializeObject<MFAirportsJsonResponse>(downloadedData);
+                try
+                {
+                    airportsResponse = JsonConvert.DeserializeObject<MFAirportsJsonResponse>(downloadedData);
+                }
+                catch (JsonException)
+                {
+                    return false;
+                }
             }
 
-            // A null or empty payload, or a response without an airports list, counts as a failed
-            // download.
+            // A null or empty payload, an unparsable one, or a response without an airports list,
+            // counts as a failed download.
             if (airportsResponse == null || airportsResponse.airports == null)
             {
                 return false;
@@ -408,7 +415,7 @@ namespace SharedCode.Model.SQLite
             {
                 crossingOccurs = true;
             }
-            else if (Math.Max(lonTopLeft, lonBottomRight) > 180 && Math.Max(lonTopLeft, lonBottomRight) <= 180 && Math.Min(lonTopLeft, lonBottomRight) >= -180)
+            else if (Math.Max(lonTopLeft, lonBottomRight) > 180 && Math.Min(lonTopLeft, lonBottomRight) <= 180 && Math.Min(lonTopLeft, lonBottomRight) >= -180)
             {
                 crossingOccurs = true;
             }
@@ -443,14 +450,13 @@ namespace SharedCode.Model.SQLite
 
             lock (FlightResourcesDbMan.CollisionLock)
             {
-                // After folding a crossing box, the longitude comparisons are inverted so that the
-                // query keeps the folded left edge and the folded right edge with the meridian
-                // between them.
+                // After folding a crossing box, its folded left edge is east of its folded right
+                // edge, so the query keeps what lies east of the one or west of the other, with the
+                // meridian between them.
                 if (crossingOccurs)
                 {
-                    // Reverse the <= and >= signs, since the map bounds actually describe the smallest box that encapsulates the locations you're after. 
-                    // For example, a top left longitude of 170 and bottom right longitude of -170 would mean to match locations with a longitude of 170 -> 180, and 180 -> -170 [reversed here to do opposite].
-                    airports.AddRange(database.Table<Airport>().Where(airport => airport.Latitude <= latTopLeft && airport.Longitude <= lonTopLeft && airport.Latitude >= latBottomRight && airport.Longitude >= lonBottomRight).ToList().OrderBy(airport => Math.Pow(Math.Abs(airport.Latitude - centreLat), 2) + Math.Pow(Math.Abs(airport.Longitude - centreLon), 2)));
+                    // For example, a top left longitude of 170 and bottom right longitude of -170 match locations with a longitude of 170 -> 180, and -180 -> -170.
+                    airports.AddRange(database.Table<Airport>().Where(airport => airport.Latitude <= latTopLeft && (airport.Longitude >= lonTopLeft || airport.Longitude <= lonBottomRight) && airport.Latitude >= latBottomRight).ToList().OrderBy(airport => Math.Pow(Math.Abs(airport.Latitude - centreLat), 2) + Math.Pow(Math.Abs(airport.Longitude - centreLon), 2)));
                 }
                 else
                     airports.AddRange(database.Table<Airport>().Where(airport => airport.Latitude <= latTopLeft && airport.Longitude >= lonTopLeft && airport.Latitude >= latBottomRight && airport.Longitude <= lonBottomRight).ToList().OrderBy(airport => Math.Pow(Math.Abs(airport.Latitude - centreLat), 2) + Math.Pow(Math.Abs(airport.Longitude - centreLon), 2)));

@@ -139,9 +139,18 @@ namespace SharedCode.Model.SQLite
             }
 
             // Parsing and inserting run off the WebClient callback thread, so listeners may be
-            // invoked on a background thread.
+            // invoked on a background thread. Whatever they throw counts as a failed try, as a
+            // failed download does, so the update still ends.
             Task.Run( () => {
-                ProcessDownloadData(e.Result);
+                try
+                {
+                    ProcessDownloadData(e.Result);
+                }
+                catch (Exception)
+                {
+                    this.NumDownloadTries++;
+                    this.CheckForUpdates(this.NumDownloadTries);
+                }
             });
         }
 

@@ -39,7 +39,12 @@ namespace SharedCode.Model.SQLite {
 		/// empty list returns true without touching the stored rows.
 		/// </summary>
 		protected override bool DidDownloadNewData(string downloadedData) {
-			FlightStatusApp.Model.SQLite.MFEquipmentsJsonResponse response = !string.IsNullOrEmpty(downloadedData) ? Newtonsoft.Json.JsonConvert.DeserializeObject<FlightStatusApp.Model.SQLite.MFEquipmentsJsonResponse>(downloadedData) : null;
+			FlightStatusApp.Model.SQLite.MFEquipmentsJsonResponse response = null;
+			try {
+				response = !string.IsNullOrEmpty(downloadedData) ? Newtonsoft.Json.JsonConvert.DeserializeObject<FlightStatusApp.Model.SQLite.MFEquipmentsJsonResponse>(downloadedData) : null;
+			} catch (Newtonsoft.Json.JsonException) {
+				return false;
+			}
 			if (response == null || response.equipments == null) {
 				return false;
 			} else if (response.equipments.Count == 0) {

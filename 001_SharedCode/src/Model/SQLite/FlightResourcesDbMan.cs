@@ -17,7 +17,7 @@ namespace SharedCode.Model.SQLite {
 
         /// <summary>
         /// Guards the per-table progress state, which table callbacks may update from background
-        /// threads. The handler registration dictionaries are not taken under this lock.
+        /// threads, and the handler registration dictionaries that those callbacks go through.
         /// </summary>
         public static object CollisionLock = new object();
 
@@ -413,13 +413,16 @@ namespace SharedCode.Model.SQLite {
                 return;
             }
 
-            if (_dataBaseUpdateStarted.ContainsKey(obj))
+            lock (CollisionLock)
             {
-                _dataBaseUpdateStarted[obj] = handler;
-            }
-            else
-            {
-                _dataBaseUpdateStarted.Add(obj, handler);
+                if (_dataBaseUpdateStarted.ContainsKey(obj))
+                {
+                    _dataBaseUpdateStarted[obj] = handler;
+                }
+                else
+                {
+                    _dataBaseUpdateStarted.Add(obj, handler);
+                }
             }
         }
 
@@ -429,9 +432,12 @@ namespace SharedCode.Model.SQLite {
                 return;
             }
 
-            if (_dataBaseUpdateStarted.ContainsKey(obj))
+            lock (CollisionLock)
             {
-                _dataBaseUpdateStarted.Remove(obj);
+                if (_dataBaseUpdateStarted.ContainsKey(obj))
+                {
+                    _dataBaseUpdateStarted.Remove(obj);
+                }
             }
         }
 
@@ -441,13 +447,16 @@ namespace SharedCode.Model.SQLite {
                 return;
             }
 
-            if (_dataBaseUpdateProgress.ContainsKey(obj))
+            lock (CollisionLock)
             {
-                _dataBaseUpdateProgress[obj] = handler;
-            }
-            else
-            {
-                _dataBaseUpdateProgress.Add(obj, handler);
+                if (_dataBaseUpdateProgress.ContainsKey(obj))
+                {
+                    _dataBaseUpdateProgress[obj] = handler;
+                }
+                else
+                {
+                    _dataBaseUpdateProgress.Add(obj, handler);
+                }
             }
         }
 
@@ -457,9 +466,12 @@ namespace SharedCode.Model.SQLite {
                 return;
             }
 
-            if (_dataBaseUpdateProgress.ContainsKey(obj))
+            lock (CollisionLock)
             {
-                _dataBaseUpdateProgress.Remove(obj);
+                if (_dataBaseUpdateProgress.ContainsKey(obj))
+                {
+                    _dataBaseUpdateProgress.Remove(obj);
+                }
             }
         }
 
@@ -469,13 +481,16 @@ namespace SharedCode.Model.SQLite {
                 return;
             }
 
-            if (_dataBaseUpdateComplete.ContainsKey(obj))
+            lock (CollisionLock)
             {
-                _dataBaseUpdateComplete[obj] = handler;
-            }
-            else
-            {
-                _dataBaseUpdateComplete.Add(obj, handler);
+                if (_dataBaseUpdateComplete.ContainsKey(obj))
+                {
+                    _dataBaseUpdateComplete[obj] = handler;
+                }
+                else
+                {
+                    _dataBaseUpdateComplete.Add(obj, handler);
+                }
             }
         }
 
@@ -485,9 +500,12 @@ namespace SharedCode.Model.SQLite {
                 return;
             }
 
-            if (_dataBaseUpdateComplete.ContainsKey(obj))
+            lock (CollisionLock)
             {
-                _dataBaseUpdateComplete.Remove(obj);
+                if (_dataBaseUpdateComplete.ContainsKey(obj))
+                {
+                    _dataBaseUpdateComplete.Remove(obj);
+                }
             }
         }
     };

@@ -47,7 +47,16 @@ namespace SharedCode.Model.UserData
             // Both loads start together, but each takes the semaphore, so they run one after the
             // other.
             await Task.WhenAll(new Task[] { LoadTripsAsync(), LoadFlightsAsync() });
-            InitialiseFlights();
+            // Linking runs under the semaphore, so an add or delete made meanwhile waits for it.
+            await semaphoreSlim.WaitAsync();
+            try
+            {
+                InitialiseFlights();
+            }
+            finally
+            {
+                semaphoreSlim.Release();
+            }
 
             if (_allTrips != null)
             {
@@ -176,8 +185,7 @@ namespace SharedCode.Model.UserData
 
         /// <summary>
         /// Every path that completes leaves _allFlights as a list, never null. A missing folder, a
-        /// missing file, empty text or JSON "null" all give an empty list. Malformed JSON throws,
-        /// and finally still releases the lock.
+        /// missing file, empty text, JSON "null" or malformed JSON all give an empty list.
         /// </summary>
         async Task LoadFlightsAsync()
         {
@@ -203,7 +211,16 @@ namespace SharedCode.Model.UserData
                         jsonString = await PCLHelper.ReadAllTextAsync(flightsFileName, folder);
                         // Empty text skips the parser, and JSON "null" gives null; both end as an
                         // empty list below.
-                        List<Flight> flights = string.IsNullOrEmpty(jsonString) ? null : JsonConvert.DeserializeObject<List<Flight>>(jsonString);
+                        List<Flight> flights = null;
+                        try
+                        {
+                            flights = string.IsNullOrEmpty(jsonString) ? null : JsonConvert.DeserializeObject<List<Flight>>(jsonString);
+                        }
+                        catch (JsonException)
+                        {
+                            // Malformed JSON gives an empty list too, so later adds and deletes
+                            // still take effect.
+                        }
                         _allFlights = new List<Flight>();
                         if (flights != null && flights.Count > 0)
                         {
@@ -284,7 +301,15 @@ namespace SharedCode.Model.UserData
                     if (fileExists == true)
                     {
                         jsonString = await PCLHelper.ReadAllTextAsync(tripsFileName, folder);
-                        List<Trip> trips = string.IsNullOrEmpty(jsonString) ? null : JsonConvert.DeserializeObject<List<Trip>>(jsonString);
+                        List<Trip> trips = null;
+                        try
+                        {
+                            trips = string.IsNullOrEmpty(jsonString) ? null : JsonConvert.DeserializeObject<List<Trip>>(jsonString);
+                        }
+                        catch (JsonException)
+                        {
+                            // As for flights: malformed JSON gives an empty list.
+                        }
                         _allTrips = new List<Trip>();
                         if (trips != null && trips.Count > 0)
                         {

@@ -55,12 +55,16 @@ namespace SharedCode.Pages.DbSearch
                 var aServer = BindingContext as Airline;
 
                 // Odd positions in the list source take the alternate shade, e.g. index 3 is
-                // shaded and index 4 is not. Only the alternate colour is set here, so a recycled
-                // cell keeps that shade when it later binds an even row. IndexOf returns -1 when
-                // the item is absent, and -1 % 2 is -1, so such a row is not shaded.
+                // shaded and index 4 is not. Both colours are set here, so a recycled cell that
+                // later binds an even row loses the shade. IndexOf returns -1 when the item is
+                // absent, and -1 % 2 is -1, so such a row is not shaded.
                 if (DbSearchPage.ListViewSource.IndexOf(aServer) % 2 == 1)
                 {
                     View.BackgroundColor = _appSkin.ViewCellAlternateBackGroundColour;
+                }
+                else
+                {
+                    View.BackgroundColor = _appSkin.ViewCellBackGroundColour;
                 }
 
 
@@ -73,13 +77,15 @@ namespace SharedCode.Pages.DbSearch
 
                     var callBack = new Action<ImageSource>((source) =>
                     {
-                        AirlineLogo.Source = source;
-                        AirlineLogo.IsVisible = true;
-                        OutlineLine.IsVisible = true;
+                        // A late image for a cell rebound to another airline meanwhile is dropped.
+                        if (BindingContext == aServer)
+                        {
+                            AirlineLogo.Source = source;
+                            AirlineLogo.IsVisible = true;
+                            OutlineLine.IsVisible = true;
+                        }
                     });
 
-                    // The callback is captured with this cell, so a late image can land on a cell
-                    // that has since been rebound.
                     MFapiAirlineLogoMan.SharedInstance.GetImageSourceForAirline(aServer, callBack);
 
 

@@ -56,11 +56,15 @@ namespace SharedCode.Pages.DbSearch
             {
                 var aServer = BindingContext as Airport;
 
-                // Odd indexes take the alternate shade; even rows keep whatever the cell last had.
-                // An item missing from the source gives -1, which is not shaded.
+                // Odd indexes take the alternate shade and even rows the plain one. An item missing
+                // from the source gives -1, which is not shaded.
                 if (DbSearchPage.ListViewSource.IndexOf(aServer) % 2 == 1)
                 {
                     View.BackgroundColor = _appSkin.ViewCellAlternateBackGroundColour;
+                }
+                else
+                {
+                    View.BackgroundColor = _appSkin.ViewCellBackGroundColour;
                 }
 
                 if (null != aServer)

@@ -31,6 +31,8 @@ namespace SharedCode.Pages.DbSearch
 
         private IAppSkin _appSkin;
         private bool _hasLoaded;
+        // Lets one search task at a time run.
+        private readonly object _searchLock = new object();
 
         #endregion
 
@@ -865,27 +867,31 @@ namespace SharedCode.Pages.DbSearch
 
         /// <summary>
         /// Both typing and the search button come here. Each call starts its own background task,
-        /// so several searches can run at once when typing quickly. Results appear in whatever
-        /// order the tasks finish.
+        /// and the tasks search one at a time, so when typing quickly the last results shown are
+        /// those for the text the field holds.
         /// </summary>
         private void UserChangedSearchField(SearchBar searchBar)
         {
             // Search for objects that match user's field
             Task.Run(() =>
             {
-                // The text is read inside the task, so it is the value at the time the task runs,
-                // not the value at the moment of the event.
-                string searchText = searchBar.Text;
+                lock (_searchLock)
+                {
+                    // The text is read inside the task, so it is the value at the time the task
+                    // runs, not the value at the moment of the event; the last task to run reads
+                    // the field's last text.
+                    string searchText = searchBar.Text;
 
-                // Empty or whitespace text goes back to showing favourites instead of searching.
-                if (!string.IsNullOrWhiteSpace(searchText))
-                {
-                    InstigateSearch(searchText);
-                }
-                else
-                {
-                    // User has cleared text field, show favourties
-                    SetFavourties();
+                    // Empty or whitespace text goes back to showing favourites instead of searching.
+                    if (!string.IsNullOrWhiteSpace(searchText))
+                    {
+                        InstigateSearch(searchText);
+                    }
+                    else
+                    {
+                        // User has cleared text field, show favourties
+                        SetFavourties();
+                    }
                 }
 
                 return;

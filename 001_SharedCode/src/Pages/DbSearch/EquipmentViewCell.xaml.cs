@@ -139,11 +139,15 @@ namespace SharedCode.Pages.DbSearch
                 var equipment = (Equipment)BindingContext;
 
                 // Odd positions in the page list get the alternate colour, e.g. index 3 gives 3 %
-                // 2 == 1. Even rows keep whatever colour was last set, and an item not in the list
-                // gives -1, so it counts as even.
+                // 2 == 1, and even rows the plain one. An item not in the list gives -1, so it
+                // counts as even.
                 if (DbSearchPage.ListViewSource.IndexOf(equipment) % 2 == 1)
                 {
                     View.BackgroundColor = _appSkin.ViewCellAlternateBackGroundColour;
+                }
+                else
+                {
+                    View.BackgroundColor = _appSkin.ViewCellBackGroundColour;
                 }
                     
 
@@ -177,10 +181,13 @@ namespace SharedCode.Pages.DbSearch
                 if (equipment != null)
                 {
                     // The image manager reports the picture through this callback, which sets the
-                    // thumbnail.
+                    // thumbnail unless the cell has been rebound to another aircraft meanwhile.
                     Action<ImageSource> a = (ImageSource source) =>
                     {
-                        EquipmentThumbnail.Source = source;
+                        if (BindingContext == equipment)
+                        {
+                            EquipmentThumbnail.Source = source;
+                        }
                     };
                     MFapiEquipmentImageMan.SharedInstance.GetImageSourceForEquipmentSmlImage(equipment, a);
 

@@ -89,8 +89,12 @@ namespace SharedCode.ViewModels.IValueConverters
                 return DateTime.MinValue;
             }
 
-            // Only Unspecified values are treated as zone local times. Local or Utc kinds are
-            // passed back unchanged.
+            // Only Unspecified values are treated as zone local times. A Local kind is the device's
+            // time, converted to utc; a Utc kind is passed back unchanged.
+            if (((DateTime)value).Kind == DateTimeKind.Local)
+            {
+                return ((DateTime)value).ToUniversalTime();
+            }
             if (((DateTime)value).Kind != DateTimeKind.Unspecified)
             {
                 //it's already utc so return.
