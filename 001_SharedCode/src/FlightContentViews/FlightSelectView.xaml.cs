@@ -526,7 +526,9 @@ namespace SharedCode.FlightContentViews
             }
             else
             {
-                ShowHideDetails.IsVisible = true;
+                // The button shows only while code shares are enabled; otherwise a tap on it does
+                // nothing.
+                ShowHideDetails.IsVisible = EnableCodeShares;
             }
         }
 

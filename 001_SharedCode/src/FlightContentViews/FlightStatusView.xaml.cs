@@ -347,9 +347,22 @@ namespace SharedCode.FlightContentViews
             Airline airline = _flight.Airline;
             if (airline != null)
             {
-                ViewModel.AirlineLogo = await MFapiAirlineLogoMan.SharedInstance.GetImageSourceForAirlineAsync(airline, null);
+                ImageSource logo = await MFapiAirlineLogoMan.SharedInstance.GetImageSourceForAirlineAsync(airline, null);
+                // A flight of another airline set meanwhile is shown by its own update.
+                if (airline != _flight?.Airline)
+                {
+                    return;
+                }
+                ViewModel.AirlineLogo = logo;
                 ViewModel.TopLeftText = airline.Name;
                 ViewModel.TopRightText = $"({airline.Code} {_flight.FlightNumber})";
+            }
+            else
+            {
+                // A flight with no airline shows no airline of the flight shown before.
+                ViewModel.AirlineLogo = null;
+                ViewModel.TopLeftText = null;
+                ViewModel.TopRightText = null;
             }
 
             // We are not defaulting to the device time zone, because the application will likely be presented to
@@ -431,12 +444,12 @@ namespace SharedCode.FlightContentViews
         }
 
         /// <summary>
-        /// A time-zone change only rebinds the date. Status text and logo stay as they are until
-        /// the next flight update.
+        /// A time-zone change only rebinds the date; clearing the zone goes back to the origin
+        /// airport's zone. Status text and logo stay as they are until the next flight update.
         /// </summary>
         public void AppTimeZoneDiDChange(DateTimeZone timeZone)
         {
-            TimeZone = timeZone;
+            TimeZone = timeZone ?? _flight?.Origin.TimeZone;
             SetTimeZoneBindings();
         }
 

@@ -391,8 +391,13 @@ namespace SharedCode.Views
             //see if any delegates would prevent ads for now
             bool canShow = true;
 
-            _nextAdTimer.Stop();
-            _nextAdTimer = null;
+            // Only the timer that fired is stopped and dropped, so a sleep or a new cycle started
+            // meanwhile keeps its own timer.
+            ((System.Timers.Timer)sender).Stop();
+            if (_nextAdTimer == sender)
+            {
+                _nextAdTimer = null;
+            }
 
             lock (_collisionLock)
 			{
@@ -435,8 +440,11 @@ namespace SharedCode.Views
 
         private void OnShowAdTimerFired(Object sender, ElapsedEventArgs e)
         {
-            _showAdTimer.Stop();
-            _showAdTimer = null;
+            ((System.Timers.Timer)sender).Stop();
+            if (_showAdTimer == sender)
+            {
+                _showAdTimer = null;
+            }
 
             ShowInterstitialAd();
 
@@ -460,8 +468,11 @@ namespace SharedCode.Views
 
         private void OnLoadAdFailureTimerFired(Object sender, ElapsedEventArgs e)
         {
-            _loadAdFailureTimer.Stop();
-            _loadAdFailureTimer = null;
+            ((System.Timers.Timer)sender).Stop();
+            if (_loadAdFailureTimer == sender)
+            {
+                _loadAdFailureTimer = null;
+            }
 
             CreateAndLoadInterstitial();
         }

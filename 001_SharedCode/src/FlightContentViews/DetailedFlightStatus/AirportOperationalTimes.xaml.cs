@@ -563,6 +563,12 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
                 // Column1 is a transparent one-pixel BoxView that spans the time column, used only
                 // to read that column's width.
                 double width = Column1.Width;
+                // Before layout the column width is not yet positive. The time fonts then keep the
+                // skin size from AppSkinDidChange, as the captions do.
+                if (width <= 0)
+                {
+                    return;
+                }
                 // Each character is assumed to be about half the font size wide, and 80% of the
                 // column is filled. For example, width 200 and 17 characters give floor(160 / 8.5)
                 // = 18. When every label is empty, maxchars is 0 and the quotient is infinity,

@@ -597,8 +597,11 @@ namespace FlightStatusApp.Views
                 IsInDeletionMode = false;
             }
             SetNavBarRightButton();
+            CheckDeletionEnabled();
             
             CheckSelection();
+            // The remaining rows take their places' backgrounds, borders and selection.
+            SetBackgroundForFlightViews();
             CheckFlightStatusViewVisibility();
             CheckInterstitialAsManStarted();
         }

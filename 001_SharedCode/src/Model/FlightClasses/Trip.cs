@@ -26,12 +26,12 @@ namespace SharedCode.Model.FlightClasses
 		{
 			if (flight != null)
 			{
-				// The list is created outside the lock, so two callers can each create one.
-				if (_flights == null) {
-					_flights = new List<Flight> ();
-				}
-
 				lock (CollisionLock) {
+					// The list is created inside the lock, so two callers share one.
+					if (_flights == null) {
+						_flights = new List<Flight> ();
+					}
+
 					if (!_flights.Contains(flight))
 					{
 						_flights.Add(flight);
@@ -49,14 +49,14 @@ namespace SharedCode.Model.FlightClasses
 					if (_flights.Contains (flight)) {
 						_flights.Remove (flight);
 					}
+
+					// An empty trip goes back to a null list, so Flights() returns null rather than
+					// an empty list. This happens inside the lock, so no flight added meanwhile is lost.
+					if (_flights.Count == 0) {
+						_flights = null;
+					}
 				}
 				flight.RemoveTrip ();
-
-				// An empty trip goes back to a null list, so Flights() returns null rather than an
-				// empty list.
-				if (_flights.Count == 0) {
-					_flights = null;
-				}
 			}
 		}
 

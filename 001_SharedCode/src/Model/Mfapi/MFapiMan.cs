@@ -210,28 +210,30 @@ namespace SharedCode.Model.Mfapi {
         }
 
         private String UrlForFlightNotification(NotificationSettings notification) {
-            string url = $"{BASE_URL}/mfapi/MFTracker/v1/{_appType}/notifications/set/{notification.FlightID}" +
+            // The caller's identifiers and token are escaped, so none of them can change the path
+            // or add to the query.
+            string url = $"{BASE_URL}/mfapi/MFTracker/v1/{_appType}/notifications/set/{Uri.EscapeDataString(notification.FlightID)}" +
                 $"?mfapiPasscode={_mfapiPasscode}" +
-                $"&deviceNotificationsID={notification.DeviceToken}" +
-                $"&operatingSystem={notification.OperatingSystem}" +
-                $"&deploymentID={notification.DeploymentID}";
+                $"&deviceNotificationsID={Uri.EscapeDataString(notification.DeviceToken)}" +
+                $"&operatingSystem={Uri.EscapeDataString(notification.OperatingSystem)}" +
+                $"&deploymentID={Uri.EscapeDataString(notification.DeploymentID)}";
             // The optional identifiers are left out of the query entirely when blank, rather than
             // sent empty.
             if (!String.IsNullOrWhiteSpace(notification.AirlineICAO)) {
-                url = $"{url}&airlineICAO={notification.AirlineICAO}";
+                url = $"{url}&airlineICAO={Uri.EscapeDataString(notification.AirlineICAO)}";
             }
             if (!String.IsNullOrWhiteSpace(notification.FlightNumber)) {
-                url = $"{url}&flightNumber={notification.FlightNumber}";
+                url = $"{url}&flightNumber={Uri.EscapeDataString(notification.FlightNumber)}";
             }
             if (!String.IsNullOrWhiteSpace(notification.UserID)) {
-                url = $"{url}&userID={notification.UserID}";
+                url = $"{url}&userID={Uri.EscapeDataString(notification.UserID)}";
             }
             // This writes the default back into the caller's NotificationSettings, so the object
             // keeps Language "en" after the call.
             if (String.IsNullOrWhiteSpace(notification.Language)) {
                 notification.Language = "en";
             }
-            url = $"{url}&language={notification.Language}";
+            url = $"{url}&language={Uri.EscapeDataString(notification.Language)}";
             // The flags are formatted with their default ToString, which gives "True" or "False".
             url = $"{url}&notifyOnDeparted={notification.NotifyOnDeparted}";
             url = $"{url}&notifyOnLanded={notification.NotifyOnLanded}";

@@ -132,7 +132,7 @@ namespace SharedCode.Views.FlightSearch
                     _ok = "OK";
                     break;
                 case "ja":
-                    numberBullet = "3。   ";
+                    numberBullet = "4。   ";
                     messageText = "追跡したいフライトを選択してください。 コードシェアを表示するには、フライトの詳細を展開します。";
                     buttonText = "飛行を追跡";
                     _reducedTitle = "フライトを選択してください";
@@ -160,7 +160,7 @@ namespace SharedCode.Views.FlightSearch
                     _ok = "OK";
                     break;
                 case "zh":
-                    numberBullet = "3。   ";
+                    numberBullet = "4。   ";
                     messageText = "请选择您想要追踪的航班。 展开航班详细信息以查看代码共享。";
                     buttonText = "跟踪航班";
                     _reducedTitle = "请选择航班";

@@ -227,9 +227,8 @@ namespace SharedCode.Views.FlightSearch
                 // not rejected. IsValid then reports false until one side changes.
                 Origin = airport;
 
-                // Reference equality again. This check also holds when both airports are null,
-                // which sets the error on a cleared selection.
-                if (Origin == Destination)
+                // A cleared selection is no duplicate, even while no destination is chosen.
+                if (Origin != null && Origin == Destination)
                 {
                     departureAirport.SetDuplicateAirportError();
                 }
@@ -258,7 +257,7 @@ namespace SharedCode.Views.FlightSearch
 
                 // The error is shown on the control the user just changed, not on the departure
                 // one.
-                if (Origin == Destination)
+                if (Destination != null && Origin == Destination)
                 {
                     destinationAirport.SetDuplicateAirportError();
                 }

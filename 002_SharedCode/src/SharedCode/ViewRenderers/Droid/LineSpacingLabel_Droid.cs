@@ -24,7 +24,8 @@ namespace SharedCode.ViewRenderers.Droid
         protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
         {
             base.OnElementChanged(e);
-            if (e.OldElement == null)
+            // Taken from every new element, so a reused renderer spaces the label it now shows.
+            if (e.NewElement != null)
             {
                 this.LineSpacingLabel = (this.Element as LineSpacingLabel);
             }
