@@ -5,6 +5,7 @@ using System.Threading;
 using SharedCode.FlightContentViews;
 using SharedCode.Model.SQLite;
 using SharedCode.Pages.DbSearch;
+using SharedCode.Views;
 using SharedCode.Views.FlightSearch;
 using StandIn;
 using Syncfusion.SfCalendar.XForms;
@@ -212,6 +213,29 @@ namespace FlightStatusApp.Tests
                 User.Press("OK");
                 User.WaitToSee("2.   Please select the departure and arrival airports.");
             });
+            User.Tap("Close");
+        }
+
+        [Fact]
+        public void ACancelledSearchStillShowsTheResultsThatComeLater()
+        {
+            SearchFlightNumber("BA117");
+            int errors = Phone.Loop.Errors.Count;
+            TheApp.WithSlowServers(500, () =>
+            {
+                User.Tap("Flight search");
+                // The activity's overlay is laid out only the first time it shows here, so its
+                // Cancel is tapped through its frame.
+                var overlay = (ContentView)User.Named<FlightSeachView>("contentOverlay");
+                Frame cancel = null;
+                TheApp.WaitUntil(() => (cancel = (overlay.Content as StackLayout)?.Children.OfType<FramedLabelButton>().SingleOrDefault()?.FindByName<Frame>("frame")) != null, 30, "the activity");
+                Phone.Loop.Invoke(() => cancel.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(cancel));
+                TheApp.WaitUntil(() => !overlay.IsVisible, 30, "the activity to go");
+                var results = (StackLayout)User.Named<ResultsSelectView>("ResultsStack");
+                TheApp.WaitUntil(() => results.Children.Count > 0, 30, "the results");
+                Thread.Sleep(500);
+            });
+            Assert.Equal(errors, Phone.Loop.Errors.Count);
             User.Tap("Close");
         }
 

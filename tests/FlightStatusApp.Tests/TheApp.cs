@@ -47,15 +47,26 @@ namespace FlightStatusApp.Tests
         /// </summary>
         public static void WithoutServers(Action action)
         {
+            WithSlowServers(-1, action);
+        }
+
+        /// <summary>
+        /// Runs action while the servers answer at pace (see LocalServers), or are down for a
+        /// negative pace, then starts them again as they were.
+        /// </summary>
+        public static void WithSlowServers(int pace, Action action)
+        {
             int port = new Uri(Servers.BaseUrl).Port;
             string[] earlier = Servers.Lines;
             Servers.Dispose();
+            var slow = pace < 0 ? null : new LocalServers(port, pace);
             try
             {
                 action();
             }
             finally
             {
+                slow?.Dispose();
                 Servers = new LocalServers(port, 0);
                 Servers.KeepEarlier(earlier);
             }
