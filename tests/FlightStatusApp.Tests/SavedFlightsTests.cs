@@ -36,7 +36,7 @@ namespace FlightStatusApp.Tests
         /// <summary>
         /// The flight's row on the start page, scrolled into view.
         /// </summary>
-        static FlightSummaryView Row(string flightId)
+        internal static FlightSummaryView Row(string flightId)
         {
             FlightSummaryView row = null;
             TheApp.WaitUntil(() => (row = Phone.CurrentPage.FindByName<StackLayout>("flightList").Children.OfType<FlightSummaryView>().FirstOrDefault(v => v.Flight?.MfapiFlightID == flightId)) != null, 30, flightId);

@@ -28,14 +28,19 @@ namespace FlightStatusApp.Tests
         {
             User.Tap("Track new flight");
             User.WaitToSee("Search for Flight");
-            for (int taps = 0; taps < 5; taps++)
+            for (int taps = 0; taps < 6; taps++)
             {
                 User.WaitForSlides();
                 if (User.Sees("1.   Please select search method:"))
                 {
                     break;
                 }
-                if (User.Sees("Back"))
+                if (!User.Sees("Search for Flight"))
+                {
+                    User.Tap("Track new flight");
+                    User.WaitToSee("Search for Flight");
+                }
+                else if (User.Sees("Back"))
                 {
                     User.Tap("Back");
                 }

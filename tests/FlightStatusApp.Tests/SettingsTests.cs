@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using NodaTime;
+using SharedCode.FlightContentViews;
 using SharedCode.Utilities;
 using SharedCode.ViewModels.IValueConverters;
 using SharedCode.Views.AppSkin;
@@ -98,6 +99,14 @@ namespace FlightStatusApp.Tests
                 User.WaitToSee("20:40, " + date.ToString("dd-MM-yy"));
                 TheApp.WaitUntil(() => Phone.VisibleText().Split('\n').Any(line => Regex.IsMatch(line.Trim(), @"^\d\d:\d\d:\d\d$")), 30, "the airport's clock");
                 User.Tap("Close");
+
+                // Clearing the zone shows each airport's own time again: JFK's arrival.
+                Phone.Loop.Invoke(() => AppTimeZoneManager.SharedInstance.CurrentTimeZone = null);
+                var row = SavedFlightsTests.Row("BAW117-" + date.ToString("yyyyMMdd"));
+                TheApp.WaitUntil(() => row.FindByName<Label>("arrTimeLabel").Text.StartsWith("14:35, "), 30, "the arrival in New York's time");
+                var arrival = (AirportStatusView)User.Named<FlightStatusView>("Destination");
+                TheApp.WaitUntil(() => arrival.FindByName<Label>("TimeLabel").Text.StartsWith("14:"), 30, "the card's arrival in New York's time");
+                Phone.Loop.Invoke(() => AppTimeZoneManager.SharedInstance.CurrentTimeZone = DateTimeZoneProviders.Tzdb["Asia/Tokyo"]);
 
                 Phone.Leave();
                 Phone.Return();

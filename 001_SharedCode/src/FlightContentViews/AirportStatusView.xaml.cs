@@ -700,12 +700,13 @@ namespace SharedCode.FlightContentViews {
         }
 
         /// <summary>
-        /// Only the time binding is refreshed here. The zone abbreviation label is not recalculated
-        /// until the next UpdateView.
+        /// Only the time binding is refreshed here; clearing the app zone goes back to the
+        /// airport's own zone. The zone abbreviation label is not recalculated until the next
+        /// UpdateView.
         /// </summary>
         public void AppTimeZoneDiDChange(DateTimeZone timeZone) {
 
-            AirportTZ = timeZone;
+            AirportTZ = timeZone ?? this.Airport?.TimeZone;
 
             SetTimeZoneBindings();
         }
