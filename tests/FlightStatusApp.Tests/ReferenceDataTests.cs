@@ -130,11 +130,11 @@ namespace FlightStatusApp.Tests
                 host.WaitUntil(() => host.Screen.Contains("Track new flight") && !host.Screen.Contains("Updating database!"), "the start page alone");
             }
 
-            // So does an answer that is not JSON.
+            // So do three tries of each table that each get an answer that is not JSON.
             using (var servers = new NotJsonServer())
             using (var host = new Host(TheApp.NewHome(), servers: servers.BaseUrl))
             {
-                host.WaitFor("Updating database!");
+                host.WaitUntil(() => servers.Requests.Count(r => r.Contains("/update/0?")) == 9, "three tries of each table");
                 host.WaitUntil(() => host.Screen.Contains("Track new flight") && !host.Screen.Contains("Updating database!"), "the start page alone");
             }
         }
