@@ -110,7 +110,6 @@ namespace FlightStatusApp.Tests
         {
             SearchFlightNumber("BA117");
             Search();
-
             User.Tap(User.Named<FlightSelectView>("ShowHideDetails"));
             User.Tap("American Airlines");
             User.WaitToSee("6135)");

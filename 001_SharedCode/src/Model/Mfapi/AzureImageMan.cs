@@ -104,13 +104,10 @@ namespace SharedCode.Model.Mfapi {
                     }
 
                     if (updateFile) {
-                        // If a refresh download fails, the older local copy is used.
+                        // The refresh writes the same path, so the file is shown whether the download
+                        // succeeds or fails: a failure leaves the older local copy.
                         wrappedImage = ImageSource.FromFile(localFilePath);
-                        byte[] azureData = await GetImageDataFromAzureAsync((string)storageData[AZURE_FOLDER_PATH], fileName, localFilePath, storageData);
-
-                        if (azureData != null) {
-                            wrappedImage = ImageSource.FromFile(localFilePath);
-                        }
+                        await GetImageDataFromAzureAsync((string)storageData[AZURE_FOLDER_PATH], fileName, localFilePath, storageData);
                     } else {
                         wrappedImage = ImageSource.FromFile(localFilePath);
                     }
