@@ -77,7 +77,7 @@ namespace SharedCode.FlightContentViews
 				// Colours and fonts
 				mainFrame.BackgroundColor = appSkin.InformationAreaColor;
 				mainFrame.OutlineColor = appSkin.InformationAreaBorderColor;
-				mainFrame.CornerRadius = (float)appSkin.InformationAreaCornerRadius; ;
+				mainFrame.CornerRadius = appSkin.InformationAreaCornerRadius;
 				name.TextColor = appSkin.InformationAreaMainTextColour;
 				code.TextColor = appSkin.InformationAreaDetailTextColour;
 				name.FontAttributes = appSkin.InformationAreaMainTextFontAttributes;

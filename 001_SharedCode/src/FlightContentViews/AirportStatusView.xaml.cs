@@ -704,7 +704,7 @@ namespace SharedCode.FlightContentViews {
         /// airport's own zone. The zone abbreviation label is not recalculated until the next
         /// UpdateView.
         /// </summary>
-        public void AppTimeZoneDiDChange(DateTimeZone timeZone) {
+        public void AppTimeZoneDidChange(DateTimeZone timeZone) {
 
             AirportTZ = timeZone ?? this.Airport?.TimeZone;
 
@@ -715,7 +715,7 @@ namespace SharedCode.FlightContentViews {
         /// Switching the clock rebinds the text and AM/PM visibility, but font sizes keep their old
         /// character count until the next UpdateView.
         /// </summary>
-        public void AppTimeFormatDiDChange(bool Is24HourClock) {
+        public void AppTimeFormatDidChange(bool Is24HourClock) {
 
             Using24HourClock = Is24HourClock;
 

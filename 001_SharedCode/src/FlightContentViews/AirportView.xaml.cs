@@ -58,7 +58,7 @@ namespace SharedCode.FlightContentViews
             if (appSkin != null) {
                 mainFrame.BackgroundColor = appSkin.InformationAreaColor;
                 mainFrame.OutlineColor = appSkin.InformationAreaBorderColor;
-                mainFrame.CornerRadius = (float) appSkin.InformationAreaCornerRadius;
+                mainFrame.CornerRadius = appSkin.InformationAreaCornerRadius;
 
                 name.TextColor = appSkin.InformationAreaMainTextColour;
                 location.TextColor = appSkin.InformationAreaDetailTextColour;

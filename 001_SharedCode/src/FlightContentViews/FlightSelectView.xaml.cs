@@ -133,7 +133,7 @@ namespace SharedCode.FlightContentViews
         }
 
         /// <summary>
-        /// Takes the clock setting once, at construction; after that AppTimeFormatDiDChange keeps
+        /// Takes the clock setting once, at construction; after that AppTimeFormatDidChange keeps
         /// it current.
         /// </summary>
         private bool Using24HourClock { get; set; } = AppDateTimeFormatManager.SharedInstance.Is24HourClock;
@@ -452,8 +452,8 @@ namespace SharedCode.FlightContentViews
             // Treats an average character as about half the font size wide. Example: 300 units of
             // space and 20 characters give floor(270 / 10) = 27, which is clamped to 16. Zero
             // characters divide by zero to +Infinity, which also clamps to 16.
-            var heightDividerModifer = 0.5;
-            var newFontSize = Math.Floor(((labelSpace * 0.9) / (totalCharacters * heightDividerModifer)));
+            var heightDividerModifier = 0.5;
+            var newFontSize = Math.Floor(((labelSpace * 0.9) / (totalCharacters * heightDividerModifier)));
 
             // The result is always kept between 11 and 16, so long names truncate instead of
             // shrinking further.
@@ -464,7 +464,7 @@ namespace SharedCode.FlightContentViews
             // Forces the row to re-measure with the new font sizes.
             mainStack.ForceLayout();
         }
-        public void AppTimeFormatDiDChange(bool Is24HourClock)
+        public void AppTimeFormatDidChange(bool Is24HourClock)
         {
             Using24HourClock = Is24HourClock;
             SetTimeZoneBindings();

@@ -124,11 +124,11 @@ namespace SharedCode.FlightContentViews
             MainGrid.Padding = new Thickness(sidePadding);
 
             double detailSidePadding = Math.Ceiling(sidePadding / 2);
-            double sidePaddingLessStadard = Math.Max(0, detailSidePadding - 5);
+            double sidePaddingLessStandard = Math.Max(0, detailSidePadding - 5);
             // Origin and Destination mirror each other. Their inner edges, next to the middle
             // divider, get the full detail padding, and their outer edges get the reduced value.
-            Origin.Margin = new Thickness(sidePaddingLessStadard, detailSidePadding, detailSidePadding, sidePaddingLessStadard);
-            Destination.Margin = new Thickness(detailSidePadding, detailSidePadding, sidePaddingLessStadard, sidePaddingLessStadard);
+            Origin.Margin = new Thickness(sidePaddingLessStandard, detailSidePadding, detailSidePadding, sidePaddingLessStandard);
+            Destination.Margin = new Thickness(detailSidePadding, detailSidePadding, sidePaddingLessStandard, sidePaddingLessStandard);
 		}
 
         public void AppSkinDidChange(SharedCode.Views.AppSkin.IAppSkin appSkin)
@@ -141,22 +141,22 @@ namespace SharedCode.FlightContentViews
                 TopDivider.BackgroundColor = appSkin.InformationAreaDetailTextColour;
                 MiddleDivider.BackgroundColor = appSkin.InformationAreaDetailTextColour;
 
-                TopLeftlabel.FontSize = appSkin.InfoTitleTextFontSize;
-                TopRightlabel.FontSize = appSkin.InfoTitleTextFontSize;
+                TopLeftLabel.FontSize = appSkin.InfoTitleTextFontSize;
+                TopRightLabel.FontSize = appSkin.InfoTitleTextFontSize;
                 DateLabel.FontSize = appSkin.InfoTitleTextFontSize;
-                BottomRightlabel.FontSize = appSkin.InfoTitleTextFontSize;
+                BottomRightLabel.FontSize = appSkin.InfoTitleTextFontSize;
 
-                TopLeftlabel.TextColor = appSkin.InformationAreaDetailTextColour;
-                TopRightlabel.TextColor = appSkin.InformationAreaDetailTextColour;
+                TopLeftLabel.TextColor = appSkin.InformationAreaDetailTextColour;
+                TopRightLabel.TextColor = appSkin.InformationAreaDetailTextColour;
                 DateLabel.TextColor = appSkin.InformationAreaDetailTextColour;
                 // The status label alone uses the primary foreground colour and forced bold, so it
                 // stands apart from the other three labels.
-                BottomRightlabel.TextColor = appSkin.PrimaryForegroundColour;
+                BottomRightLabel.TextColor = appSkin.PrimaryForegroundColour;
 
-                TopLeftlabel.FontAttributes = appSkin.InformationAreaDetailTextFontAttributes;
-                TopRightlabel.FontAttributes = appSkin.InformationAreaDetailTextFontAttributes;
+                TopLeftLabel.FontAttributes = appSkin.InformationAreaDetailTextFontAttributes;
+                TopRightLabel.FontAttributes = appSkin.InformationAreaDetailTextFontAttributes;
                 DateLabel.FontAttributes = appSkin.InformationAreaDetailTextFontAttributes;
-                BottomRightlabel.FontAttributes = FontAttributes.Bold;
+                BottomRightLabel.FontAttributes = FontAttributes.Bold;
 
                 _appSkin = appSkin;
             }
@@ -171,7 +171,7 @@ namespace SharedCode.FlightContentViews
         {
             CultureInfo ci = SharedCode.UsingResxLocalization.AppResources.Culture;
             _languageCode = ci.TwoLetterISOLanguageName;
-            string noFLightsText = "";
+            string noFlightsText = "";
 
             switch (_languageCode)
             {
@@ -185,7 +185,7 @@ namespace SharedCode.FlightContentViews
                     _arrived = "Arrived";
                     _diverted = "Diverted";
                     _cancelled = "Cancelled";
-                    noFLightsText = "Please tap the button below to search for a new flight.";
+                    noFlightsText = "Please tap the button below to search for a new flight.";
                     break;   
                 case "de":
                     _scheduled = "Geplant";
@@ -196,7 +196,7 @@ namespace SharedCode.FlightContentViews
                     _arrived = "Angekommen";
                     _diverted = "Umgeleitet";
                     _cancelled = "Abgebrochen";
-                    noFLightsText = "Bitte tippen Sie auf die Schaltfläche unten, um für einen neuen Flug zu suchen.";
+                    noFlightsText = "Bitte tippen Sie auf die Schaltfläche unten, um für einen neuen Flug zu suchen.";
                     break;
                 case "es":
                     _scheduled = "Programado";
@@ -207,7 +207,7 @@ namespace SharedCode.FlightContentViews
                     _arrived = "Llegado";
                     _diverted = "Desviado";
                     _cancelled = "Cancelado";
-                    noFLightsText = "Por favor, pulse en el botón de abajo para buscar un nuevo vuelo.";
+                    noFlightsText = "Por favor, pulse en el botón de abajo para buscar un nuevo vuelo.";
                     break;
                 case "fr":
                     _scheduled = "Prévu";
@@ -218,7 +218,7 @@ namespace SharedCode.FlightContentViews
                     _arrived = "Arrivée";
                     _diverted = "Redirigé";
                     _cancelled = "Annulé";
-                    noFLightsText = "Veuillez appuyer sur le bouton ci-dessous pour rechercher un nouveau vol.";
+                    noFlightsText = "Veuillez appuyer sur le bouton ci-dessous pour rechercher un nouveau vol.";
                     break;
                 case "it":
                     _scheduled = "In programma";
@@ -229,7 +229,7 @@ namespace SharedCode.FlightContentViews
                     _arrived = "Arrivato";
                     _diverted = "Deviato";
                     _cancelled = "Annullato";
-                    noFLightsText = "Si prega di premere il pulsante qui sotto per cercare un nuovo volo.";
+                    noFlightsText = "Si prega di premere il pulsante qui sotto per cercare un nuovo volo.";
                     break;
                 case "ja":
                     _scheduled = "予定の";
@@ -240,7 +240,7 @@ namespace SharedCode.FlightContentViews
                     _arrived = "到着した";
                     _diverted = "逃げた";
                     _cancelled = "キャンセルされた";
-                    noFLightsText = "新しいフライトを検索するには、下のボタンをタップしてください。";
+                    noFlightsText = "新しいフライトを検索するには、下のボタンをタップしてください。";
                     break;
                 case "ko":
                     _scheduled = "예정";
@@ -251,7 +251,7 @@ namespace SharedCode.FlightContentViews
                     _arrived = "도착 함";
                     _diverted = "리디렉션 됨";
                     _cancelled = "취소 된";
-                    noFLightsText = "새 항공편을 검색하려면 아래 버튼을 탭하십시오.";
+                    noFlightsText = "새 항공편을 검색하려면 아래 버튼을 탭하십시오.";
                     break;
                 case "nl":
                     _scheduled = "Geplande";
@@ -262,7 +262,7 @@ namespace SharedCode.FlightContentViews
                     _arrived = "Aangekomen";
                     _diverted = "Omgeleid";
                     _cancelled = "Geannuleerd";
-                    noFLightsText = "Tikt u op de onderstaande knop om te zoeken naar een nieuwe vlucht.";
+                    noFlightsText = "Tikt u op de onderstaande knop om te zoeken naar een nieuwe vlucht.";
                     break;
                 case "pt":
                     _scheduled = "Agendado";
@@ -273,7 +273,7 @@ namespace SharedCode.FlightContentViews
                     _arrived = "Chegou";
                     _diverted = "Desviados";
                     _cancelled = "Cancelado";
-                    noFLightsText = "Por favor, toque no botão abaixo para procurar um novo voo.";
+                    noFlightsText = "Por favor, toque no botão abaixo para procurar um novo voo.";
                     break;
                 case "zh":
                     _scheduled = "计划的";
@@ -284,11 +284,11 @@ namespace SharedCode.FlightContentViews
                     _arrived = "到了";
                     _diverted = "改道";
                     _cancelled = "取消";
-                    noFLightsText = "请点按下面的按钮搜索新航班。";
+                    noFlightsText = "请点按下面的按钮搜索新航班。";
                     break;
             }
 
-            ViewModel.NoFlightsText = noFLightsText;
+            ViewModel.NoFlightsText = noFlightsText;
         }
 
         public void SetFlight(Flight flight)
@@ -447,13 +447,13 @@ namespace SharedCode.FlightContentViews
         /// A time-zone change only rebinds the date; clearing the zone goes back to the origin
         /// airport's zone. Status text and logo stay as they are until the next flight update.
         /// </summary>
-        public void AppTimeZoneDiDChange(DateTimeZone timeZone)
+        public void AppTimeZoneDidChange(DateTimeZone timeZone)
         {
             TimeZone = timeZone ?? _flight?.Origin.TimeZone;
             SetTimeZoneBindings();
         }
 
-        public void AppTimeFormatDiDChange(bool Is24HourClock)
+        public void AppTimeFormatDidChange(bool Is24HourClock)
         {
             Using24HourClock = Is24HourClock;
             SetTimeZoneBindings();

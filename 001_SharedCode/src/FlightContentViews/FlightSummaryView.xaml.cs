@@ -86,16 +86,16 @@ namespace SharedCode.FlightContentViews
             }
         }
 
-        private bool _isAlternatebackground;
-        public bool IsAlternatebackground
+        private bool _isAlternateBackground;
+        public bool IsAlternateBackground
         {
             get
             {
-                return _isAlternatebackground;
+                return _isAlternateBackground;
             }
             set
             {
-                _isAlternatebackground = value;
+                _isAlternateBackground = value;
                 SetBackground();
             }
         }
@@ -117,7 +117,7 @@ namespace SharedCode.FlightContentViews
         private DateTimeZone OriginTZ { get; set; }
         private DateTimeZone DestinationTZ { get; set; }
         /// <summary>
-        /// Seeded from the shared format manager. After that it follows AppTimeFormatDiDChange.
+        /// Seeded from the shared format manager. After that it follows AppTimeFormatDidChange.
         /// </summary>
         private bool Using24HourClock { get; set; } = AppDateTimeFormatManager.SharedInstance.Is24HourClock; 
 
@@ -262,9 +262,9 @@ namespace SharedCode.FlightContentViews
                     return;
                 }
 
-                // When IsAlternatebackground is true the row uses ViewCellBackGroundColour; when
+                // When IsAlternateBackground is true the row uses ViewCellBackGroundColour; when
                 // false it uses ViewCellAlternateBackGroundColour.
-                if (IsAlternatebackground)
+                if (IsAlternateBackground)
                 {
                     MainGrid.BackgroundColor = _appSkin.ViewCellBackGroundColour;
                 }
@@ -550,14 +550,14 @@ namespace SharedCode.FlightContentViews
         /// A zone chosen in the app replaces the per-airport zones on both ends; clearing it goes
         /// back to each airport's own zone.
         /// </summary>
-        public void AppTimeZoneDiDChange(DateTimeZone timeZone)
+        public void AppTimeZoneDidChange(DateTimeZone timeZone)
         {
             OriginTZ = timeZone ?? _flight?.Origin.TimeZone;
             DestinationTZ = timeZone ?? _flight?.Destination.TimeZone;
             SetTimeZoneBindings();
         }
 
-        public void AppTimeFormatDiDChange(bool Is24HourClock)
+        public void AppTimeFormatDidChange(bool Is24HourClock)
         {
             Using24HourClock = Is24HourClock;
             SetTimeZoneBindings();

@@ -104,7 +104,7 @@ namespace SharedCode.Utilities
                 _registeredObjects.Add(weakDel);
                 // A new listener is immediately told the current format, so it does not have to
                 // wait for a change.
-                del.AppTimeFormatDiDChange(Is24HourClock);
+                del.AppTimeFormatDidChange(Is24HourClock);
             }
         }
 
@@ -147,7 +147,7 @@ namespace SharedCode.Utilities
 
                 if (del != null)
                 {
-                    del.AppTimeFormatDiDChange(Is24HourClock);
+                    del.AppTimeFormatDidChange(Is24HourClock);
                 }
             }
         }

@@ -160,7 +160,7 @@ namespace SharedCode.Utilities
                 WeakReference weakDel = new WeakReference(del);
                 _registeredObjects.Add(weakDel);
                 // A new listener is immediately told the current zone, which may be null.
-                del.AppTimeZoneDiDChange(CurrentTimeZone);
+                del.AppTimeZoneDidChange(CurrentTimeZone);
             }
         }
 
@@ -201,7 +201,7 @@ namespace SharedCode.Utilities
 
                 if (del != null)
                 {
-                    del.AppTimeZoneDiDChange(CurrentTimeZone);
+                    del.AppTimeZoneDidChange(CurrentTimeZone);
                 }
             }
         }

@@ -8,6 +8,6 @@ namespace SharedCode.Utilities
     /// </summary>
     public interface IAppDateTimeFormatManager
     {
-        void AppTimeFormatDiDChange(bool Is24HourClock);
+        void AppTimeFormatDidChange(bool Is24HourClock);
     }
 }

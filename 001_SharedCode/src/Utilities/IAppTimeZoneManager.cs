@@ -8,6 +8,6 @@ namespace SharedCode.Utilities
     /// </summary>
     public interface IAppTimeZoneManager
     {
-        void AppTimeZoneDiDChange(DateTimeZone timeZone);
+        void AppTimeZoneDidChange(DateTimeZone timeZone);
     }
 }

@@ -119,7 +119,7 @@ namespace SharedCode.Utilities {
             }
             // Mapping failed for IANA America/Miquelon, using America/New_York info.
             if (ianaZoneId == "America/Miquelon") {
-                TimeZoneInfo _americaNewYOkZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(IanaIdToWindowsId("America/New_York"));
+                TimeZoneInfo _americaNewYorkZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(IanaIdToWindowsId("America/New_York"));
 
                 string standardName = $"(GMT-3:00) America/Miquelon";
                 string daylightName = "Miquelon Time";
@@ -127,7 +127,7 @@ namespace SharedCode.Utilities {
                 TimeSpan offset = new TimeSpan(-3, 0, 0);
                 // New York's rules supply the transition dates, applied to a -3:00 base, so summer
                 // time is -2:00.
-                windowsTimeZoneInfo = TimeZoneInfo.CreateCustomTimeZone(daylightName, offset, standardName, daylightName, dstDaylightName, _americaNewYOkZoneInfo.GetAdjustmentRules());
+                windowsTimeZoneInfo = TimeZoneInfo.CreateCustomTimeZone(daylightName, offset, standardName, daylightName, dstDaylightName, _americaNewYorkZoneInfo.GetAdjustmentRules());
             }
 
             return windowsTimeZoneInfo;

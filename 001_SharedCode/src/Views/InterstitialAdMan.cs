@@ -82,7 +82,7 @@ namespace SharedCode.Views
         /// <summary>
         /// Seconds in the fallback cycle, started on first start and again after each dismissal.
         /// </summary>
-        private double _maxFreeperiod = 120;
+        private double _maxFreePeriod = 120;
 
         /// <summary>
         /// Starts at construction time, so the first advert also waits for the ad-free period.
@@ -169,7 +169,7 @@ namespace SharedCode.Views
 
 				if (!_isStarted)
                 {
-				    StartNextAdTimer(_maxFreeperiod);
+				    StartNextAdTimer(_maxFreePeriod);
                     _isStarted = true;
 
                     CreateAndLoadInterstitial();
@@ -355,7 +355,7 @@ namespace SharedCode.Views
             CheckNotificationDisplay();
             AdCounter = 0;
             _lastAdShown = DateTime.UtcNow;
-            StartNextAdTimer(_maxFreeperiod);//restart the main ad cycle.
+            StartNextAdTimer(_maxFreePeriod);//restart the main ad cycle.
         }
 
         public void InterstitialDidLoad(object sender, EventArgs e)

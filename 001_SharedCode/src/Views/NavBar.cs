@@ -51,7 +51,7 @@ namespace SharedCode.Views
             {
                 BackgroundColor = newSkin.NavBarBackground;
                 _title.FontSize = newSkin.NavBarFontSize;
-                _title.FontAttributes = newSkin.NavBarFontAtrtributes;
+                _title.FontAttributes = newSkin.NavBarFontAttributes;
             }
         }
 
@@ -84,7 +84,7 @@ namespace SharedCode.Views
             _rightImage.IsEnabled = true;
         }
 
-        public void DiasbleRightActionView()
+        public void DisableRightActionView()
         {
             _rightImage.IsEnabled = false;
         }

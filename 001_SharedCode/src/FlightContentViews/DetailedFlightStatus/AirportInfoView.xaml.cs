@@ -68,7 +68,7 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
                 CityTitle.TextColor = _appSkin.InformationAreaDetailTextColour;
                 CountryTitle.TextColor = _appSkin.InformationAreaDetailTextColour;
                 LatitudeTitle.TextColor = _appSkin.InformationAreaDetailTextColour;
-                LongtitudeTitle.TextColor = _appSkin.InformationAreaDetailTextColour;
+                LongitudeTitle.TextColor = _appSkin.InformationAreaDetailTextColour;
                 ElevationTitle.TextColor = _appSkin.InformationAreaDetailTextColour;
 
                 City.TextColor = _appSkin.InformationAreaDetailTextColour;
@@ -80,7 +80,7 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
                 CityTitle.FontSize = _appSkin.InfoDetailTextFontSize;
                 CountryTitle.FontSize = _appSkin.InfoDetailTextFontSize;
                 LatitudeTitle.FontSize = _appSkin.InfoDetailTextFontSize;
-                LongtitudeTitle.FontSize = _appSkin.InfoDetailTextFontSize;
+                LongitudeTitle.FontSize = _appSkin.InfoDetailTextFontSize;
                 ElevationTitle.FontSize = _appSkin.InfoDetailTextFontSize;
 
                 City.FontSize = _appSkin.InfoDetailTextFontSize;
@@ -92,7 +92,7 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
                 CityTitle.FontAttributes = FontAttributes.Bold;
                 CountryTitle.FontAttributes = FontAttributes.Bold;
                 LatitudeTitle.FontAttributes = FontAttributes.Bold;
-                LongtitudeTitle.FontAttributes = FontAttributes.Bold;
+                LongitudeTitle.FontAttributes = FontAttributes.Bold;
                 ElevationTitle.FontAttributes = FontAttributes.Bold;
 
                 City.FontAttributes = FontAttributes.None;
@@ -210,7 +210,7 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
             CityTitle.Text = _city;
             CountryTitle.Text = _country;
             LatitudeTitle.Text = _latitude;
-            LongtitudeTitle.Text = _longitude;
+            LongitudeTitle.Text = _longitude;
             ElevationTitle.Text = _elevation;
         }
 
@@ -249,7 +249,7 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
                 CityTitle.FontSize = fontSize;
                 CountryTitle.FontSize = fontSize;
                 LatitudeTitle.FontSize = fontSize;
-                LongtitudeTitle.FontSize = fontSize;
+                LongitudeTitle.FontSize = fontSize;
                 ElevationTitle.FontSize = fontSize;
             }
         }
@@ -319,7 +319,7 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
         /// The passed zone is overwritten at once by UpdateView, which re-reads the manager's
         /// current zone. When no airport is set, the passed value is kept.
         /// </summary>
-        public void AppTimeZoneDiDChange(DateTimeZone timeZone)
+        public void AppTimeZoneDidChange(DateTimeZone timeZone)
         {
             _timeZone = timeZone;
             UpdateView();

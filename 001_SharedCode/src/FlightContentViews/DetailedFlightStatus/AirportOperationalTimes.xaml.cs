@@ -51,7 +51,7 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
         /// </summary>
         private DateTimeZone TimeZone { get; set; }
         /// <summary>
-        /// Defaults to false, so times show in 12-hour format until AppTimeFormatDiDChange reports
+        /// Defaults to false, so times show in 12-hour format until AppTimeFormatDidChange reports
         /// otherwise.
         /// </summary>
         private bool Using24HourClock { get; set; }
@@ -631,13 +631,13 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
         /// The zone from the manager replaces the airport fallback until the next UpdateView
         /// recomputes it.
         /// </summary>
-        public void AppTimeZoneDiDChange(DateTimeZone timeZone)
+        public void AppTimeZoneDidChange(DateTimeZone timeZone)
         {
             TimeZone = timeZone;
             SetTimeZoneBindings();
         }
 
-        public void AppTimeFormatDiDChange(bool Is24HourClock)
+        public void AppTimeFormatDidChange(bool Is24HourClock)
         {
             Using24HourClock = Is24HourClock;
             SetTimeZoneBindings();

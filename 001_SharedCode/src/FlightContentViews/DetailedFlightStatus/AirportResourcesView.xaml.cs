@@ -305,25 +305,25 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
                 ViewModel.TimeZone = AirportTZ.Id;
             }
 
-            MFAirportResources _fightResources = _flight.FlightData.airportResources;
+            MFAirportResources _flightResources = _flight.FlightData.airportResources;
 
             // When the flight data has no airport resources, the previous Terminal, Gate and
             // Baggage values stay in the view model.
-            if (_fightResources != null)
+            if (_flightResources != null)
             {
                 // Departures show no baggage claim, so Baggage is cleared. This hides its row
                 // below.
                 if (_isDepartures)
                 {
-                    ViewModel.Terminal = _fightResources.departureTerminal;
-                    ViewModel.Gate = _fightResources.departureGate;
+                    ViewModel.Terminal = _flightResources.departureTerminal;
+                    ViewModel.Gate = _flightResources.departureGate;
                     ViewModel.Baggage = null;
                 }
                 else
                 {
-                    ViewModel.Terminal = _fightResources.arrivalTerminal;
-                    ViewModel.Gate = _fightResources.arrivalGate;
-                    ViewModel.Baggage = _fightResources.baggage;      
+                    ViewModel.Terminal = _flightResources.arrivalTerminal;
+                    ViewModel.Gate = _flightResources.arrivalGate;
+                    ViewModel.Baggage = _flightResources.baggage;      
                 }
             }
 
@@ -381,7 +381,7 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
         /// goes back to the airport's own zone. The clock binding keeps its previous zone until
         /// SetTimeZoneBindings runs again.
         /// </summary>
-        public void AppTimeZoneDiDChange(DateTimeZone timeZone)
+        public void AppTimeZoneDidChange(DateTimeZone timeZone)
         {
             AirportTZ = timeZone ?? Airport?.TimeZone;
             UpdateView();
@@ -394,7 +394,7 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
         /// Rebinding is needed because the 12 or 24 hour pattern is fixed into the Binding's string
         /// format.
         /// </summary>
-        public void AppTimeFormatDiDChange(bool Is24HourClock)
+        public void AppTimeFormatDidChange(bool Is24HourClock)
         {
             Using24HourClock = Is24HourClock;
             SetTimeZoneBindings();

@@ -65,7 +65,7 @@ namespace SharedCode.FlightContentViews.DetailedFlightStatus
                 CloseButton.BorderColor = appSkin.ActionButtonBorderColor;
                 CloseButton.TextColor = appSkin.ActionButtonTextColor;
                 CloseButton.FontSize = appSkin.ActionButtonFontSize;
-				CloseButton.FontAttributes = appSkin.ActionButtonFontAtrtributes;
+				CloseButton.FontAttributes = appSkin.ActionButtonFontAttributes;
             }
         }
 

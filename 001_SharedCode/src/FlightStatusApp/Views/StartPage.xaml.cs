@@ -29,7 +29,7 @@ namespace FlightStatusApp.Views
 
         DbUpdatingView _dbUpdatingView;
 
-        bool _AdvertRecieved;
+        bool _advertReceived;
 
         string _languageCode;
 
@@ -41,7 +41,7 @@ namespace FlightStatusApp.Views
         Flight SelectedFlight;
 
         string _interstitialAdUnitID;
-        bool _interstititialAdsStarted;
+        bool _interstitialAdsStarted;
 
         bool IsInDeletionMode { get; set; }
 
@@ -94,13 +94,13 @@ namespace FlightStatusApp.Views
         {
             // Clearing the flag lets the next user interaction after resume or sleep start
             // interstitial ads again.
-            _interstititialAdsStarted = false;
+            _interstitialAdsStarted = false;
             RateApp.SharedInstance.IncrementRating(1);
         }
 
         void OnSleep()
         {
-            _interstititialAdsStarted = false;
+            _interstitialAdsStarted = false;
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace FlightStatusApp.Views
                 actionButton.BorderColor = appSkin.ActionButtonBorderColor;
                 actionButton.TextColor = appSkin.ActionButtonTextColor;
                 actionButton.FontSize = appSkin.ActionButtonFontSize;
-                actionButton.FontAttributes = appSkin.ActionButtonFontAtrtributes;
+                actionButton.FontAttributes = appSkin.ActionButtonFontAttributes;
 
 
                 NoFlightsLabel.FontSize = appSkin.MainTitleTextFontSize;
@@ -172,7 +172,7 @@ namespace FlightStatusApp.Views
 
             // Each view's target rectangle depends on whether the banner is showing. Hidden search
             // or detail views are parked below the bottom edge.
-            if (_AdvertRecieved)
+            if (_advertReceived)
             {
                 adBannerRect = AdBannerRectAdOnScreen();
                 mainStackRect = MainStackRectAdOnScreen();
@@ -331,7 +331,7 @@ namespace FlightStatusApp.Views
             }
             else
             {
-                navBar.DiasbleRightActionView();
+                navBar.DisableRightActionView();
             }
         }
 
@@ -450,7 +450,7 @@ namespace FlightStatusApp.Views
                         fsv.IsUsingSelectedBackground = false;
                         // Rows alternate by position: index 1, 3, 5 and so on use the alternate
                         // background. The selected row overrides this.
-                        fsv.IsAlternatebackground = flightList.Children.IndexOf(v) % 2 == 1;
+                        fsv.IsAlternateBackground = flightList.Children.IndexOf(v) % 2 == 1;
                     }
                     // Only the first row draws a top border. The others rely on the bottom border
                     // of the row above.
@@ -709,7 +709,7 @@ namespace FlightStatusApp.Views
             DetailedFlightView.OnClose += OnDetailedFlightViewDidClose;
 
             Rectangle newViewRect;
-            if (_AdvertRecieved)
+            if (_advertReceived)
             {
                 newViewRect = DetailedFlightStatusViewAdOnScreen();
             }
@@ -756,7 +756,7 @@ namespace FlightStatusApp.Views
         Rectangle DetailedFlightStatusViewOffScreenRect()
         {
             Rectangle rect;
-            if (_AdvertRecieved)
+            if (_advertReceived)
             {
                 rect = DetailedFlightStatusViewAdOnScreen();
             }
@@ -768,7 +768,7 @@ namespace FlightStatusApp.Views
             return rect;
         }
 
-        /** Set db call gabacks */
+        /** Set db callbacks */
         void SetDataBaseCallBacks()
         {
             // Handlers are registered with this page as owner, and each forwards to the matching
@@ -856,10 +856,10 @@ namespace FlightStatusApp.Views
         /// </summary>
         void CheckInterstitialAsManStarted()
         {
-            if (!_interstititialAdsStarted)
+            if (!_interstitialAdsStarted)
             {
                 InterstitialAdMan.SharedInstance.StartInterstitialAds(_interstitialAdUnitID, false);
-                _interstititialAdsStarted = true;
+                _interstitialAdsStarted = true;
             }
         }
             
@@ -868,9 +868,9 @@ namespace FlightStatusApp.Views
         /// 1250 ms before coming back. No banner is brought in while the database overlay is
         /// visible.
         /// </summary>
-        public async void OnAdReceieved(object sender, EventArgs e)
+        public async void OnAdReceived(object sender, EventArgs e)
         {
-            if (_AdvertRecieved)
+            if (_advertReceived)
             {
                 //Wait until the add moves offscreen before animating it back on again
                 await Task.WhenAll(MoveAdOffScreen(), Task.Delay(1250));
@@ -891,7 +891,7 @@ namespace FlightStatusApp.Views
         {
             // The flag is set before any rectangle is computed, because the Off-screen rectangle
             // helpers and LayoutView branch on it.
-            _AdvertRecieved = true;
+            _advertReceived = true;
 
             Rectangle adRect = AdBannerRectAdOnScreen();
             Rectangle mainStackRect = MainStackRectAdOnScreen();
@@ -902,18 +902,18 @@ namespace FlightStatusApp.Views
             Rectangle detailedFSVRect = DetailedFlightStatusViewAdOnScreen();
 
             List<Task> tasks = new List<Task>();
-            tasks.Add(((VisualElement)adBanner).LayoutTo(adRect, 500, Easing.SinInOut));
-            tasks.Add(((VisualElement)FlightStatusView).LayoutTo(flightStatusViewRect, 500, Easing.SinInOut));
-            tasks.Add(((VisualElement)mainStack).LayoutTo(mainStackRect, 500, Easing.SinInOut));
+            tasks.Add(adBanner.LayoutTo(adRect, 500, Easing.SinInOut));
+            tasks.Add(FlightStatusView.LayoutTo(flightStatusViewRect, 500, Easing.SinInOut));
+            tasks.Add(mainStack.LayoutTo(mainStackRect, 500, Easing.SinInOut));
             // Hidden or absent search and detail views are not animated. LayoutView positions them
             // when needed.
             if (flightSearchView != null && flightSearchView.IsVisible)
             {
-                tasks.Add(((VisualElement)flightSearchView).LayoutTo(fsvRect, 500, Easing.SinInOut));
+                tasks.Add(flightSearchView.LayoutTo(fsvRect, 500, Easing.SinInOut));
             }
             if (DetailedFlightView != null && DetailedFlightView.IsVisible)
             {
-                tasks.Add(((VisualElement)DetailedFlightView).LayoutTo(detailedFSVRect, 250, Easing.SinInOut));
+                tasks.Add(DetailedFlightView.LayoutTo(detailedFSVRect, 250, Easing.SinInOut));
             }
             await Task.WhenAll(tasks.ToArray());
 
@@ -980,7 +980,7 @@ namespace FlightStatusApp.Views
         {
             // The flag is cleared first, so layouts that run during or after the slide use the
             // banner-less positions.
-            _AdvertRecieved = false;
+            _advertReceived = false;
 
             Rectangle adRect = AdBannerRectAdOffScreen();
             Rectangle mainStackRect = MainStackRectAdOffScreen();
@@ -989,16 +989,16 @@ namespace FlightStatusApp.Views
             Rectangle detailedFSVRect = DetailedFlightStatusViewAdOffScreen();
 
             List<Task> tasks = new List<Task>();
-            tasks.Add(((VisualElement)adBanner).LayoutTo(adRect, 250, Easing.SinInOut));
-            tasks.Add(((VisualElement)FlightStatusView).LayoutTo(flightStatusViewRect, 250, Easing.SinInOut));
-            tasks.Add(((VisualElement)mainStack).LayoutTo(mainStackRect, 250, Easing.SinInOut));
+            tasks.Add(adBanner.LayoutTo(adRect, 250, Easing.SinInOut));
+            tasks.Add(FlightStatusView.LayoutTo(flightStatusViewRect, 250, Easing.SinInOut));
+            tasks.Add(mainStack.LayoutTo(mainStackRect, 250, Easing.SinInOut));
             if (flightSearchView != null && flightSearchView.IsVisible)
             {
                 tasks.Add(flightSearchView.LayoutTo(fsvRect, 250, Easing.SinInOut));
             }
             if (DetailedFlightView != null && DetailedFlightView.IsVisible)
             {
-                tasks.Add(((VisualElement)DetailedFlightView).LayoutTo(detailedFSVRect, 250, Easing.SinInOut));
+                tasks.Add(DetailedFlightView.LayoutTo(detailedFSVRect, 250, Easing.SinInOut));
             }
             await Task.WhenAll(tasks.ToArray());
 
@@ -1139,7 +1139,7 @@ namespace FlightStatusApp.Views
             {
                 flightSearchView = new FlightSeachView(overlay, _appType);
                 flightSearchView.OnClose += OnFlightSearchViewDidClose;
-                flightSearchView.OnLayoutUpdated += OnFlightSearchViewDidlayout;
+                flightSearchView.OnLayoutUpdated += OnFlightSearchViewDidLayout;
                 mainAbsLayout.Children.Add(flightSearchView, FSVOffScreenRect(), AbsoluteLayoutFlags.None);
                 mainAbsLayout.RaiseChild(overlay);
             }
@@ -1150,7 +1150,7 @@ namespace FlightStatusApp.Views
             flightSearchView.IsVisible = true;
 
             Rectangle fsvNewRect;
-            if (_AdvertRecieved)
+            if (_advertReceived)
             {
                 fsvNewRect = FSVRectAdOnScreen();
             }
@@ -1184,7 +1184,7 @@ namespace FlightStatusApp.Views
             }
         }
 
-        public void OnFlightSearchViewDidlayout(object sender, EventArgs args) 
+        public void OnFlightSearchViewDidLayout(object sender, EventArgs args) 
         {
             LayoutView();
         }
@@ -1214,7 +1214,7 @@ namespace FlightStatusApp.Views
         Rectangle FSVOffScreenRect()
         {
             Rectangle rect = mainAbsLayout.Bounds;
-            if (_AdvertRecieved)
+            if (_advertReceived)
             {
                 rect = FSVRectAdOnScreen();
             }
@@ -1249,7 +1249,7 @@ namespace FlightStatusApp.Views
         async Task HideOverlay(Action completion)
         {
             await overlay.FadeTo(0, 250, Easing.Linear);
-            // IsVisible is cleared after the fade. OnAdReceieved checks it to decide whether a
+            // IsVisible is cleared after the fade. OnAdReceived checks it to decide whether a
             // banner may appear.
             overlay.IsVisible = false;
             Device.BeginInvokeOnMainThread(

@@ -195,8 +195,8 @@ namespace SharedCode.Model.AppController
 
 				// Remaining seconds until five minutes have passed, at least 3. Last update 2 min
 				// ago: (5-2)*60 = 180 s; 7 min ago: max(-120, 3) = 3 s.
-				int minutesToNextCheck = Math.Max ((5 - minutesSinceLastUpdateCheck) * 60, 3);
-				NextStatusTimer = new System.Timers.Timer(minutesToNextCheck * 1000);
+				int secondsToNextCheck = Math.Max ((5 - minutesSinceLastUpdateCheck) * 60, 3);
+				NextStatusTimer = new System.Timers.Timer(secondsToNextCheck * 1000);
 				NextStatusTimer.Elapsed += OnNextStatusTimerFired;
 				NextStatusTimer.Start ();
 			}
@@ -230,14 +230,14 @@ namespace SharedCode.Model.AppController
 
             // The answer is for this flight, even if it is deleted or another is chosen meanwhile.
             Flight flight = _currentFlight;
-            Action<bool, MFStatusResponseRoot> responseCallback = async (bool success, MFStatusResponseRoot mfapiResopnse) =>
+            Action<bool, MFStatusResponseRoot> responseCallback = async (bool success, MFStatusResponseRoot mfapiResponse) =>
             {
-                if (success && mfapiResopnse != null)
+                if (success && mfapiResponse != null)
                 {
                     MFFlight mfFlight = null;
                     // The response may hold several flights; only the one whose ID matches the
                     // current flight is applied.
-                    foreach (MFFlight mf in mfapiResopnse.flightStatuses)
+                    foreach (MFFlight mf in mfapiResponse.flightStatuses)
                     {
                         if (mf.flightID == flight.MfapiFlightID)
                         {
@@ -301,9 +301,9 @@ namespace SharedCode.Model.AppController
 			{
 				// Cut-off in epoch seconds. PurgeNumDays 3 gives 259200 s, so flights departing
 				// over 3 days ago are dropped from the list and storage.
-				int secondsInDay = PurgeNumDays * (60 * 60 * 24);
+				int purgePeriodSeconds = PurgeNumDays * (60 * 60 * 24);
 				long now = Epoch.EpochForNow ();
-				long cutOff = now - secondsInDay;
+				long cutOff = now - purgePeriodSeconds;
 				List<Flight> flightsToRemove = flights.Where (flight => Epoch.EpochForDateTime (flight.DepartureDateUTC) < cutOff).ToList();
 				flights.RemoveAll ((Flight flight) => { return flightsToRemove.Contains (flight); });
 				if (flightsToRemove != null && flightsToRemove.Count > 0) {
@@ -343,8 +343,8 @@ namespace SharedCode.Model.AppController
 					if (lastArrivalDate != null) {
 						// Stops polling when the last update came more than four hours after
 						// arrival; with no prior update, polling always continues.
-						TimeSpan fourHoursAgo = (TimeSpan)(_currentFlight.LastStatusUpdateUTC - lastArrivalDate);
-						if (fourHoursAgo.TotalHours > 4)
+						TimeSpan lastUpdateAfterArrival = (TimeSpan)(_currentFlight.LastStatusUpdateUTC - lastArrivalDate);
+						if (lastUpdateAfterArrival.TotalHours > 4)
 						{
 							return false;
 						}

@@ -33,7 +33,7 @@ namespace SharedCode.Model.Mfapi {
         /// subclass instance.
         /// </summary>
         SemaphoreSlim semaphoreSlim = new SemaphoreSlim(1, 1);
-        protected IDictionary<string, IDictionary<string, object>> _storageDictionarys = new Dictionary<string, IDictionary<string, object>>();
+        protected IDictionary<string, IDictionary<string, object>> _storageDictionaries = new Dictionary<string, IDictionary<string, object>>();
 
         /// <summary>
         /// 7,884,000 seconds is 91.25 days, which is 365 / 4 days. Cached images older than this
@@ -294,8 +294,8 @@ namespace SharedCode.Model.Mfapi {
 
         protected void SaveJsonDataAsync() {
 
-            foreach (string filePath in _storageDictionarys.Keys) {
-                IDictionary<string, object> storageDictionary = _storageDictionarys[filePath];
+            foreach (string filePath in _storageDictionaries.Keys) {
+                IDictionary<string, object> storageDictionary = _storageDictionaries[filePath];
                 string localFolderName = null;
                 string jsonFileName = null;
                 Dictionary<string, long> imagesLastUpdated = null;

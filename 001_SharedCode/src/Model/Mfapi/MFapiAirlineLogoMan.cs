@@ -40,7 +40,7 @@ namespace SharedCode.Model.Mfapi {
 
         /// <summary>
         /// Must run only once per instance. A second call would throw on the duplicate
-        /// "airlineLogosPNG" key in _storageDictionarys.
+        /// "airlineLogosPNG" key in _storageDictionaries.
         /// </summary>
         private async Task SetupPngDataAsync() {
 
@@ -53,7 +53,7 @@ namespace SharedCode.Model.Mfapi {
             Dictionary<string, long> imagesLastUpdated = await LoadJsonDataAsync((string)_pngData[LOCAL_FOLDER_NAME], (string)_pngData[JSON_FILE_NAME]);
             if (imagesLastUpdated != null) {
                 _pngData[IMAGES_LAST_UPDATED] = imagesLastUpdated;
-                _storageDictionarys.Add("airlineLogosPNG", _pngData);
+                _storageDictionaries.Add("airlineLogosPNG", _pngData);
             }
         }
 

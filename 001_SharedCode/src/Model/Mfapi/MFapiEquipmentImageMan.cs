@@ -41,7 +41,7 @@ namespace SharedCode.Model.Mfapi {
 
         /// <summary>
         /// Sets up both the drawing and the small-image sets together. Running it twice would throw
-        /// on duplicate _storageDictionarys keys, so it is run only while _imageSmlData is null.
+        /// on duplicate _storageDictionaries keys, so it is run only while _imageSmlData is null.
         /// </summary>
         private async Task SetupImageAndDrawingDataAsync() {
 
@@ -57,7 +57,7 @@ namespace SharedCode.Model.Mfapi {
                 Dictionary<string, long> imagesLastUpdated = await LoadJsonDataAsync((string)_drawingData[LOCAL_FOLDER_NAME], (string)_drawingData[JSON_FILE_NAME]);
                 if (imagesLastUpdated != null) {
                     _drawingData[IMAGES_LAST_UPDATED] = imagesLastUpdated;
-                    _storageDictionarys.Add("equipmentDrawing", _drawingData);
+                    _storageDictionaries.Add("equipmentDrawing", _drawingData);
                 }
             }
 
@@ -68,10 +68,10 @@ namespace SharedCode.Model.Mfapi {
                 _imageSmlData.Add(LOCAL_FOLDER_NAME, "equipmentImageSml");
                 _imageSmlData.Add(JSON_FILE_NAME, "equipmentImageSml.json");
 
-                Dictionary<string, long> imagesLastUpdated2 = await LoadJsonDataAsync((string)_imageSmlData[LOCAL_FOLDER_NAME], (string)_imageSmlData[JSON_FILE_NAME]);
-                if (imagesLastUpdated2 != null) {
-                    _imageSmlData[IMAGES_LAST_UPDATED] = imagesLastUpdated2;
-                    _storageDictionarys.Add("equipmentImageSml", _imageSmlData);
+                Dictionary<string, long> imagesLastUpdated = await LoadJsonDataAsync((string)_imageSmlData[LOCAL_FOLDER_NAME], (string)_imageSmlData[JSON_FILE_NAME]);
+                if (imagesLastUpdated != null) {
+                    _imageSmlData[IMAGES_LAST_UPDATED] = imagesLastUpdated;
+                    _storageDictionaries.Add("equipmentImageSml", _imageSmlData);
 				}
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Net;
 using System.Text;
@@ -48,8 +49,7 @@ namespace SharedCode.Model.Mfapi {
             if ((response != null) && (response.flightStatuses != null)) {
                 // Only the first status is returned. Any further entries for the same flight id
                 // are ignored.
-                MFFlight flight = System.Linq.Enumerable.FirstOrDefault(response.flightStatuses);
-                return flight;
+                return response.flightStatuses.FirstOrDefault();
             }
             return null;
         }

@@ -374,7 +374,7 @@ namespace SharedCode.Model.SQLite
 
             List<Airline> returnAirlines = new List<Airline>();
             // The word count is passed along with the sorted rankings.
-            foreach (object o in GetObjectsFromOrderedrankings(rankings, words.Count)) {
+            foreach (object o in GetObjectsFromOrderedRankings(rankings, words.Count)) {
                 // Only entries whose runtime type is exactly Airline are returned.
                 if (o.GetType() == typeof(Airline)) {
                     returnAirlines.Add((Airline)o);

@@ -157,10 +157,10 @@ namespace SharedCode.Model.SQLite
                 }
 
                 // delete airport if needed
-                foreach (var aiport in airportsThatNeedDelete)
+                foreach (var airport in airportsThatNeedDelete)
                 {
                     // Each delete takes the lock on its own, outside the update lock above.
-                    DeleteAirport(aiport);
+                    DeleteAirport(airport);
                 }
 
                 return true; // Success
@@ -666,7 +666,7 @@ namespace SharedCode.Model.SQLite
             var returnAirports = new List<Airport>();
             // The total term count, including the added "Airport" words, is passed along with the
             // rankings.
-            foreach (var item in GetObjectsFromOrderedrankings(rankings, searchTerms.Count))
+            foreach (var item in GetObjectsFromOrderedRankings(rankings, searchTerms.Count))
             {
                 if (item.GetType() == typeof(Airport))
                 {

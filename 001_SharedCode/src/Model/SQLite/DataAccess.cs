@@ -364,7 +364,7 @@ namespace SharedCode.Model.SQLite
 		}
 
 
-        protected List<object> GetObjectsFromOrderedrankings(List<Dictionary<String, object>> rankings, int numSearchTerms)
+        protected List<object> GetObjectsFromOrderedRankings(List<Dictionary<String, object>> rankings, int numSearchTerms)
         {
             List<object> objects = new List<object>();
             if(rankings == null) {

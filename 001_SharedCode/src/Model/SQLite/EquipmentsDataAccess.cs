@@ -254,7 +254,7 @@ namespace SharedCode.Model.SQLite {
             // Duplicates found through several tokens are merged using Equipment's equality.
             equipments = equipments.Distinct().ToList();
 
-            List<Dictionary<string, object>> orderedRankngs = new List<Dictionary<string, object>>();
+            List<Dictionary<string, object>> orderedRankings = new List<Dictionary<string, object>>();
             foreach(Equipment equipment in equipments) {
                 List<string> subSubstrings = new List<string>();
                 if(!string.IsNullOrWhiteSpace(equipment.Iata)) {
@@ -297,21 +297,21 @@ namespace SharedCode.Model.SQLite {
                 // an equal or higher score, so ties keep the order in which they were found. For
                 // example, inserting 0.5 into [0.9, 0.5, 0.2] places it at index 2.
                 int i = 0;
-                foreach(Dictionary<string, object> rankedOjbect in orderedRankngs) {
-                    double currentScore = (double)rankedOjbect[ScoreKey];
+                foreach(Dictionary<string, object> rankedObject in orderedRankings) {
+                    double currentScore = (double)rankedObject[ScoreKey];
                     if (searchScore > currentScore) {
                         break;
                     }
                     i += 1;
                 }
-                if(i >= orderedRankngs.Count) {
-                    orderedRankngs.Add(info);
+                if(i >= orderedRankings.Count) {
+                    orderedRankings.Add(info);
                 }   else {
-                    orderedRankngs.Insert(i, info);
+                    orderedRankings.Insert(i, info);
                 }
             }
             List<Equipment> rankedEquipments = new List<Equipment>();
-            foreach(object rankedObject in this.GetObjectsFromOrderedrankings(orderedRankngs, substrings.Count)) {
+            foreach(object rankedObject in this.GetObjectsFromOrderedRankings(orderedRankings, substrings.Count)) {
                 // The check is for the exact type, so subclasses of Equipment are skipped.
                 if(rankedObject.GetType() == typeof(Equipment)) {
                     rankedEquipments.Add((Equipment)rankedObject);

@@ -35,7 +35,7 @@ namespace SharedCode.Model.SQLite {
             static internal readonly FlightResourcesDbMan sharedInstance = new FlightResourcesDbMan();
         };
 
-        protected List<DataAccess> Alltables = new List<DataAccess>();
+        protected List<DataAccess> AllTables = new List<DataAccess>();
         public AirportsDataAccess Airports;
         public AirlinesDataAccess Airlines;
         public EquipmentsDataAccess Equipment;
@@ -51,7 +51,7 @@ namespace SharedCode.Model.SQLite {
         /// Owners already told that an update started. This stops a second table starting from
         /// firing their started handler again. It is cleared when the last table completes.
         /// </summary>
-        HashSet<object> _delegatesNotifiedOfUpdateOccuring = new HashSet<object>();
+        HashSet<object> _delegatesNotifiedOfUpdateOccurring = new HashSet<object>();
         HashSet<DataAccess> _tablesUpdating = new HashSet<DataAccess>();
         Dictionary<DataAccess, double> _tablesProgress = new Dictionary<DataAccess, double>();
 
@@ -69,7 +69,7 @@ namespace SharedCode.Model.SQLite {
             
             CreateTables();
 
-            foreach (DataAccess table in Alltables)
+            foreach (DataAccess table in AllTables)
             {
                 Action<DataAccess> updateStartedAction = (t) =>
                 {
@@ -113,9 +113,9 @@ namespace SharedCode.Model.SQLite {
         }
 
         protected virtual void CreateTables() {
-            Airports = new AirportsDataAccess(this); Alltables.Add(Airports);
-            Airlines = new AirlinesDataAccess(this); Alltables.Add(Airlines);
-			Equipment = new EquipmentsDataAccess(this); Alltables.Add(Equipment);
+            Airports = new AirportsDataAccess(this); AllTables.Add(Airports);
+            Airlines = new AirlinesDataAccess(this); AllTables.Add(Airlines);
+			Equipment = new EquipmentsDataAccess(this); AllTables.Add(Equipment);
         }
 
 		/// <summary>
@@ -123,7 +123,7 @@ namespace SharedCode.Model.SQLite {
 		/// has not changed.
 		/// </summary>
 		public void ResetDatabase() {
-			foreach (DataAccess table in Alltables)
+			foreach (DataAccess table in AllTables)
 			{
 				table.LanguageChanged();
 			}
@@ -131,7 +131,7 @@ namespace SharedCode.Model.SQLite {
 		}
 		
 		private void UpdateDatabase() {
-			foreach (DataAccess table in Alltables)
+			foreach (DataAccess table in AllTables)
             {
 				table.CheckForUpdates();
             }
@@ -149,7 +149,7 @@ namespace SharedCode.Model.SQLite {
 
             if (!CheckUsersLanguage())
             {
-                foreach (DataAccess table in Alltables)
+                foreach (DataAccess table in AllTables)
                 {
                     table.CheckForUpdates();
                 }
@@ -191,7 +191,7 @@ namespace SharedCode.Model.SQLite {
                 {
                     SaveCurrentLanguageCodeKey(languageCode);
 
-                    foreach (DataAccess table in Alltables)
+                    foreach (DataAccess table in AllTables)
                     {
                         table.LanguageChanged();
                     }
@@ -207,7 +207,7 @@ namespace SharedCode.Model.SQLite {
                     {
                         SaveCurrentLanguageCodeKey("en");
 
-                        foreach (DataAccess table in Alltables)
+                        foreach (DataAccess table in AllTables)
                         {
                             table.LanguageChanged();
                         }
@@ -263,7 +263,7 @@ namespace SharedCode.Model.SQLite {
                 {
                     var obj = entry.Key;
 
-                    if (!_delegatesNotifiedOfUpdateOccuring.Contains(obj))
+                    if (!_delegatesNotifiedOfUpdateOccurring.Contains(obj))
                     {
                         Action<int> handler = entry.Value;
 
@@ -277,7 +277,7 @@ namespace SharedCode.Model.SQLite {
                                 }
                             }
                         );
-                        _delegatesNotifiedOfUpdateOccuring.Add(obj);
+                        _delegatesNotifiedOfUpdateOccurring.Add(obj);
                     }
                 }
             }
@@ -384,7 +384,7 @@ namespace SharedCode.Model.SQLite {
                     // All per-update state is reset, so the next update reports started to every
                     // listener again and progress starts from 0.
                     _tablesProgress = new Dictionary<DataAccess, double>();
-                    _delegatesNotifiedOfUpdateOccuring = new HashSet<object>();
+                    _delegatesNotifiedOfUpdateOccurring = new HashSet<object>();
                     _tablesUpdating = new HashSet<DataAccess>();
 
                     foreach (KeyValuePair<object, Action<int>> entry in _dataBaseUpdateComplete)

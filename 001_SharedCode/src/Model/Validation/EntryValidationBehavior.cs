@@ -19,7 +19,7 @@ namespace FlightStatusApp.Model.Validation
         public Color ErrorTextColor { get; set; } = Color.Red;
         public Color ErrorBackgroundColor { get; set; } = Color.Transparent;
         public double ErrorFontSize { get; set; } = 12;
-        public FontAttributes ErrorFontAttrributes { get; set; }
+        public FontAttributes ErrorFontAttributes { get; set; }
 
         /// <summary>
         /// Display texts keyed by the validation attributes' ErrorMessage.
@@ -87,7 +87,7 @@ namespace FlightStatusApp.Model.Validation
             _errorLabel.TextColor = ErrorTextColor;
             _errorLabel.BackgroundColor = ErrorBackgroundColor;
             _errorLabel.FontSize = ErrorFontSize;
-            _errorLabel.FontAttributes = ErrorFontAttrributes;
+            _errorLabel.FontAttributes = ErrorFontAttributes;
             if (!parent.Children.Contains(_errorLabel))
             {
                 parent.Children.Insert(parent.Children.IndexOf(_entry) + 1, _errorLabel);

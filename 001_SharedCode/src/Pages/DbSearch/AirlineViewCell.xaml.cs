@@ -106,21 +106,21 @@ namespace SharedCode.Pages.DbSearch
             
             if (DbSearchPage.FavouriteAirlines.Contains(airline.AirlineID))
             {
-                AddContextToRemoveFromFavourties(airline);
+                AddContextToRemoveFromFavourites(airline);
 
             }
             else
             {
-                AddContextToAddToFavourties(airline);
+                AddContextToAddToFavourites(airline);
             }
 
 
 
         }
 
-        void AddContextToAddToFavourties(Airline airline)
+        void AddContextToAddToFavourites(Airline airline)
         {
-            ContextActions.Clear(); ;
+            ContextActions.Clear();
 
 
             var menuItem = new MenuItem { Text = DbSearchPage.AddToFavouritesText };
@@ -137,7 +137,7 @@ namespace SharedCode.Pages.DbSearch
             ContextActions.Add(menuItem);
         }
 
-        void AddContextToRemoveFromFavourties(Airline airline)
+        void AddContextToRemoveFromFavourites(Airline airline)
         {
             ContextActions.Clear();
 

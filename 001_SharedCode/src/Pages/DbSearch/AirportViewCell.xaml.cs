@@ -84,21 +84,21 @@ namespace SharedCode.Pages.DbSearch
 
             if (DbSearchPage.FavouriteAirports.Contains(airport.AirportID))
             {
-                AddContextToRemoveFromFavourties(airport);
+                AddContextToRemoveFromFavourites(airport);
 
             }
             else
             {
-                AddContextToAddToFavourties(airport);
+                AddContextToAddToFavourites(airport);
             }
 
 
 
         }
 
-        void AddContextToAddToFavourties(Airport airport)
+        void AddContextToAddToFavourites(Airport airport)
         {
-            ContextActions.Clear(); ;
+            ContextActions.Clear();
 
 
             var menuItem = new MenuItem { Text = DbSearchPage.AddToFavouritesText };
@@ -115,7 +115,7 @@ namespace SharedCode.Pages.DbSearch
             ContextActions.Add(menuItem);
         }
 
-        void AddContextToRemoveFromFavourties(Airport airport)
+        void AddContextToRemoveFromFavourites(Airport airport)
         {
             ContextActions.Clear();
 

@@ -349,7 +349,7 @@ namespace SharedCode.Pages.DbSearch
         /// Fills the list with the saved favourites for the current search type. Used when the page
         /// first appears and whenever the search text becomes empty or whitespace.
         /// </summary>
-        private void SetFavourties()
+        private void SetFavourites()
         {
             List<object> foundSearchObjects = new List<object>();
 
@@ -386,7 +386,7 @@ namespace SharedCode.Pages.DbSearch
 
             if (!_hasLoaded)
             {
-                SetFavourties();
+                SetFavourites();
                 CheckInitialFavouritesAlert();
                 _hasLoaded = true;
             }
@@ -890,7 +890,7 @@ namespace SharedCode.Pages.DbSearch
                     else
                     {
                         // User has cleared text field, show favourties
-                        SetFavourties();
+                        SetFavourites();
                     }
                 }
 

@@ -206,15 +206,15 @@ namespace SharedCode.Pages.DbSearch
         {
             if (DbSearchPage.FavouriteEquipment.Contains(equipment.EquipmentID))
             {
-                AddContextToRemoveFromFavourties(equipment);
+                AddContextToRemoveFromFavourites(equipment);
             }
             else
             {
-                AddContextToAddToFavourties(equipment);
+                AddContextToAddToFavourites(equipment);
             }
         }
 
-        void AddContextToAddToFavourties(Equipment equipment)
+        void AddContextToAddToFavourites(Equipment equipment)
         {
             // Cleared first so repeated calls never stack menu items.
             ContextActions.Clear();
@@ -230,7 +230,7 @@ namespace SharedCode.Pages.DbSearch
             ContextActions.Add(addToFavourites);
         }
 
-        void AddContextToRemoveFromFavourties(Equipment equipment)
+        void AddContextToRemoveFromFavourites(Equipment equipment)
         {
             ContextActions.Clear();
 

@@ -101,7 +101,7 @@ namespace SharedCode.Utilities.Notifications
 
         #region public methods
 
-        public bool IspushNotificationsAvailable
+        public bool IsPushNotificationsAvailable
         {
             // Asks the platform implementation registered with DependencyService on every read.
             // Nothing is cached.

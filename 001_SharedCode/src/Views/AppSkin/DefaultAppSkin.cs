@@ -14,7 +14,7 @@ namespace SharedCode.Views.AppSkin
         //INavigationBarColor
         public Color NavBarBackground { get; set; }
         public double NavBarFontSize { get; set; }
-        public FontAttributes NavBarFontAtrtributes { get; set; }
+        public FontAttributes NavBarFontAttributes { get; set; }
 
         //IPageLevelColor
         public Color PrimaryForegroundColour { get; set; }
@@ -34,7 +34,7 @@ namespace SharedCode.Views.AppSkin
         public Color ActionButtonColor { get; set; }
         public Color ActionButtonBorderColor { get; set; }
         public Color ActionButtonTextColor { get; set; }
-        public FontAttributes ActionButtonFontAtrtributes { get; set; }
+        public FontAttributes ActionButtonFontAttributes { get; set; }
         public double ActionButtonFontSize { get; set; }
         public int ActionButtonCornerRadius { get; set; }
 
@@ -45,7 +45,7 @@ namespace SharedCode.Views.AppSkin
         public Color ControlButtonColor { get; set; }
         public Color ControlButtonBorderColor { get; set; }
         public Color ControlButtonTextColor { get; set; }
-        public FontAttributes ControlButtonFontAtrtributes { get; set; }
+        public FontAttributes ControlButtonFontAttributes { get; set; }
         public double ControlButtonFontSize { get; set; }
         public int ControlButtonCornerRadius { get; set; }
 
@@ -53,7 +53,7 @@ namespace SharedCode.Views.AppSkin
         public Color MenuButtonColor { get; set; }
         public Color MenuButtonBorderColor { get; set; }
         public Color MenuButtonTextColor { get; set; }
-        public FontAttributes MenuButtonFontAtrtributes { get; set; }
+        public FontAttributes MenuButtonFontAttributes { get; set; }
         public double MenuButtonFontSize { get; set; }
         public int MenuButtonCornerRadius { get; set; }
 
@@ -63,7 +63,7 @@ namespace SharedCode.Views.AppSkin
         public Color SegmentedControlButtonColor { get; set; }
         public Color SegmentedControlButtonTextColor { get; set; }
         public Color SegmentedControlSeparatorColor { get; set; }
-        public FontAttributes SegmentedControlButtonFontAtrtributes { get; set; }
+        public FontAttributes SegmentedControlButtonFontAttributes { get; set; }
         public double SegmentedControlButtonFontSize { get; set; }
         public int SegmentedControlButtonCornerRadius { get; set; }
 
@@ -78,7 +78,7 @@ namespace SharedCode.Views.AppSkin
         
         public Color ErrorTextColor { get; set; }
         public Color ErrorBackgroundColor { get; set; }
-        public FontAttributes ErrorFontAtrtributes { get; set; }
+        public FontAttributes ErrorFontAttributes { get; set; }
         public double ErrorFontSize { get; set; }
 
         public Color ListViewBackgroundColour { get; set; }
@@ -107,7 +107,7 @@ namespace SharedCode.Views.AppSkin
             StatusBarBackground = new Color(21.0 / 255.0, 118.0 / 255.0, 177.0 / 255.0);
             NavBarBackground = Color.FromHex("#1BA1F2");
             NavBarFontSize = 16;
-            NavBarFontAtrtributes = FontAttributes.Bold;
+            NavBarFontAttributes = FontAttributes.Bold;
 
             PrimaryForegroundColour = Color.FromHex("#1BA1F2");
             PrimaryForegroundTextColour = Color.White;
@@ -127,7 +127,7 @@ namespace SharedCode.Views.AppSkin
             ActionButtonColor = new Color(0.6, 0.835, 0.971, 1.0);
             ActionButtonBorderColor = ActionButtonColor;
             ActionButtonTextColor = Color.Black;
-            ActionButtonFontAtrtributes = FontAttributes.Bold;
+            ActionButtonFontAttributes = FontAttributes.Bold;
             ActionButtonFontSize = 16;
             ActionButtonCornerRadius = 0;
 
@@ -137,7 +137,7 @@ namespace SharedCode.Views.AppSkin
             ControlButtonColor = new Color(0.6, 0.835, 0.971, 1.0);
             ControlButtonBorderColor = ControlButtonColor;
             ControlButtonTextColor = Color.Black;
-            ControlButtonFontAtrtributes = FontAttributes.Bold;
+            ControlButtonFontAttributes = FontAttributes.Bold;
             ControlButtonFontSize = 16;
             ControlButtonCornerRadius = 0;
 
@@ -146,7 +146,7 @@ namespace SharedCode.Views.AppSkin
             // Menu text reuses the primary foreground colour. It reads the value already assigned
             // above, so this assignment must stay after PrimaryForegroundColour is set.
             MenuButtonTextColor = PrimaryForegroundColour;
-            MenuButtonFontAtrtributes = FontAttributes.None;
+            MenuButtonFontAttributes = FontAttributes.None;
             MenuButtonFontSize = 16;
             MenuButtonCornerRadius = 0;
 
@@ -155,7 +155,7 @@ namespace SharedCode.Views.AppSkin
             SegmentedControlButtonColor = new Color(0.6, 0.835, 0.971, 1.0);
             SegmentedControlButtonTextColor = Color.Black;
             SegmentedControlSeparatorColor = new Color(0.031, 0.424, 0.635, 1.0);
-            SegmentedControlButtonFontAtrtributes = FontAttributes.Bold;
+            SegmentedControlButtonFontAttributes = FontAttributes.Bold;
             SegmentedControlButtonFontSize = 14;
             SegmentedControlButtonCornerRadius = 8;
 
@@ -170,7 +170,7 @@ namespace SharedCode.Views.AppSkin
 
             ErrorTextColor = Color.Red;
             ErrorBackgroundColor = Color.LightGray;
-            ErrorFontAtrtributes = FontAttributes.None;
+            ErrorFontAttributes = FontAttributes.None;
             ErrorFontSize = 14;
             
             ListViewBackgroundColour = new Color(0.9, 0.9, 0.9, 1.0);

@@ -17,7 +17,7 @@ namespace SharedCode.Views.AppSkin
 
         Color NavBarBackground { get; set; }
         double NavBarFontSize { get; set; }
-        FontAttributes NavBarFontAtrtributes { get; set; }
+        FontAttributes NavBarFontAttributes { get; set; }
 
         Color PrimaryForegroundColour { get; set; }
         Color PrimaryForegroundTextColour { get; set; }
@@ -40,7 +40,7 @@ namespace SharedCode.Views.AppSkin
         Color ActionButtonColor { get; set; }
         Color ActionButtonBorderColor { get; set; }
         Color ActionButtonTextColor { get; set; }
-        FontAttributes ActionButtonFontAtrtributes { get; set; }
+        FontAttributes ActionButtonFontAttributes { get; set; }
         double ActionButtonFontSize { get; set; }
         /// <summary>
         /// Corner radii are whole numbers (int), while font sizes are double.
@@ -50,7 +50,7 @@ namespace SharedCode.Views.AppSkin
         Color MenuButtonColor { get; set; }
         Color MenuButtonBorderColor { get; set; }
         Color MenuButtonTextColor { get; set; }
-        FontAttributes MenuButtonFontAtrtributes { get; set; }
+        FontAttributes MenuButtonFontAttributes { get; set; }
         double MenuButtonFontSize { get; set; }
         int MenuButtonCornerRadius { get; set; }
 
@@ -60,7 +60,7 @@ namespace SharedCode.Views.AppSkin
         Color ControlButtonColor { get; set; }
         Color ControlButtonBorderColor { get; set; }
         Color ControlButtonTextColor { get; set; }
-        FontAttributes ControlButtonFontAtrtributes { get; set; }
+        FontAttributes ControlButtonFontAttributes { get; set; }
         double ControlButtonFontSize { get; set; }
         int ControlButtonCornerRadius { get; set; }
 
@@ -72,7 +72,7 @@ namespace SharedCode.Views.AppSkin
         Color SegmentedControlButtonColor { get; set; }
         Color SegmentedControlButtonTextColor { get; set; }
         Color SegmentedControlSeparatorColor { get; set; }
-        FontAttributes SegmentedControlButtonFontAtrtributes { get; set; }
+        FontAttributes SegmentedControlButtonFontAttributes { get; set; }
         double SegmentedControlButtonFontSize { get; set; }
         int SegmentedControlButtonCornerRadius { get; set; }
 
@@ -87,7 +87,7 @@ namespace SharedCode.Views.AppSkin
 
         Color ErrorTextColor { get; set; }
         Color ErrorBackgroundColor { get; set; }
-        FontAttributes ErrorFontAtrtributes { get; set; }
+        FontAttributes ErrorFontAttributes { get; set; }
         double ErrorFontSize { get; set; }
 
         Color ListViewBackgroundColour { get; set; }

@@ -134,7 +134,7 @@ namespace SharedCode.Views.FlightSearch
                 searchFlightsButton.BorderColor = appSkin.ControlButtonBorderColor;
                 searchFlightsButton.TextColor = appSkin.ControlButtonTextColor;
                 searchFlightsButton.FontSize = appSkin.ActionButtonFontSize;
-                searchFlightsButton.FontAttributes = appSkin.ActionButtonFontAtrtributes;
+                searchFlightsButton.FontAttributes = appSkin.ActionButtonFontAttributes;
 
                 selectedDateTitle.TextColor = appSkin.GeneralTextColour;
                 selectedDateTitle.FontSize = appSkin.GeneralTextFontSize;
@@ -368,16 +368,16 @@ namespace SharedCode.Views.FlightSearch
                 arrivalButtonText.TextColor = _appSkin.HighlightedSegmentedControlButtonTextColor;
             }
 
-            departureButtonText.FontAttributes = _appSkin.SegmentedControlButtonFontAtrtributes;
+            departureButtonText.FontAttributes = _appSkin.SegmentedControlButtonFontAttributes;
             departureButtonText.FontSize = _appSkin.SegmentedControlButtonFontSize;
 
-            arrivalButtonText.FontAttributes = _appSkin.SegmentedControlButtonFontAtrtributes;
+            arrivalButtonText.FontAttributes = _appSkin.SegmentedControlButtonFontAttributes;
             arrivalButtonText.FontSize = _appSkin.SegmentedControlButtonFontSize;
 
             // The frame background is the separator colour. It shows through the 1-unit spacing
             // between the two segments.
             segmentedControlFrame.BackgroundColor = _appSkin.SegmentedControlSeparatorColor;
-            segmentedControlFrame.CornerRadius = (float)_appSkin.SegmentedControlButtonCornerRadius;
+            segmentedControlFrame.CornerRadius = _appSkin.SegmentedControlButtonCornerRadius;
         }
 
         /// <summary>

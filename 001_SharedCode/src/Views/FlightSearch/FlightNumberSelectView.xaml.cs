@@ -87,7 +87,7 @@ namespace SharedCode.Views.FlightSearch
                 validation.ErrorTextColor = appSkin.ErrorTextColor;
                 validation.ErrorBackgroundColor = appSkin.ErrorBackgroundColor;
                 validation.ErrorFontSize = appSkin.ErrorFontSize;
-                validation.ErrorFontAttrributes = appSkin.ErrorFontAtrtributes;
+                validation.ErrorFontAttributes = appSkin.ErrorFontAttributes;
             }
         }
 

@@ -141,18 +141,18 @@ namespace SharedCode.Views.FlightSearch
 
             closeButton.TextColor = appSkin.MenuButtonTextColor;
             closeButton.FontSize = appSkin.MenuButtonFontSize;
-            closeButton.FontAttributes = appSkin.MenuButtonFontAtrtributes;
+            closeButton.FontAttributes = appSkin.MenuButtonFontAttributes;
             closeButton.BorderColor = appSkin.MenuButtonBorderColor;
             closeButton.BackgroundColor = appSkin.MenuButtonColor;
             closeButton.CornerRadius = appSkin.MenuButtonCornerRadius;
 
             nextButton.TextColor = appSkin.MenuButtonTextColor;
             nextButton.FontSize = appSkin.MenuButtonFontSize;
-            nextButton.FontAttributes = appSkin.MenuButtonFontAtrtributes;
+            nextButton.FontAttributes = appSkin.MenuButtonFontAttributes;
 
             backButton.TextColor = appSkin.MenuButtonTextColor;
             backButton.FontSize = appSkin.MenuButtonFontSize;
-            backButton.FontAttributes = appSkin.MenuButtonFontAtrtributes;
+            backButton.FontAttributes = appSkin.MenuButtonFontAttributes;
         }
 
         /// <summary>
@@ -784,14 +784,14 @@ namespace SharedCode.Views.FlightSearch
                 MFapiMan mfApiMan = new MFapiMan(_appType);
 
                 // Completion handler for flight status requets.
-                Action<bool, MFStatusResponseRoot> handler = async (bool success, MFStatusResponseRoot mfapiResopnse) =>
+                Action<bool, MFStatusResponseRoot> handler = async (bool success, MFStatusResponseRoot mfapiResponse) =>
                 {
                     // A failed request shows the not-found alert too, and the activity indicator
                     // is stopped whatever the answer.
-                    if (success && mfapiResopnse != null)
+                    if (success && mfapiResponse != null)
                     {
                         MFapiResponseProcessor processor = new MFapiResponseProcessor();
-                        List<Flight> flights = mfapiResopnse.flightStatuses.Select(f => processor.CreateNewFlightWithStatus(f)).ToList();
+                        List<Flight> flights = mfapiResponse.flightStatuses.Select(f => processor.CreateNewFlightWithStatus(f)).ToList();
 
                         if (flights != null && flights.Count > 0)
                         {
@@ -840,11 +840,11 @@ namespace SharedCode.Views.FlightSearch
                 MFapiMan mfApiMan = new MFapiMan(_appType);
 
                 // Completion handler for flight status requets.
-                Action<bool, MFStatusResponseRoot> handler = async (bool success, MFStatusResponseRoot mfapiResopnse) =>
+                Action<bool, MFStatusResponseRoot> handler = async (bool success, MFStatusResponseRoot mfapiResponse) =>
                 {
                     MFapiResponseProcessor processor = new MFapiResponseProcessor();
                     // A failed request has no response, and shows the not-found alert.
-                    List<Flight> flights = success && mfapiResopnse != null ? mfapiResopnse.flightStatuses.Select(f => processor.CreateNewFlightWithStatus(f)).ToList() : null;
+                    List<Flight> flights = success && mfapiResponse != null ? mfapiResponse.flightStatuses.Select(f => processor.CreateNewFlightWithStatus(f)).ToList() : null;
 
                     if (flights != null && flights.Count > 0)
                     {

@@ -89,11 +89,11 @@ namespace SharedCode.Views.FlightSearch {
 
                 this.flightNumberButton.CornerRadius = appSkin.ControlButtonCornerRadius;
                 this.flightNumberButton.FontSize = appSkin.ControlButtonFontSize;
-                this.flightNumberButton.FontAttributes = appSkin.ControlButtonFontAtrtributes;
+                this.flightNumberButton.FontAttributes = appSkin.ControlButtonFontAttributes;
 
                 this.routeButton.CornerRadius = appSkin.ControlButtonCornerRadius;
                 this.routeButton.FontSize = appSkin.ControlButtonFontSize;
-                this.routeButton.FontAttributes = appSkin.ControlButtonFontAtrtributes;
+                this.routeButton.FontAttributes = appSkin.ControlButtonFontAttributes;
 
 
                 // Exactly one button is highlighted for FlightNumber or Route, and neither for

@@ -79,7 +79,7 @@ namespace SharedCode.Views.FlightSearch
                 saveFlightsButton.BorderColor = appSkin.ControlButtonBorderColor;
                 saveFlightsButton.TextColor = appSkin.ControlButtonTextColor;
                 saveFlightsButton.FontSize = appSkin.ActionButtonFontSize;
-                saveFlightsButton.FontAttributes = appSkin.ActionButtonFontAtrtributes;
+                saveFlightsButton.FontAttributes = appSkin.ActionButtonFontAttributes;
             }
         }
 
