@@ -30,13 +30,13 @@ Smart Banner  _	Width: Screen width. Height: 32dp, 50dp, or 90dp depending on th
         {
             if (this.Control != null)
             {
-                var x = (Android.Gms.Ads.AdView)this.Control;
+                var adView = (Android.Gms.Ads.AdView)this.Control;
 
-                if (!string.IsNullOrWhiteSpace(x.AdUnitId))
+                if (!string.IsNullOrWhiteSpace(adView.AdUnitId))
                 {
                     var adRequestBuilder = new AdRequest.Builder();
 
-                    x.LoadAd(adRequestBuilder.Build());
+                    adView.LoadAd(adRequestBuilder.Build());
                 }
             }
         }
@@ -51,30 +51,30 @@ Smart Banner  _	Width: Screen width. Height: 32dp, 50dp, or 90dp depending on th
 
             if (e.OldElement == null)
             {
-                var x = new AdView(this.Context);
+                var adView = new AdView(this.Context);
                 switch ((this.Element as AdBanner).Size)
                 {
                     // Standardbanner maps to the standard 320x50 banner. Unlisted sizes fall to Fluid.
                     case AdBanner.Sizes.Standardbanner:
-                        x.AdSize = AdSize.Banner;
+                        adView.AdSize = AdSize.Banner;
                         break;
                     case AdBanner.Sizes.LargeBanner:
-                        x.AdSize = AdSize.LargeBanner;
+                        adView.AdSize = AdSize.LargeBanner;
                         break;
                     case AdBanner.Sizes.MediumRectangle:
-                        x.AdSize = AdSize.MediumRectangle;
+                        adView.AdSize = AdSize.MediumRectangle;
                         break;
                     case AdBanner.Sizes.FullBanner:
-                        x.AdSize = AdSize.FullBanner;
+                        adView.AdSize = AdSize.FullBanner;
                         break;
                     case AdBanner.Sizes.Leaderboard:
-                        x.AdSize = AdSize.Leaderboard;
+                        adView.AdSize = AdSize.Leaderboard;
                         break;
                     case AdBanner.Sizes.SmartBannerPortrait:
-                        x.AdSize = AdSize.SmartBanner;
+                        adView.AdSize = AdSize.SmartBanner;
                         break;
                     default:
-                        x.AdSize = AdSize.Fluid;
+                        adView.AdSize = AdSize.Fluid;
                         break;
                 }
                 (this.Element as AdBanner).Renderer = this;
@@ -82,10 +82,10 @@ Smart Banner  _	Width: Screen width. Height: 32dp, 50dp, or 90dp depending on th
                 // Without a unit ID no listener is attached, so the element gets no ad events.
                 if (!string.IsNullOrWhiteSpace((this.Element as AdBanner).AdUnitId))
                 {
-                    x.AdUnitId = (this.Element as AdBanner).AdUnitId;
-                    x.AdListener = new BannerAdListener(this.Element as SharedCode.Views.AdBanner, this);
+                    adView.AdUnitId = (this.Element as AdBanner).AdUnitId;
+                    adView.AdListener = new BannerAdListener(this.Element as SharedCode.Views.AdBanner, this);
                 }
-                SetNativeControl(x);
+                SetNativeControl(adView);
 
                 // This runs after SetNativeControl because RefreshAd reads this.Control.
                 this.RefreshAd();

@@ -17,8 +17,7 @@ namespace SharedCode.Model.StatusBar.Droid
     {
         public void MakeIconsDark()
         {
-            var context = CrossCurrentActivity.Current.Activity;
-            var activity = (Android.App.Activity)context;
+            var activity = CrossCurrentActivity.Current.Activity;
             // this doesn't cause an issue with the Camera...we hope.
             activity.Window.ClearFlags(WindowManagerFlags.TranslucentStatus);
             activity.Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds); // 0x80000000
@@ -29,8 +28,7 @@ namespace SharedCode.Model.StatusBar.Droid
 
         public void MakeIconsLight()
         {
-            var context = CrossCurrentActivity.Current.Activity;
-            var activity = (Android.App.Activity)context;
+            var activity = CrossCurrentActivity.Current.Activity;
 
             activity.Window.ClearFlags(WindowManagerFlags.TranslucentStatus);
             activity.Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds); // 0x80000000
@@ -39,8 +37,7 @@ namespace SharedCode.Model.StatusBar.Droid
 
         public void SetBackgroundColour(Xamarin.Forms.Color color)
         {
-            var context = CrossCurrentActivity.Current.Activity;
-            var activity = (Android.App.Activity)context;
+            var activity = CrossCurrentActivity.Current.Activity;
             activity.Window.ClearFlags(WindowManagerFlags.TranslucentStatus);
             activity.Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds); // 0x80000000
             // Channels must lie in 0..1, or Convert.ToByte throws OverflowException. It rounds

@@ -23,13 +23,13 @@ namespace SharedCode.Utilities.RateApp.Droid
         /// </summary>
         public void ShowRateAppNotification()
         {
-            Context Context = CrossCurrentActivity.Current.Activity;
-            int appNameResId = Context.ApplicationInfo.LabelRes;
+            Context context = CrossCurrentActivity.Current.Activity;
+            int appNameResId = context.ApplicationInfo.LabelRes;
 
             // LabelRes is 0 when the manifest label is a literal string, so NonLocalizedLabel is
             // used. Otherwise the label resource is resolved for the current locale.
-            String appName = appNameResId == 0 ? Context.ApplicationInfo.NonLocalizedLabel.ToString() : Context.GetString(appNameResId);
-            String packageName = Context.PackageName;
+            String appName = appNameResId == 0 ? context.ApplicationInfo.NonLocalizedLabel.ToString() : context.GetString(appNameResId);
+            String packageName = context.PackageName;
 
             // This reads the device's first system locale (Configuration.Locales needs API level
             // 24), so a culture set through Localise.SetLocale does not change this text.
@@ -107,12 +107,12 @@ namespace SharedCode.Utilities.RateApp.Droid
             }
 
 
-            var builder = new AlertDialog.Builder(Context, AlertDialog.ThemeHoloLight);
+            var builder = new AlertDialog.Builder(context, AlertDialog.ThemeHoloLight);
             // Title and button both read ask + appName, e.g. "Rate " + name. Each language's
             // fragments must carry their own spacing.
             builder.SetTitle($"{ask}{appName}");
 
-            var linear = new Android.Widget.LinearLayout(Context)
+            var linear = new Android.Widget.LinearLayout(context)
             {
                 Orientation = Android.Widget.Orientation.Vertical,
             };
@@ -126,7 +126,7 @@ namespace SharedCode.Utilities.RateApp.Droid
 
             var diag = builder.Create();
 
-            var tv = new TextView(Context)
+            var tv = new TextView(context)
             {
                 Text = $"{support}{appName}{thanks}"
             };
@@ -136,19 +136,19 @@ namespace SharedCode.Utilities.RateApp.Droid
 
             linear.AddView(tv);
 
-            var ok = new Button(Context)
+            var ok = new Button(context)
             {
                 Text = $"{ask}{appName}"
             };
             ok.Click += (object sender, EventArgs e) =>
             {
                 Android.Net.Uri uri = Android.Net.Uri.Parse($"market://details?id={packageName}");
-                Context.StartActivity(new Intent(Intent.ActionView, uri));
+                context.StartActivity(new Intent(Intent.ActionView, uri));
                 diag.Dismiss();
             };
             linear.AddView(ok);
 
-            var cancelBtn = new Button(Context)
+            var cancelBtn = new Button(context)
             {
                 Text = $"{cancel}"
             };

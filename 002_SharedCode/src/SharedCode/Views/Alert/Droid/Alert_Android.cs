@@ -19,16 +19,16 @@ namespace SharedCode.Views.Alert.Droid
         /// </summary>
         public void DisplayAlert(string title, string message, string okButtonTitle, Action okButtonHandler)
         {
-            Context Context = CrossCurrentActivity.Current.Activity;
-            int appNameResId = Context.ApplicationInfo.LabelRes;
+            Context context = CrossCurrentActivity.Current.Activity;
+            int appNameResId = context.ApplicationInfo.LabelRes;
 
-            String appName = appNameResId == 0 ? Context.ApplicationInfo.NonLocalizedLabel.ToString() : Context.GetString(appNameResId);
-            String packageName = Context.PackageName;
+            String appName = appNameResId == 0 ? context.ApplicationInfo.NonLocalizedLabel.ToString() : context.GetString(appNameResId);
+            String packageName = context.PackageName;
 
-            var builder = new AlertDialog.Builder(Context, AlertDialog.ThemeHoloLight);
+            var builder = new AlertDialog.Builder(context, AlertDialog.ThemeHoloLight);
             builder.SetTitle(title);
 
-            var linear = new Android.Widget.LinearLayout(Context)
+            var linear = new Android.Widget.LinearLayout(context)
             {
                 Orientation = Android.Widget.Orientation.Vertical,
             };
@@ -45,7 +45,7 @@ namespace SharedCode.Views.Alert.Droid
             // layout object.
             var diag = builder.Create();
 
-            var tv = new TextView(Context)
+            var tv = new TextView(context)
             {
                 Text = message
             };
@@ -57,7 +57,7 @@ namespace SharedCode.Views.Alert.Droid
 
             linear.AddView(tv);
 
-            var ok = new Button(Context)
+            var ok = new Button(context)
             {
                 Text = okButtonTitle
             };
@@ -79,16 +79,16 @@ namespace SharedCode.Views.Alert.Droid
         /// </summary>
         public void DisplayYesNo(string title, string message, string yesButtonTitle, Action yesButtonHandler, string noButtonTitle, Action noButtonHandler)
         {
-            Context Context = CrossCurrentActivity.Current.Activity;
-            int appNameResId = Context.ApplicationInfo.LabelRes;
+            Context context = CrossCurrentActivity.Current.Activity;
+            int appNameResId = context.ApplicationInfo.LabelRes;
 
-            String appName = appNameResId == 0 ? Context.ApplicationInfo.NonLocalizedLabel.ToString() : Context.GetString(appNameResId);
-            String packageName = Context.PackageName;
+            String appName = appNameResId == 0 ? context.ApplicationInfo.NonLocalizedLabel.ToString() : context.GetString(appNameResId);
+            String packageName = context.PackageName;
 
-            var builder = new AlertDialog.Builder(Context, AlertDialog.ThemeHoloLight);
+            var builder = new AlertDialog.Builder(context, AlertDialog.ThemeHoloLight);
             builder.SetTitle(title);
 
-            var linear = new Android.Widget.LinearLayout(Context)
+            var linear = new Android.Widget.LinearLayout(context)
             {
                 Orientation = Android.Widget.Orientation.Vertical,
             };
@@ -102,7 +102,7 @@ namespace SharedCode.Views.Alert.Droid
 
             var diag = builder.Create();
 
-            var tv = new TextView(Context)
+            var tv = new TextView(context)
             {
                 Text = message
             };
@@ -112,7 +112,7 @@ namespace SharedCode.Views.Alert.Droid
 
             linear.AddView(tv);
 
-            var ok = new Button(Context)
+            var ok = new Button(context)
             {
                 Text = yesButtonTitle
             };
@@ -124,7 +124,7 @@ namespace SharedCode.Views.Alert.Droid
             linear.AddView(ok);
 
             // Closing the dialog any other way than these two buttons runs neither handler.
-            var no = new Button(Context)
+            var no = new Button(context)
             {
                 Text = noButtonTitle
             };
