@@ -103,13 +103,11 @@ namespace SharedCode.Model.Mfapi {
                         }
                     }
 
+                    // A refresh writes the same path, so the file is shown whether its download
+                    // succeeds or fails: a failure leaves the older local copy.
+                    wrappedImage = ImageSource.FromFile(localFilePath);
                     if (updateFile) {
-                        // The refresh writes the same path, so the file is shown whether the download
-                        // succeeds or fails: a failure leaves the older local copy.
-                        wrappedImage = ImageSource.FromFile(localFilePath);
                         await GetImageDataFromAzureAsync((string)storageData[AZURE_FOLDER_PATH], fileName, localFilePath, storageData);
-                    } else {
-                        wrappedImage = ImageSource.FromFile(localFilePath);
                     }
                 } else {
                     byte[] azureData = await GetImageDataFromAzureAsync((string)storageData[AZURE_FOLDER_PATH], fileName, localFilePath, storageData);
